@@ -1,0 +1,181 @@
+using MobileHR.Controls;
+using MobileHR.Data;
+using MobileHR.Data.Converter;
+using MobileHR.Data.Model;
+using MobileHR.Model;
+using Plugin.Settings;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MobileHR
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MedicationScreen : PatientBaseScreen
+    {
+        /// <summary>
+        /// Processes the response from the PBS service
+        /// </summary>
+        /// <param name="listOfPBS">List the PBS items are added to</param>
+        /// <param name="response">Response</param>
+        private async Task ProcessPBSResponse(List<GeneralListEntryModel> listOfPBS, ServiceResponse<Bundle> response = null, DateTime? startDate = null, DateTime? endDate = null)
+        {
+            // Only three outcomes are handled here. A failed response with no issues adds nothing
+            // and records nothing.
+            if (response.WasSuccess)
+            {
+                // Each ExplanationOfBenefit entry in the bundle becomes one list entry. A
+                // successful response with no such entries adds nothing.
+                listOfPBS.AddRange(BundleConverter.EntriesOfType<ExplanationOfBenefit>(response.Data).Select(i => new GeneralListEntryModel(new PBSItemsModel(i))).ToList());
+            }
+            else if (response.Issues.Any(i => i.Severity == IssueSeverity.Information && i.Description.Contains("Please narrow")))
+            {
+                // too many results, request each half of the date range separately
+                await GetOldestPBS(listOfPBS, startDate, endDate);
+            }
+            else if (response.Issues.Any())
+            {
+                // just add the issues occurred
+                PBSIssues.AddRange(response.Issues.Select(i => new IssueModel(i)).ToList());
+            }
+        }
+     
+        /// <summary>
+        /// Gets the PBS items of both halves of the given date range.
+        /// </summary>
+        private async Task GetOldestPBS(List<GeneralListEntryModel> listOfPBS, DateTime? startDate, DateTime? endDate)
+        {
+            // go back 2 years from current date
+            if (!startDate.HasValue)
+                startDate = DateTime.Now.AddYears(-2);
+
+            // A missing end means "now". Together with the 2-year default start, a request with no
+            // dates is split into two roughly one-year halves.
+            if (!endDate.HasValue)
+                endDate = DateTime.Now;
+
+            // Midpoint of the two tick counts. For a default range of 2 years back to now, this
+            // lands about 1 year back, with the time of day kept.
+            var halfWay = new DateTime((startDate.Value.Ticks + endDate.Value.Ticks) / 2);
+
+            listOfPBS.AddRange(await GetPBSItemsForDates(startDate, halfWay));
+
+            // The second half starts one day after the midpoint, so any item dated within the day
+            // after halfWay falls in neither request. Each half's result is added after the other
+            // in order, older half first.
+            listOfPBS.AddRange(await GetPBSItemsForDates(halfWay.AddDays(1), endDate));
+        }
+
+        /// <summary>
+        /// Gets the PBS items.
+        /// </summary>
+        /// <param name="listOfPBS">List the PBS Item Claims for the logged in patient are added to</param>
+        private async Task DownloadPBSHistory(List<GeneralListEntryModel> listOfPBS, DateTime? startDate = null, DateTime? endDate = null)
+        {
+            // Any exception from the download or from processing its response leads to a split
+            // retry of the same range. If the halves keep failing, the range keeps halving with no
+            // lower bound.
+            try
+            {
+                var response = await App.Authenticator.AuthenticatedTask(async (accessToken) =>
+                {
+                    return await App.DataManager.GetPbsItems(accessToken, SelectedProfile?.RelatedPerson?.Id, startDate, endDate);
+                });
+
+                //If Item carried in Response, add them to the PBSRecords, otherwise Add Issue to Issue List.
+                await ProcessPBSResponse(listOfPBS, response, startDate, endDate);
+            }
+            catch
+            {
+                // Error downloading item list - try again with half the date range
+                await GetOldestPBS(listOfPBS, startDate, endDate);
+            }
+        }
+
+        /// <summary>
+        /// Processes the response from the Prescription service.
+        /// </summary>
+        /// <param name="listOfPrescriptions">List the prescriptions are added to</param>
+        /// <param name="response">Response</param>
+        private async Task ProcessPrescriptionResponse(List<MedicationOrder> listOfPrescriptions, ServiceResponse<Bundle> response = null, DateTime? startDate = null, DateTime? endDate = null)
+        {
+            // Only issues with Error severity are recorded here. Other non-success responses
+            // without a "Please narrow" notice are ignored.
+            if (response.WasSuccess)
+            {
+                listOfPrescriptions.AddRange(response.Data.ContainedOfType<MedicationOrder>());
+            }
+            else if (response.Issues.Any(i => i.Severity == IssueSeverity.Information && i.Description.Contains("Please narrow")))
+            {
+                // too many results, request each half of the date range separately
+                await GetOldestPrescription(listOfPrescriptions, startDate, endDate);
+            }
+            else if (response.Issues.Any(i => i.Severity == IssueSeverity.Error))
+            {
+                //Just add Issues to PrescriptionIssues which will check status and handle and messages that are returned properly.
+                PrescriptionIssues.AddRange(response.Issues.Select(a => new IssueModel(a)).ToList());
+            }
+
+            // Titles are the medication references with "#" removed, for example "#med1" becomes
+            // "med1". Blank or missing references are dropped, and grouping leaves one title per
+            // reference.
+            var prescriptionTitles = listOfPrescriptions
+                .GroupBy(mo => mo.Medication?.Reference.Replace("#", ""))
+                .Where(a => a.Key != null && a.Key != "")
+                .Select(a => a.Key).ToList();
+
+            // This runs after every response, including failures and each half of a split, so the
+            // titles are rebuilt from the whole list gathered so far.
+            PBSTitles = PrescriptionTitles.AddMissingTitles(prescriptionTitles);
+        }
+
+        /// <summary>
+        /// Gets the prescriptions of both halves of the given date range.
+        /// </summary>
+        private async Task GetOldestPrescription(List<MedicationOrder> listOfPrescriptions, DateTime? startDate, DateTime? endDate)
+        {
+            // Any exception while fetching either half is swallowed. Items already added stay in
+            // the list, and no issue is recorded.
+            try
+            {
+                // go back 2 years from current date
+                if (!startDate.HasValue)
+                    startDate = DateTime.Now.AddYears(-2);
+
+                if (!endDate.HasValue)
+                    endDate = DateTime.Now;
+
+                var halfWay = new DateTime((startDate.Value.Ticks + endDate.Value.Ticks) / 2);
+
+                listOfPrescriptions.AddRange(await GetPrescriptionListForDates(startDate, halfWay));
+
+                listOfPrescriptions.AddRange(await GetPrescriptionListForDates(halfWay.AddDays(1), endDate));
+            }
+            catch 
+            {
+            }
+        }
+
+        /// <summary>
+        /// Gets the Prescriptions.
+        /// </summary>
+        /// <param name="listOfPrescriptions">List the Prescriptions for the logged in patient are added to</param>
+        private async Task DownloadPrescriptions(List<MedicationOrder> listOfPrescriptions, DateTime? startDate = null, DateTime? endDate = null)
+        {
+            // Unlike the PBS download, this call has no catch, so an exception here goes to the
+            // caller instead of triggering a split retry.
+            var response = await App.Authenticator.AuthenticatedTask(async (accessToken) =>
+            {
+                return await App.DataManager.GetPrescriptionList(accessToken, SelectedProfile?.RelatedPerson?.Id, startDate, endDate);
+            });
+
+            //If Item carried in Response, add them to the Prescriptions, otherwise Add Issue to Prescription Issue List.
+            await ProcessPrescriptionResponse(listOfPrescriptions, response, startDate, endDate);
+        }
+
+    }
+}

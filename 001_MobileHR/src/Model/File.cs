@@ -1,0 +1,18 @@
+namespace MobileHR.Model
+{
+    using MobileHR.Data.Model;
+    using MobileHR.Data.Connection;
+	using MobileHR.Data.Converter;
+	using MobileHR.ViewModel;
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+
+    /// <summary>
+    /// A titled file path.
+    /// </summary>
+    public class File
+	{
+		public string Title { get; set; }
+		public string Path { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace MobileHR.Data
+{
+    public interface IPrintService
+    {
+        Task<string> PrintDocument(string document);
+    }
+}

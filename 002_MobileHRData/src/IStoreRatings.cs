@@ -1,0 +1,7 @@
+namespace MobileHR.Data
+{
+    public interface IStoreRatings
+    {
+        bool LaunchMarket();
+    }
+}

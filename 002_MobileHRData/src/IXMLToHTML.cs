@@ -1,0 +1,7 @@
+namespace MobileHR.Data
+{
+    public interface IXmlToHtml
+    {
+        string ConvertToHtml(byte[] content, string styleSheet);
+    }
+}

@@ -1,0 +1,10 @@
+namespace MobileHR.Data.Model
+{
+    /// <summary>
+    /// Free-text dosage.
+    /// </summary>
+    public class Dosage
+    {
+        public string Text { get; set; }
+    }
+}
