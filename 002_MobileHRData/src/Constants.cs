@@ -24,8 +24,23 @@ namespace MobileHR.Data
         public abstract String RESOURCE_PREFIX { get; }
         public abstract String API_RESPONSE_BASE { get; }
         public String USER_AGENT_NAME => "HealthiApp";
-        public String VERSION_BLACKLIST_URI => "https://content.example/Versions.json";
-        public String STATIC_MESSAGES_URI => "https://content.example/StaticMessagesToUsers.json";
-        public String BLOG_ARTICLES_URI => "https://blog.content.example/feed/";
+        public String VERSION_BLACKLIST_URI => Address("https://content.example/Versions.json");
+        public String STATIC_MESSAGES_URI => Address("https://content.example/StaticMessagesToUsers.json");
+        public String BLOG_ARTICLES_URI => Address("https://blog.content.example/feed/");
+
+        /// <summary>
+        /// The setting MOBILEHR_SERVER (e.g. http://127.0.0.1:5080), when set, sends each fixed
+        /// address to that server with its path kept. Unset, the address stays as it is.
+        /// </summary>
+        protected static String Address(String uri)
+        {
+            var server = Environment.GetEnvironmentVariable("MOBILEHR_SERVER");
+            if (String.IsNullOrEmpty(server))
+            {
+                return uri;
+            }
+            var path = new Uri(uri).PathAndQuery;
+            return server.TrimEnd('/') + (path == "/" ? "" : path);
+        }
     }
 }

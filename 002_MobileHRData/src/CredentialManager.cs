@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Plugin.Settings;
 using Xamarin.Forms;
 
 namespace MobileHR.Data

@@ -7,12 +7,12 @@ namespace MobileHR.Data
     /// </summary>
     class DemoConstants : Constants
     {
-        public override string DOCUMENT_TYPES_URI => "https://content.example/DocumentTypesSVT.json";
+        public override string DOCUMENT_TYPES_URI => Address("https://content.example/DocumentTypesSVT.json");
 
         /// <summary>
         /// Points at demo data rather than a live API.
         /// </summary>
-        public override String API_BASE_URI => "https://content.example/DemoData";
+        public override String API_BASE_URI => Address("https://content.example/DemoData");
 
         public override String API_RESPONSE_BASE => "http://ns.electronichealth.net.au";
 
@@ -24,6 +24,6 @@ namespace MobileHR.Data
 
         public override String RESOURCE_PREFIX => "fhir/v2.0.0";
 
-        public override string IMMUNISATION_CONFIGURATION_URI => "https://content.example/ImmunisationsSVT.json";
+        public override string IMMUNISATION_CONFIGURATION_URI => Address("https://content.example/ImmunisationsSVT.json");
     }
 }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading.Tasks;
 using MobileHR.Data.Model;
 using Newtonsoft.Json;
-using Plugin.Settings;
 using Xamarin.Forms;
 
 namespace MobileHR.Data

@@ -9,9 +9,9 @@ namespace MobileHR.Data
     {
         const String ALPHA = "ALPHAPLACEHOLDER00000000";
 
-        public override string DOCUMENT_TYPES_URI => "https://content.example/DocumentTypes.json";
+        public override string DOCUMENT_TYPES_URI => Address("https://content.example/DocumentTypes.json");
 
-        public override String API_BASE_URI => "https://apinams.ehealth.gov.au";
+        public override String API_BASE_URI => Address("https://apinams.ehealth.gov.au");
 
         public override String API_RESPONSE_BASE => "http://ns.electronichealth.net.au";
 
@@ -41,6 +41,6 @@ namespace MobileHR.Data
 
         public override String RESOURCE_PREFIX => "fhir/v2.0.0";
 
-        public override string IMMUNISATION_CONFIGURATION_URI => "https://content.example/Immunisations.json";
+        public override string IMMUNISATION_CONFIGURATION_URI => Address("https://content.example/Immunisations.json");
     }
 }

@@ -9,9 +9,9 @@ namespace MobileHR.Data
     {
         const String ALPHA = "ALPHAPLACEHOLDER00000000";
 
-        public override string DOCUMENT_TYPES_URI => "https://content.example/DocumentTypesSVT.json";
+        public override string DOCUMENT_TYPES_URI => Address("https://content.example/DocumentTypesSVT.json");
 
-        public override String API_BASE_URI => "https://apinams.ehealthvendortest.health.gov.au";
+        public override String API_BASE_URI => Address("https://apinams.ehealthvendortest.health.gov.au");
 
         public override String API_RESPONSE_BASE => "http://ns.electronichealth.net.au";
 
@@ -43,6 +43,6 @@ namespace MobileHR.Data
 
         public override String RESOURCE_PREFIX => "fhir/v2.0.0";
 
-        public override string IMMUNISATION_CONFIGURATION_URI => "https://content.example/ImmunisationsSVT.json";
+        public override string IMMUNISATION_CONFIGURATION_URI => Address("https://content.example/ImmunisationsSVT.json");
     }
 }

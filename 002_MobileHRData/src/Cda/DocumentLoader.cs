@@ -1,6 +1,5 @@
 using System;
 using MobileHR.Data.Model;
-using Nehta.VendorLibrary;
 using Nehta.VendorLibrary.CDAPackage;
 using Xamarin.Forms;
 

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static MyHealthRecordApi;
+using static MobileHR.Data.MyHealthRecordApi;
 
 namespace MobileHR.Data.Converter
 {

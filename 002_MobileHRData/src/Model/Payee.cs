@@ -1,5 +1,4 @@
 using System;
-using CDAPackage;
 
 namespace MobileHR.Data.Model
 {

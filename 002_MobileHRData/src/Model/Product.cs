@@ -1,4 +1,3 @@
-using CDAPackage;
 
 namespace MobileHR.Data.Model
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CDAPackage;
 
 namespace MobileHR.Data.Model
 {

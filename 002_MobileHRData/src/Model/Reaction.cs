@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Xamarin.Forms;
 
 namespace MobileHR.Data.Model
 {

@@ -1,4 +1,3 @@
-using CDAPackage;
 using Newtonsoft.Json;
 
 namespace MobileHR.Data.Model
