@@ -14,6 +14,7 @@ using MobileHR.Model;
 using MobileHR.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 using Xamarin.Forms.Xaml;
 
 namespace MobileHR

@@ -1,4 +1,3 @@
-using MobileHR.Models;
 using MobileHR.Controls;
 using Microsoft.AppCenter.Analytics;
 using System;
@@ -12,35 +11,9 @@ namespace MobileHR
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentGroupScreen : PatientBaseScreen
     {
-        DocumentGroupScreenViewModel viewModel = null;
-
-        ProfileHeader recordHeader;
-        StackLayout categoriesStack;
-        StackLayout categoriesView;
-        StackLayout organisationsView;
-        StackLayout itemStack;
-        NoItemsView noItemsView;
-
-        public DocumentGroupScreen()
-        {
-            InitializeComponent();
-
-            viewModel = new DocumentGroupScreenViewModel();
-            BindingContext = viewModel;
-        }
-
-        protected override async void OnAppearing()
-        {
-            base.OnAppearing();
-
-            // Highlights load before the documents, and both loads rerun on every appearance.
-            await viewModel.LoadHighlightsAsync();
-            await viewModel.LoadAsync();
-        }
-
         /// <summary>
-        /// Builds the whole page in code; the constructor must run it before setting
-        /// BindingContext, and all bindings resolve against the view model set afterwards.
+        /// Builds the whole page in code; the constructor runs it, and all bindings resolve
+        /// against the page.
         /// </summary>
         private void InitializeComponent()
         {
@@ -136,7 +109,7 @@ namespace MobileHR
             var categoriesFrameStack = new StackLayout { Spacing = 0 };
             categoriesView = new StackLayout { Spacing = 0 };
             categoriesView.SetBinding(BindableLayout.ItemsSourceProperty, "Categories");
-            BindableLayout.SetItemTemplate(categoriesView, new DataTemplate(CreateCategoryTemplate));
+            SetupCategoryDataTemplate();
             categoriesFrameStack.Children.Add(categoriesView);
             categoriesFrame.Content = categoriesFrameStack;
             categoriesSection.Children.Add(categoriesFrame);
@@ -162,7 +135,7 @@ namespace MobileHR
             var organisationsFrameStack = new StackLayout { Spacing = 0 };
             organisationsView = new StackLayout { Spacing = 0 };
             organisationsView.SetBinding(BindableLayout.ItemsSourceProperty, "Organisations");
-            BindableLayout.SetItemTemplate(organisationsView, new DataTemplate(CreateOrganisationTemplate));
+            SetupOrganisationDataTemplate();
             organisationsFrameStack.Children.Add(organisationsView);
             organisationsFrame.Content = organisationsFrameStack;
             organisationsSection.Children.Add(organisationsFrame);
@@ -252,6 +225,34 @@ namespace MobileHR
             mainStack.Children.Add(outerGrid);
 
             Content = mainStack;
+        }
+
+        object CreateFutureTemplate() => CreateDocumentItemView();
+        object CreateTodayTemplate() => CreateDocumentItemView();
+        object CreateYesterdayTemplate() => CreateDocumentItemView();
+        object CreateThisWeekTemplate() => CreateDocumentItemView();
+        object CreateLastWeekTemplate() => CreateDocumentItemView();
+        object CreateTwoWeeksAgoTemplate() => CreateDocumentItemView();
+        object CreateThreeWeeksAgoTemplate() => CreateDocumentItemView();
+        object CreateLastMonthTemplate() => CreateDocumentItemView();
+        object CreateThisYearTemplate() => CreateDocumentItemView();
+
+        /// <summary>
+        /// A year row: the year and its number of documents; a tap lists that year's documents.
+        /// </summary>
+        object CreateYearTemplate()
+        {
+            var view = new MyHRListItemView
+            {
+                Padding = new Thickness(16, 14, 11, 14)
+            };
+            view.SetBinding(MyHRListItemView.TextProperty, new Binding("Key"));
+            view.SetBinding(MyHRListItemView.CountProperty, new Binding("Value.Count"));
+
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.Tapped += Year_ItemClicked;
+            view.GestureRecognizers.Add(tapGestureRecognizer);
+            return view;
         }
     }
 }

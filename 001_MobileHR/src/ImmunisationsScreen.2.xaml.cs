@@ -1,14 +1,7 @@
 using MobileHR.Controls;
-using MobileHR.Data.Models.Immunisations;
-using MobileHR.Data.Models.References;
-using MobileHR.Data.Models.Tasks;
-using MobileHR.Data.Providers;
-using MobileHR.ViewModels.Main.Immunisations;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Address = CDAPackage.CDA.Header.Address;
-using Name = CDAPackage.CDA.Header.Name;
 
 namespace MobileHR
 {

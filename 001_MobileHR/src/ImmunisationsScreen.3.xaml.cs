@@ -1,7 +1,6 @@
 using Microsoft.AppCenter.Analytics;
 using MobileHR.Controls;
 using MobileHR.Data;
-using MobileHR.Domain.DocCache;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -10,6 +9,15 @@ namespace MobileHR
 {
     public partial class ImmunisationsScreen : PatientBaseScreen
     {
+        private ProfileHeader recordHeader;
+        private StackLayout categoriesStack;
+        private Label documentSubtitle;
+        private StackLayout SourceDocStack;
+        private StackLayout DocumentErrors;
+        private StackLayout ImmunisationsErrors;
+        private StackLayout itemStack;
+        private NoItemsView noItemsView;
+
         /// <summary>
         /// Builds the view tree in code and binds by path strings to the BindingContext; a misspelt
         /// path fails silently and leaves the element at its default. The refresh view and busy
@@ -108,7 +116,7 @@ namespace MobileHR
             sourceDocItem.Padding = new Thickness(6, 12, 11, 12);
 
             var openDocumentTap = new TapGestureRecognizer();
-            openDocumentTap.Tapped += OpenSourceDocument;
+            openDocumentTap.Tapped += ListItemButton_Tapped;
             sourceDocItem.GestureRecognizers.Add(openDocumentTap);
 
             sourceDocFrame.Content = sourceDocItem;
@@ -170,15 +178,15 @@ namespace MobileHR
                 Padding = new Thickness(0, 0, 0, 30)
             };
 
-            AddPeriodSection(itemStack, "Future", "HasFuture", "FutureList", new DataTemplate(new FutureTemplate { root = this }.LoadDataTemplate), false);
-            AddPeriodSection(itemStack, "Today", "HasToday", "TodayList", new DataTemplate(new TodayTemplate { root = this }.LoadDataTemplate), true);
-            AddPeriodSection(itemStack, "Yesterday", "HasYesterday", "YesterdayList", new DataTemplate(new YesterdayTemplate { root = this }.LoadDataTemplate), true);
-            AddPeriodSection(itemStack, "This Week", "HasThisWeek", "ThisWeekList", new DataTemplate(new ThisWeekTemplate { root = this }.LoadDataTemplate), true);
-            AddPeriodSection(itemStack, "Last Week", "HasLastWeek", "LastWeekList", new DataTemplate(new LastWeekTemplate { root = this }.LoadDataTemplate), true);
-            AddPeriodSection(itemStack, "2 Weeks Ago", "HasTwoWeeksAgo", "TwoWeeksAgoList", new DataTemplate(new TwoWeeksAgoTemplate { root = this }.LoadDataTemplate), true);
-            AddPeriodSection(itemStack, "3 Weeks Ago", "HasThreeWeeksAgo", "ThreeWeeksAgoList", new DataTemplate(new ThreeWeeksAgoTemplate { root = this }.LoadDataTemplate), true);
-            AddPeriodSection(itemStack, "Last Month", "HasLastMonth", "LastMonthList", new DataTemplate(new LastMonthTemplate { root = this }.LoadDataTemplate), true);
-            AddPeriodSection(itemStack, "This Year", "HasThisYear", "ThisYearList", new DataTemplate(new ThisYearTemplate { root = this }.LoadDataTemplate), true);
+            AddPeriodSection(itemStack, "Future", "HasFuture", "FutureList", CreateListItemTemplate(), false);
+            AddPeriodSection(itemStack, "Today", "HasToday", "TodayList", CreateListItemTemplate(), true);
+            AddPeriodSection(itemStack, "Yesterday", "HasYesterday", "YesterdayList", CreateListItemTemplate(), true);
+            AddPeriodSection(itemStack, "This Week", "HasThisWeek", "ThisWeekList", CreateListItemTemplate(), true);
+            AddPeriodSection(itemStack, "Last Week", "HasLastWeek", "LastWeekList", CreateListItemTemplate(), true);
+            AddPeriodSection(itemStack, "2 Weeks Ago", "HasTwoWeeksAgo", "TwoWeeksAgoList", CreateListItemTemplate(), true);
+            AddPeriodSection(itemStack, "3 Weeks Ago", "HasThreeWeeksAgo", "ThreeWeeksAgoList", CreateListItemTemplate(), true);
+            AddPeriodSection(itemStack, "Last Month", "HasLastMonth", "LastMonthList", CreateListItemTemplate(), true);
+            AddPeriodSection(itemStack, "This Year", "HasThisYear", "ThisYearList", CreateListItemTemplate(), true);
 
             var yearsList = new StackLayout
             {
@@ -186,7 +194,7 @@ namespace MobileHR
                 Padding = new Thickness(0, 0, 0, 20)
             };
             yearsList.SetBinding(BindableLayout.ItemsSourceProperty, "Years");
-            BindableLayout.SetItemTemplate(yearsList, new DataTemplate(new YearsTemplate { root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(yearsList, CreateImmunisationGroupTemplate());
             itemStack.Children.Add(yearsList);
 
             immunisationsStack.Children.Add(itemStack);

@@ -20,20 +20,12 @@ namespace MobileHR
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImmunisationsScreen : PatientBaseScreen
     {
-        public ImmunisationsScreen()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
-        /// Init clears the previous results first, so calling it again rebuilds the screen from
-        /// scratch.
+        /// Reads the immunisations from the record's Australian Immunisation Register document,
+        /// and sets Document to that document's reference.
         /// </summary>
-        public override async void Init()
+        private async Task<List<Immunisation>> LoadImmunisationsDocument()
         {
-            Immunisations = null;
-            Years.Clear();
-
             List<Immunisation> tempimmunisations = new List<Immunisation>();
 
             await Task.Run(async () =>
@@ -80,7 +72,7 @@ namespace MobileHR
 
                     var documentResponse = await App.Authenticator.AuthenticatedTask(async (string token) =>
                     {
-                        return await App.DataManager.GetDocument(token, documentUrl);
+                        return await get_document(token, documentUrl);
                     });
 
                     if (documentResponse.WasSuccess && documentResponse.Data != null)
@@ -122,13 +114,9 @@ namespace MobileHR
                         {
                             var imm = new Immunisation();
 
-                            var material = sa.Descendants(hl7v3 + "manufacturedMaterial").FirstOrDefault();
-                            string lotnum = material?.Element(hl7v3 + "lotNumberText")?.Value ?? "";
-                            // A missing or empty lot number is shown as "Unknown Number" and is
-                            // never left blank.
-                            imm.VaccineBatchNumber = lotnum != "" ? lotnum : "Unknown Number";
-                            imm.TargetDisease = material?.Element(hl7v3 + "code")?.Attribute("displayName")?.Value;
-                            imm.Description = imm.TargetDisease;
+                            imm.Name = sa.Descendants(hl7v3 + "code").FirstOrDefault()?.Attribute("displayName")?.Value;
+                            imm.Code = sa.Descendants(hl7v3 + "code").FirstOrDefault()?.Attribute("code")?.Value;
+                            imm.Against = sa.Descendants(ext + "ingredientManufacturedMaterial").FirstOrDefault()?.Descendants(hl7v3 + "originalText").FirstOrDefault()?.Value;
 
                             string effective = sa.Element(hl7v3 + "effectiveTime")?.Attribute("value")?.Value ?? "";
                             // Only the first eight characters are parsed, so a value such as
@@ -139,30 +127,12 @@ namespace MobileHR
                                 imm.Date = date;
                             }
 
-                            // The status is compared without regard to case. Any value other than
-                            // ACTIVE or COMPLETED leaves the default Status unchanged.
-                            string status = sa.Element(hl7v3 + "statusCode")?.Attribute("code")?.Value?.ToUpper();
-                            if (status == "ACTIVE")
-                            {
-                                imm.Status = Immunisation.ImmunisationStatus.Active;
-                            }
-                            if (status == "COMPLETED")
-                            {
-                                imm.Status = Immunisation.ImmunisationStatus.Completed;
-                            }
-
-                            var entity = sa.Descendants(hl7v3 + "assignedEntity").FirstOrDefault();
-                            imm.Administrator = entity?.Element(hl7v3 + "assignedPerson")?.Element(hl7v3 + "name")?.Value;
-                            imm.AdministratingOrganisation = entity?.Element(hl7v3 + "representedOrganization")?.Element(hl7v3 + "name")?.Value;
+                            imm.StatusCode = sa.Element(hl7v3 + "statusCode")?.Attribute("code")?.Value;
+                            imm.Reason = sa.Descendants(hl7v3 + "entryRelationship").Descendants(hl7v3 + "act").Descendants(hl7v3 + "text").FirstOrDefault()?.Value;
 
                             return imm;
                         }).ToList();
                     }
-
-                    // Immunisations stays null when no document was found, because of the early
-                    // return above. It also stays null when anything in this block throws. The
-                    // later grouping step and the message both allow for that null.
-                    Immunisations = tempimmunisations?.OrderByDescending(i => i.Date)?.Select(i => new GeneralListEntryModel(i))?.ToList();
                 }
                 catch
                 {
@@ -170,32 +140,15 @@ namespace MobileHR
                 }
             });
 
-            await Task.Run(() =>
-            {
-                // Immunisations dated in the current year are left out of the year groups, and so
-                // are entries with no parsed date. The Year comparison is lifted to null, so it is
-                // false in both cases.
-                var temp = Immunisations?.Where(i => (i.SourceItem as Immunisation)?.Date.Value.Year < DateTime.Now.Year)?.ToList();
-                var tempImmsList = temp?.GroupBy(imm => (imm.SourceItem as Immunisation)?.Date.Value.Year.ToString() ?? "Unknown Year")?.ToDictionary(d => d.Key, d => d.ToList());
-
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    // The year keys are strings, so they sort as text. This matches numeric order
-                    // for four-digit years.
-                    foreach (var year in tempImmsList?.Keys?.OrderByDescending(i => i) ?? Enumerable.Empty<string>())
-                    {
-                        Years.Add(new KeyValuePair<string, List<GeneralListEntryModel>>(year, tempImmsList[year]));
-                    }
-                });
-            });
-
             Device.BeginInvokeOnMainThread(() =>
             {
                 // This message depends on whether a document reference was found. If one was found
                 // but produced no entries, the message says retrieval failed. If none was found,
                 // the message explains how to add an AIR document.
-                noItemsView.Description = Document != null && !(Immunisations?.Any() ?? false) ? "An Australian Immunisation Register document was found, but we could not retrieve the document from My Health Record. Please try again later." : "We could not find an Australian Immunisation Register (AIR) document. Learn more about how to add or modify an AIR document below.";
+                noItemsView.Description = Document != null && !tempimmunisations.Any() ? "An Australian Immunisation Register document was found, but we could not retrieve the document from My Health Record. Please try again later." : "We could not find an Australian Immunisation Register (AIR) document. Learn more about how to add or modify an AIR document below.";
             });
+
+            return tempimmunisations;
         }
 
         async void ListItemButton_Tapped(object sender, EventArgs e)

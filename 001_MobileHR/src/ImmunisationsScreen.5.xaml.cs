@@ -81,21 +81,6 @@ namespace MobileHR
         }
 
         /// <summary>
-        /// Filters the list depending on the selected segmented control item
-        /// </summary>
-        private void PerformFilter(string year)
-        {
-            // search through list looking for selected year
-            Years = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.List<GeneralListEntryModel>>>
-            {
-                new System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.List<GeneralListEntryModel>>(year,
-                    Years.SelectMany(y => y.Value)
-                        .Where(i => (i.SourceItem as Immunisation)?.Date.Value.Year.ToString() == year)
-                        .ToList())
-            };
-        }
-
-        /// <summary>
         /// Item template showing the entry's date text
         /// </summary>
         private DataTemplate CreateListItemTemplate()

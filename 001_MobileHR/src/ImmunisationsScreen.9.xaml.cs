@@ -1,6 +1,5 @@
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
-using MobileHR.Framework;
 using MobileHR.Controls;
 
 namespace MobileHR {

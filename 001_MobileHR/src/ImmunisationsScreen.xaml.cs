@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Threading.Tasks;
-using FFImageLoading;
 using MobileHR.Views;
 using Task = System.Threading.Tasks.Task;
 using MobileHR.Data.Repositories;
@@ -265,15 +264,12 @@ namespace MobileHR
 
             await Task.Run(async () =>
             {
-                tempimmunisations = await App.manager.ImmunisationManager.GetAllImmunisationsForPatientIdAsync(App.manager.ProfileManager.GetSelectedUserId());
+                tempimmunisations = await LoadImmunisationsDocument();
 
                 // The list is replaced rather than cleared before it is filled.
                 Immunisations = new List<GeneralListEntryModel>();
                 foreach (var i in tempimmunisations)
                 {
-                    // Each record is stamped with the selected profile's name before wrapping, so
-                    // the details screen shows that patient.
-                    i.PatientName = $"{App.manager.ProfileManager.GetSelectedProfileName()}";
                     Immunisations.Add(new GeneralListEntryModel(i));
                 }
             });

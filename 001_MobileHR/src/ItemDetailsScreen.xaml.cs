@@ -2,13 +2,13 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 
-using MobileHR.Configuration;
 using MobileHR.Controls;
 using MobileHR.Data.Model;
 using MobileHR.Model;
-using MobileHR.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 using static Plugin.Settings.CrossSettings;
 using MobileHR.Data;
 
@@ -136,7 +136,7 @@ namespace MobileHR
 
       public override void OnLandscape()
       {
-         var safeArea = On<PlatformConfiguration.iOS>().SafeAreaInsets();
+         var safeArea = On<Xamarin.Forms.PlatformConfiguration.iOS>().SafeAreaInsets();
          // Left inset is used on both sides so the content stays centred while clearing the notch
          // side.
          containingGrid.Padding = new Thickness(safeArea.Left, 0, safeArea.Left, safeArea.Bottom);

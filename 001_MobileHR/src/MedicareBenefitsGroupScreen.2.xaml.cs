@@ -8,6 +8,7 @@ using MobileHR.Model;
 
 using MobileHR.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace MobileHR

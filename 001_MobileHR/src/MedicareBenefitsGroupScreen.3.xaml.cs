@@ -5,11 +5,9 @@ using System.Threading.Tasks;
 using MobileHR.Controls;
 using MobileHR.Data;
 using MobileHR.Data.Converter;
-using MobileHR.Data.FHIR;
 using MobileHR.Data.Model;
 using MobileHR.Helpers;
 using MobileHR.Model;
-using Microsoft.AppCenter.Analytics;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -18,21 +16,6 @@ namespace MobileHR
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MedicareBenefitsGroupScreen : PatientBaseScreen
     {
-        public MedicareBenefitsGroupScreen()
-        {
-            Analytics.TrackEvent("MBS  List Screen");
-            Title = "Medicare Benefits";
-
-            InitializeComponent();
-
-            BackImage = "header_mbs.png";
-            recordHeader.Heading = Title;
-            recordHeader.BackImage = BackImage;
-
-            // The error box's divider starts hidden; only the message shows when an error appears.
-            errorMessageBox.Children.OfType<BoxView>().FirstOrDefault().IsVisible = false;
-        }
-
         /// <summary>
         /// Fetches claims for the range; when the server rejects the range as too large, splits it
         /// in half and recurses, so one call can issue many requests. Null bounds mean an unbounded
@@ -86,64 +69,10 @@ namespace MobileHR
             return listOfBenefits;
         }
 
-        bool mbsLoaded = false;
-
-        List<GeneralListEntryModel> listOfBenefits;
-
-        #region overridden methods
-
-        protected override async Task LoadDataAsync()
-        {
-            // Starting with null bounds lets the first request cover all dates; the split happens
-            // only if the server refuses.
-            listOfBenefits = await LoadBenefits(null, null);
-
-            ResetAccordion();
-            // Diagnostic Pathology is loaded first so it appears as the first accordion group;
-            // everything else follows in a second pass.
-            await LoadItemsAsync(listOfBenefits
-                .Where(item => (item?.Attributes?.FirstOrDefault(i => i.Key == "Practitioner").Value ?? "Unknown Author") == "Diagnostic Pathology"),
-                strings => StringHelper.SortBaseOnService(DateHelper.Parse(strings), ShowWhenOver.years02),
-                item => item?.Attributes?.FirstOrDefault(i => i.Key == "Practitioner").Value ?? "Unknown Author");
-
-            await LoadItemsAsync(listOfBenefits
-                .Where(item => (item?.Attributes?.FirstOrDefault(i => i.Key == "Practitioner").Value ?? "Unknown Author") != "Diagnostic Pathology"),
-                strings => StringHelper.SortBaseOnService(DateHelper.Parse(strings), ShowWhenOver.years02),
-                item => item?.Attributes?.FirstOrDefault(i => i.Key == "Practitioner").Value ?? "Unknown Author");
-
-            ExpandAccordion();
-
-            mbsLoaded = true;
-            noItemsView.Message = "No Medicare Benefits";
-        }
-
-        async Task LoadItemsAsync(IEnumerable<GeneralListEntryModel> items, Func<string, string> keySelector, Func<GeneralListEntryModel, string> groupKeySelector)
-        {
-            // The header count is set on each call, so after both passes it shows only the second
-            // (non-pathology) count.
-            recordHeader.Count = items.Count();
-            var sortedItems = items.GroupBy(groupKeySelector).Select(test => new StackSource<GeneralListEntryModel>
-            {
-                Items = test.ToList(),
-                Key = groupKeySelector(test.FirstOrDefault()),
-                HeaderHeight = 54,
-                Row1Height = (ItemResuableEnabled) ? 64 : (double)Application.Current.Resources["MBSListItemHeight"],
-                ItemHeight = (ItemResuableEnabled) ? 64 : (double)Application.Current.Resources["MBSListItemHeight"],
-                EmptyView = NoItemsTemplate
-            }).ToList();
-
-            practitionersView.BindingContext = App.UserProfile.SelectedProfile;
-
-            AddAccordionItem(sortedItems);
-        }
-        #endregion
-
-        protected override void LocalizeScreen() { }
-
         #region header
 
         DataTemplate headerTemplate;
-        public override  DataTemplate _headerTemplate=> headerTemplate ??
+        DataTemplate _headerTemplate => headerTemplate ??
                 (headerTemplate = new DataTemplate(() =>
                 {
                     var divider = new BoxView { Margin = new Thickness(16, 0, 0, 0) };
@@ -180,11 +109,5 @@ namespace MobileHR
                 }));
         #endregion
 
-        #region item stack
-        protected override View _footerTemplate => null;
-        protected override View _nodataView => itemStack;
-        protected override View _errorView { get => errorMessageBox; set => base._errorView = value; }
-        Style listItemStyle = Application.Current.Resources["ListItemView"] as Style;
-        #endregion
     }
 }

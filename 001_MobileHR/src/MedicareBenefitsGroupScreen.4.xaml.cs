@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileHR
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MedicareBenefitsGroupScreen : PatientBaseScreen
     {
         /// <summary>

@@ -4,14 +4,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using MobileHR.Classes;
-using MobileHR.Classes.ViewFactories;
-using MobileHR.Data.DataEndpoints;
 using MobileHR.Data.Repositories;
 using MobileHR.Model;
-using MobileHR.Services;
 using Microsoft.AppCenter.Crashes;
-using MobileHR.Views.Main.Vaccinations;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -220,68 +215,13 @@ namespace MobileHR
             IsBusy = false;
         }
 
-        /// <summary>
-        /// Load Medicare Benefits
-        /// </summary>
-        /// <param name="startDate">Start date</param>
-        /// <param name="endDate">End date</param>
-        private async Task<List<GeneralListEntryModel>> LoadBenefits(DateTime? startDate, DateTime? endDate)
-        {
-            if (errorMessageBox.Children != null)
-            {
-                ClearContent();
-            }
-
-            var listOfBenefits = new List<GeneralListEntryModel>();
-
-            await Task.Run(async () =>
-            {
-                try
-                {
-                    var recordIndex = Settings.LastUsedRecordIndex;
-                    var benefitsEndPoint = new MedicareBenefitsEndpoint(recordIndex);
-
-                    var updateNeeded = NetworkService.IsConnected();
-                    var benefits = await benefitsEndPoint.GetBenefits(startDate, endDate, updateNeeded);
-                    benefits.Response = benefits.Response.OrderByDescending(i=>i.Date).ToList();
-
-                    if (benefits != null)
-                    {
-                        if(!benefits.IsUpdated) 
-                            UpdateBenefitsLink = string.Empty;
-                        
-                        if (benefits.Response.Count > 0)
-                        {
-                            var viewFactory = new MedicareListEntryViewFactory(true);
-                            var unseenRepo = new UnseenContentRepository(App.manager);
-                            var lastUpdatedTime = unseenRepo.GetMedicareBenefitsLastTimeVisited(Settings.LastUsedRecordIndex) ?? new DateTime(1970, 1, 1);
-
-                            foreach (var item in benefits.Response)
-                            {
-                                item.IsUnread = item.CreatedTime > lastUpdatedTime || item.LastModified > lastUpdatedTime;
-
-                                listOfBenefits.Add(item);
-                                viewFactory.AddEntry(item);
-                            }
-                        }
-                    }
-                }
-                catch (Exception e)
-                {
-                    Crashes.TrackError(e);
-                }
-            });
-
-            return listOfBenefits;
-        }
-
         private void GroupBenefits()
         {
             try
             {
                 if (BenefitsList.Any())
                 {
-                    var tempList = BenefitsList?.GroupBy(x => x.Type)?.ToDictionary(d => d.Key, d => d?.ToList());
+                    var tempList = BenefitsList?.GroupBy(x => (x.SourceItem as ExplanationOfBenefitItemModel)?.PractitionerName)?.ToDictionary(d => d.Key, d => d?.ToList());
                     foreach (string type in tempList.Keys?.OrderBy(i => i))
                     {
                         Device.BeginInvokeOnMainThread(() => Practitioners.Add(new KeyValuePair<string, int>(type, tempList[type].Count())));

@@ -12,27 +12,13 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 
-using MobileHR.Model;
-using MobileHR.Controls;
-
-
 using MobileHR.Helpers;
 using MobileHR.Views;
-
-
-
-using MobileHR.MVVMSupport.Converter;
-using MobileHR.PullRefresh;
-using MobileHR.Data.Storage;
 
 namespace MobileHR
 {
 	public partial class MedicationScreen : PatientBaseScreen
 	{
-		public List<GeneralListEntryModel> ItemList;
-		private List<IssueModel> PHSIssues;
-		private List<IssueModel> PaDIssues;
-		private List<IssueModel> PBSIssues;
 		private async Task LoadPrescriptionDispense()
 		{
 			var loadedPrescriptions = new List<MedicationOrder>();
@@ -233,7 +219,7 @@ namespace MobileHR
 		private void CheckForNewContent()
 		{
 			var repo = new UnseenContentRepository(App.manager);
-			if (ItemList.Any(i => repo.ShouldShowUnseenStarForID(i.ID)))
+			if (ItemList.Any(i => repo.ShouldShowUnseenStarForID(Settings.LastUsedRecordIndex, i.Date)))
 			{
 				// The dashboard flag is only set when a RecordDashboardScreen is on the main
 				// navigation stack; otherwise unseen items are not signalled.

@@ -107,7 +107,7 @@ namespace MobileHR
             // without a "Please narrow" notice are ignored.
             if (response.WasSuccess)
             {
-                listOfPrescriptions.AddRange(response.Data.ContainedOfType<MedicationOrder>());
+                listOfPrescriptions.AddRange(response.Data.EntriesOfType<MedicationOrder>());
             }
             else if (response.Issues.Any(i => i.Severity == IssueSeverity.Information && i.Description.Contains("Please narrow")))
             {
@@ -116,21 +116,9 @@ namespace MobileHR
             }
             else if (response.Issues.Any(i => i.Severity == IssueSeverity.Error))
             {
-                //Just add Issues to PrescriptionIssues which will check status and handle and messages that are returned properly.
-                PrescriptionIssues.AddRange(response.Issues.Select(a => new IssueModel(a)).ToList());
+                //Just add Issues to PaDIssues which will check status and handle and messages that are returned properly.
+                PaDIssues.AddRange(response.Issues.Select(a => new IssueModel(a)).ToList());
             }
-
-            // Titles are the medication references with "#" removed, for example "#med1" becomes
-            // "med1". Blank or missing references are dropped, and grouping leaves one title per
-            // reference.
-            var prescriptionTitles = listOfPrescriptions
-                .GroupBy(mo => mo.Medication?.Reference.Replace("#", ""))
-                .Where(a => a.Key != null && a.Key != "")
-                .Select(a => a.Key).ToList();
-
-            // This runs after every response, including failures and each half of a split, so the
-            // titles are rebuilt from the whole list gathered so far.
-            PBSTitles = PrescriptionTitles.AddMissingTitles(prescriptionTitles);
         }
 
         /// <summary>
@@ -151,9 +139,9 @@ namespace MobileHR
 
                 var halfWay = new DateTime((startDate.Value.Ticks + endDate.Value.Ticks) / 2);
 
-                listOfPrescriptions.AddRange(await GetPrescriptionListForDates(startDate, halfWay));
+                listOfPrescriptions.AddRange(await GetPrescriptionsByDate(startDate, halfWay));
 
-                listOfPrescriptions.AddRange(await GetPrescriptionListForDates(halfWay.AddDays(1), endDate));
+                listOfPrescriptions.AddRange(await GetPrescriptionsByDate(halfWay.AddDays(1), endDate));
             }
             catch 
             {

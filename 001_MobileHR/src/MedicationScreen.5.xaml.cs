@@ -1,15 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FFImageLoading.Transformations;
-
-using CDA.Rendering;
-using CDA.Rendering.Medication;
-
 using MobileHR.Controls;
 
 namespace MobileHR
 {
-	[XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class MedicationScreen : PatientBaseScreen
     {
         // Item layout shared by the medication lists: a bound list item followed by a divider.
@@ -46,6 +40,22 @@ namespace MobileHR
             layout.Children.Add(divider);
 
             return layout;
+        }
+
+        // A year's group: the year as a header, then that year's items.
+        private DataTemplate CreateMedicationYearTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var header = new SectionHeader { ShowDivider = false };
+                header.SetBinding(SectionHeader.TextProperty, "Key");
+
+                var list = new StackLayout { Spacing = 0 };
+                list.SetBinding(BindableLayout.ItemsSourceProperty, "Value");
+                BindableLayout.SetItemTemplate(list, CreateMedicationItemTemplate());
+
+                return new StackLayout { Spacing = 0, Children = { header, list } };
+            });
         }
     }
 }

@@ -17,6 +17,12 @@ namespace MobileHR
 		public MedicationScreen()
 		{
 			InitializeComponent();
+
+			foreach (StackLayout list in new[] { futureView, todayView, yesterdayView, thisWeekView, lastWeekView, twoWeeksAgoView, threeWeeksAgoView, lastMonthView, thisYearView })
+			{
+				BindableLayout.SetItemTemplate(list, CreateMedicationItemTemplate());
+			}
+			BindableLayout.SetItemTemplate(yearsView, CreateMedicationYearTemplate());
 		}
 
 		#region PagePropertiesAndCommands
@@ -392,12 +398,7 @@ namespace MobileHR
 
 			await Task.Run(async () =>
 			{
-				PharmaceuticalBenefit pharBen = await App.DataManager.GetPharmaceuticalBenefitsForDates(startDate, endDate);
-
-				foreach (PBSModel pbs in pharBen.ListOfItems.ToList())
-				{
-					listOfPBS.Add(new GeneralListEntryModel(pbs));
-				}
+				await DownloadPBSHistory(listOfPBS, startDate, endDate);
 			});
 
 			return listOfPBS;
@@ -436,7 +437,7 @@ namespace MobileHR
 
 			await Task.Run(async () =>
 			{
-				ServiceResponse<Bundle> orderResponse = await App.Authenticator.AuthenticatedTask((string accessToken) => App.DataManager.GetMedicationOrders(accessToken, SelectedProfile?.RelatedPerson?.Id, null, startDate, endDate));
+				ServiceResponse<Bundle> orderResponse = await App.Authenticator.AuthenticatedTask((string accessToken) => App.DataManager.GetPrescriptionList(accessToken, SelectedProfile?.RelatedPerson?.Id, startDate, endDate));
 				if (!orderResponse.WasSuccess)
 				{
 					PaDIssues.AddRange(orderResponse.Issues.Select(i => new IssueModel(i)).ToList());
@@ -457,7 +458,7 @@ namespace MobileHR
 
 			await Task.Run(async () =>
 			{
-				ServiceResponse<Bundle> dispenseResponse = await App.Authenticator.AuthenticatedTask((string accessToken) => App.DataManager.GetMedicationDispenses(accessToken, SelectedProfile?.RelatedPerson?.Id, null, startDate, endDate));
+				ServiceResponse<Bundle> dispenseResponse = await App.Authenticator.AuthenticatedTask((string accessToken) => App.DataManager.GetDispenseList(accessToken, SelectedProfile?.RelatedPerson?.Id, startDate, endDate));
 				if (!dispenseResponse.WasSuccess)
 				{
 					PaDIssues.AddRange(dispenseResponse.Issues.Select(i => new IssueModel(i)).ToList());
@@ -466,28 +467,9 @@ namespace MobileHR
 
 				listOfDispenses.AddRange(dispenseResponse.Data.EntriesOfType<MedicationDispense>().ToList());
 
-				// The information under "prescription" in the dispenses might have an incomplete prescriptions, so The app will receive the correct information via its own server call
-				foreach (MedicationDispense dispense in listOfDispenses)
-				{
-					// There won't be a prescription if the dispense wasn't done yet
-					if (dispense.Prescription == null)
-					{
-						continue;
-					}
-
-					// Each prescription is fetched one after another, inside this one background
-					// task, so a long list of dispenses adds one round trip per item.
-					ServiceResponse<MedicationOrder> presResponse = await App.Authenticator.AuthenticatedTask((string accessToken) => App.DataManager.GetMedicationOrder(accessToken, dispense.Prescription.Reference));
-					if (!presResponse.WasSuccess)
-					{
-						// Issues can be null on this response, so an empty list is used in that
-						// case.
-						PaDIssues.AddRange(presResponse.Issues?.Select(i => new IssueModel(i)).ToList() ?? new List<IssueModel>());
-						continue;
-					}
-
-					listOfDispensePres.Add(presResponse.Data);
-				}
+				// The prescriptions behind the dispenses come in the same bundle (the dispense
+				// search includes each dispense's authorizing prescription).
+				listOfDispensePres.AddRange(dispenseResponse.Data.EntriesOfType<MedicationOrder>().ToList());
 			});
 
 			return (listOfDispenses, listOfDispensePres);

@@ -14,6 +14,7 @@ using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 using System.Xml.Linq;
 using MobileHR.Data.Cda;
 using System.IO;
@@ -385,7 +386,7 @@ namespace MobileHR
 			if (await Browser.OpenAsync(url: new Uri("https://www.humanservices.gov.au/individuals/services/medicare/australian-organ-donor-register"), new BrowserLaunchOptions
 			{
 				LaunchMode = BrowserLaunchMode.SystemPreferred,
-				PreferredToolbarColor = ((Color)Xamarin.Forms.Application.Current.Resources["NavBarColor"]).ToSystemColor(),
+				PreferredToolbarColor = ((Color)Xamarin.Forms.Application.Current.Resources["NavBarColor"]),
 				PreferredControlColor = System.Drawing.Color.White,
 				TitleMode = BrowserTitleMode.Show,
 			}) == false)
@@ -400,7 +401,7 @@ namespace MobileHR
 			if (await Browser.OpenAsync(url: new Uri(link), new BrowserLaunchOptions
 			{
 				LaunchMode = BrowserLaunchMode.SystemPreferred,
-				PreferredToolbarColor = ((Color)Xamarin.Forms.Application.Current.Resources["NavBarColor"]).ToSystemColor(),
+				PreferredToolbarColor = ((Color)Xamarin.Forms.Application.Current.Resources["NavBarColor"]),
 				PreferredControlColor = System.Drawing.Color.White,
 				TitleMode = BrowserTitleMode.Show,
 			}) == false)

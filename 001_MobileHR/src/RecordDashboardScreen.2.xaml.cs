@@ -6,6 +6,15 @@ namespace MobileHR
 {
     public partial class RecordDashboardScreen : PatientBaseScreen
     {
+        private StackLayout profileViewContainer;
+        private BoxView circleView;
+        private ScrollView RecordsAvailableView;
+        private StackLayout profileSection;
+        private Label dobLabel;
+        private Label dobAltLabel;
+        private Label IHILabel;
+        private Label copiedLabel;
+
         /// <summary>
         /// Builds the layout in code; the named views are assigned to fields after the tree is
         /// built, so later handlers can reach them.

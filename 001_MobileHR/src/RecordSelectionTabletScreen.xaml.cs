@@ -7,12 +7,13 @@ using MobileHR.Controls;
 using MobileHR.Data;
 using MobileHR.Data.Model;
 using MobileHR.Helpers;
-using MobileHR.Helpers.InformationModel;
 using MobileHR.Model;
 using MobileHR.Views.Login;
 using MobileHR.Views.Main.Articles;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using Page = Xamarin.Forms.Page;
 
 namespace MobileHR

@@ -69,7 +69,7 @@ namespace MobileHR
         public bool ShowDismissButton { get; set; } = true;
         public string DismissText { get; set; } = "Close";
 
-        public SettingsModal(int pageToOpen)
+        public SettingsModal(int pageToOpen = 0)
         {
             // Only page value 1 opens the biometric screen; any other value just shows settings.
             this.ShouldOpenBiometricsPage = pageToOpen == 1;
@@ -262,7 +262,7 @@ namespace MobileHR
             Analytics.TrackEvent("Update myGov selected");
             await SingleRunAsync(async () =>
             {
-                await Navigation.PushModalAsync(CustomNavigationPage.NewNavigationPage(new MyGovPermissionsScreen(PermissionType.FromSettings)));
+                await Navigation.PushModalAsync(CustomNavigationPage.NewNavigationPage(new MyGovPermissionsScreen()));
             });
         }
 

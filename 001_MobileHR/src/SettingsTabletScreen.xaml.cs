@@ -4,7 +4,6 @@ using MobileHR.Data.Converter;
 using MobileHR.Data.Model;
 using MobileHR.Views.Navigation;
 using Microsoft.AppCenter.Analytics;
-using Plugin.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -254,7 +253,7 @@ namespace MobileHR
 
             await SingleRunAsync(async () =>
               {
-                  await Navigation.PushModalAsync(CustomNavigationPage.NewNavigationPage(new MyGovPermissionsScreen(MyGovPermissionsScreen.Scenario.UpdateLogin)));
+                  await Navigation.PushModalAsync(CustomNavigationPage.NewNavigationPage(new MyGovPermissionsScreen()));
               });
         }
 

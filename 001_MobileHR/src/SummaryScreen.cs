@@ -14,8 +14,6 @@ using MobileHR.Data.Converter;
 using MobileHR.Data.Model;
 using MobileHR.Data.Repositories;
 using MobileHR.Model;
-using MobileHR.Setup;
-using MobileHR.ViewModels.MainTabs;
 
 namespace MobileHR
 {

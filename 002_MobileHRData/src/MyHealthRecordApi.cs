@@ -121,6 +121,16 @@ namespace MobileHR.Data
             return null;
         }
 
+        /// <summary>
+        /// The cached list of document types, loaded first while it is still empty. A failed load
+        /// gives an empty list.
+        /// </summary>
+        public async Task<List<DocumentType>> GetCachedDocumentTypes()
+        {
+            await UpdateDocumentTypes().ConfigureAwait(false);
+            return DocumentTypes ?? new List<DocumentType>();
+        }
+
         public async Task<ServiceResponse<ImmunisationConfiguration>> GetImmunisationConfiguration()
         {
             try

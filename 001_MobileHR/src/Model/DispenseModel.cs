@@ -1,9 +1,7 @@
 namespace MobileHR.Model
 {
     using MobileHR.Data.Model;
-    using MobileHR.Data.Connection;
 	using MobileHR.Data.Converter;
-	using MobileHR.ViewModel;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System.Linq;

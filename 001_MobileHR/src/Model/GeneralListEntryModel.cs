@@ -1,7 +1,6 @@
 namespace MobileHR.Model
 {
 	using MobileHR.Data;
-	using MobileHR.Data.Extensions;
 	using MobileHR.Data.Converter;
 	using MobileHR.Data.Model;
 	using Newtonsoft.Json;

@@ -69,7 +69,7 @@ namespace MobileHR.Model
         /// </summary>
         public bool RetryVisible => RetryCommand != null && Text != "No items found";
 
-        public IssueModel(Issue issue, Func<Task>? retryCommand)
+        public IssueModel(Issue issue, Func<Task>? retryCommand = null)
         {
             this.issue = issue;
             this.RetryCommand = retryCommand;

@@ -1,11 +1,12 @@
 using System;
 using MobileHR.Data;
 using MobileHR.Model;
-using Plugin.Settings;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
+using Application = Xamarin.Forms.Application;
 
 namespace MobileHR.Views
 {

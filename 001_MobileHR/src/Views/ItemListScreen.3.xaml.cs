@@ -3,8 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using MobileHR.Controls;
-using MobileHR.ViewModels;
-using MobileHR.Models;
 
 namespace MobileHR.Views
 {
@@ -77,7 +75,7 @@ namespace MobileHR.Views
             var readMoreStack = new StackLayout { Orientation = StackOrientation.Horizontal };
             readMoreStack.SetBinding(VisualElement.IsVisibleProperty, "HasReadMoreLink");
             var readMoreTap = new TapGestureRecognizer();
-            readMoreTap.Tapped += ReadMore_Clicked;
+            readMoreTap.Tapped += OnOpenLinkButtonTapped;
             readMoreStack.GestureRecognizers.Add(readMoreTap);
 
             var readMoreLabel = new Label
@@ -90,8 +88,8 @@ namespace MobileHR.Views
             readMoreStack.Children.Add(readMoreLabel);
 
             var readMoreArrow = new TintedCachedImage();
-            readMoreArrow.SetValue(FFImageLoading.Forms.CachedImage.SourceProperty,
-                new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("ArrowDown"));
+            readMoreArrow.SetValue(Image.SourceProperty,
+                new ImageSourceConverter().ConvertFromInvariantString("ArrowDown"));
             readMoreArrow.SetDynamicResource(TintedCachedImage.TintColorProperty, "PrimaryAccentColor");
             readMoreArrow.Rotation = 270;
             readMoreArrow.HeightRequest = 14;

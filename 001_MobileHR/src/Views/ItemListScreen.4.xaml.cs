@@ -7,10 +7,6 @@ using Plugin.Settings.Abstractions;
 using Xamarin.Forms.Shapes;
 
 using MobileHR.Data;
-using MobileHR.Core;
-using MobileHR.ViewModels;
-using MobileHR.Services;
-using MobileHR.Utility;
 using System.ComponentModel;
 using System.Net.Http;
 
@@ -21,7 +17,6 @@ using Xamarin.Essentials;
 
 namespace MobileHR.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ItemListScreen : PatientBaseScreen
     {
         private async void OnOpenLinkButtonTapped(object sender, EventArgs e)

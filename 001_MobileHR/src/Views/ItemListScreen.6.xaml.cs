@@ -5,7 +5,6 @@ using MobileHR.Controls;
 
 namespace MobileHR.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ItemListScreen : PatientBaseScreen
     {
         /// <summary>
@@ -38,5 +37,16 @@ namespace MobileHR.Views
             layout.Children.Add(divider);
             return layout;
         }
+
+        object CreateFutureTemplate() => LoadItemTemplate();
+        object CreateTodayTemplate() => LoadItemTemplate();
+        object CreateYesterdayTemplate() => LoadItemTemplate();
+        object CreateThisWeekTemplate() => LoadItemTemplate();
+        object CreateLastWeekTemplate() => LoadItemTemplate();
+        object CreateTwoWeeksAgoTemplate() => LoadItemTemplate();
+        object CreateThreeWeeksAgoTemplate() => LoadItemTemplate();
+        object CreateLastMonthTemplate() => LoadItemTemplate();
+        object CreateThisYearTemplate() => LoadItemTemplate();
+        object CreateYearsTemplate() => CreateGroupedItemTemplate().CreateContent();
     }
 }

@@ -1,11 +1,9 @@
 using MobileHR.Controls;
-using MobileHR.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MobileHR.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ItemListScreen : PatientBaseScreen
     {
         public ItemListScreen()

@@ -1,13 +1,10 @@
-using MobileHR.Appearance;
 using MobileHR.Controls;
 using MobileHR.Model;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MobileHR.Devices;
 using System;
-using MobileHR.Localization;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using MobileHR.Data;

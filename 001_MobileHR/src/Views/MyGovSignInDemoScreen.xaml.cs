@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using MobileHR.Controls;
-using MobileHR.ViewModels;
-using MobileHR.Views.Shared;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -5,7 +5,6 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Essentials;
 using System;
 using MobileHR.Model;
-using MobileHR.Utils;
 
 namespace MobileHR.Views
 {

@@ -76,7 +76,8 @@ namespace MobileHR.Data
         Error = 1,
         Warning = 2,
         Information = 3,
-        LoginIssue = 4
+        LoginIssue = 4,
+        Sick = 5
     }
 
     public enum Theme

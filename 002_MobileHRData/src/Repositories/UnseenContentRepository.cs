@@ -94,6 +94,24 @@ namespace MobileHR.Data.Repositories
             return records[profileId].OrgansPageLastVisited;
         }
 
+        /// <summary>
+        /// Whether a document dated <paramref name="date"/> came after the record's last visit to
+        /// the documents page. An undated document never counts as unseen.
+        /// </summary>
+        public bool Exists(int profileId, DateTime? date)
+        {
+            return date > GetDocumentsLastTimeVisited(profileId);
+        }
+
+        /// <summary>
+        /// Whether a medication entry dated <paramref name="date"/> came after the record's last
+        /// visit to the medications page. An undated entry never counts as unseen.
+        /// </summary>
+        public bool ShouldShowUnseenStarForID(int profileId, DateTime? date)
+        {
+            return date > GetMedicationsLastTimeVisited(profileId);
+        }
+
         public void SetPersonalDetailsLastTimeVisited(int profileId, DateTime? timeOfVisit)
         {
             var records = credentialManager.RetrieveItem<List<RecordsPagesLastVisited>>(credentialsKey + "/recorddata");

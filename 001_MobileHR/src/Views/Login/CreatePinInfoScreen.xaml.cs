@@ -5,6 +5,8 @@ using MobileHR.Views.OnBoarding.MyHRLogin;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace MobileHR.Views.Login
 {

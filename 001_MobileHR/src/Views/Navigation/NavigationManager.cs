@@ -4,10 +4,8 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using MobileHR.Model;
-using MobileHR.ViewModels;
 using MobileHR.Views.Main.Articles;
 using MobileHR.Data;
-using CDAPackage;
 
 namespace MobileHR.Views.Navigation
 {

@@ -1,11 +1,11 @@
 using MobileHR.Controls;
 using MobileHR.Model;
-using MobileHR.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using MobileHR.Data;
 using MobileHR.Data.Model;

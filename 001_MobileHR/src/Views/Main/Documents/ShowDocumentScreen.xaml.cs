@@ -1,8 +1,6 @@
-using FFImageLoading.Forms;
 using MobileHR.Data;
 using MobileHR.Data.Cda;
 using MobileHR.Data.Model;
-using MobileHR.Extensions;
 using MobileHR.Model;
 using Nehta.VendorLibrary.CDAPackage;
 using System;
@@ -13,7 +11,9 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 
 namespace MobileHR.Views.Main.Documents
 {

@@ -1,5 +1,3 @@
-using FFImageLoading;
-using FFImageLoading.Transformations;
 using MobileHR.Data;
 using MobileHR.Data.Converter;
 using MobileHR.Data.Model;
@@ -113,7 +111,7 @@ namespace MobileHR.Views.Main.Records
                 // Display the Record Selection screen on a phone, otherwise the Master-Detail screen.
                 if (Device.Idiom == TargetIdiom.Phone)
                 {
-                    await OpenPage(new RecordSelectionScreen(records));
+                    await OpenPage(new RecordSelectionScreen(records, null));
                 }
                 else
                 {

@@ -1,4 +1,3 @@
-using MobileHR.Views.Notification;
 using System;
 using Xamarin.Forms;
 

@@ -53,8 +53,8 @@ namespace MobileHR.Views.OnBoarding.PIN.Biometrics
             var uri = new Uri(url);
             var browserLaunchOptions = new BrowserLaunchOptions();
             browserLaunchOptions.LaunchMode = BrowserLaunchMode.SystemPreferred;
-            browserLaunchOptions.PreferredToolbarColor = ((Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["NavBarColor"]).ToSystemDrawingColor();
-            browserLaunchOptions.PreferredControlColor = Xamarin.Forms.Color.White.ToSystemDrawingColor();
+            browserLaunchOptions.PreferredToolbarColor = ((Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["NavBarColor"]);
+            browserLaunchOptions.PreferredControlColor = Xamarin.Forms.Color.White;
             browserLaunchOptions.TitleMode = BrowserTitleMode.Show;
             bool browserOpenedSuccessfully = await Browser.OpenAsync(uri, browserLaunchOptions);
             if (!browserOpenedSuccessfully)

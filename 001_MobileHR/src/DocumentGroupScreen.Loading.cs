@@ -16,29 +16,22 @@ namespace MobileHR {
     using Xamarin.Forms.Xaml;
     
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/Main/Documents/DocumentGroupScreen.xaml")]
     public partial class DocumentGroupScreen : MobileHR.PatientBaseScreen {
         
         private bool isRefreshing;
         
         private System.Windows.Input.ICommand refreshCommand;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private MobileHR.Controls.ProfileHeader recordHeader;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private Xamarin.Forms.StackLayout categoriesStack;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private Xamarin.Forms.StackLayout categoriesView;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private Xamarin.Forms.StackLayout organisationsView;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private Xamarin.Forms.StackLayout itemStack;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private MobileHR.Controls.NoItemsView noItemsView;
         
         public DocumentGroupScreen() {
@@ -462,17 +455,20 @@ namespace MobileHR {
             List<GeneralListEntryModel> docList = new List<GeneralListEntryModel>();
             await Task.Run(async () =>
             {
-                // Load documents from the first 8 weeks.
-                docList.AddRange(await GetDocumentsFromType(
-                    await App.DataManager.GetCachedDocumentType(DocumentType.Order).LastAsync(),
-                    DateTime.Now.AddDays(-56),
-                    DateTime.Now.AddDays(7)));
+                foreach (DocumentType documentType in await App.DataManager.GetCachedDocumentTypes())
+                {
+                    // Load documents from the first 8 weeks.
+                    docList.AddRange(await GetDocumentsFromType(
+                        documentType,
+                        DateTime.Now.AddDays(-56),
+                        DateTime.Now.AddDays(7)));
             
-                // Load documents from the year before the first 8 weeks.
-                docList.AddRange(await GetDocumentsFromType(
-                    await App.DataManager.GetCachedDocumentType(DocumentType.Order).LastAsync(),
-                    new DateTime(1900, 1, 1),
-                    DateTime.Now.AddDays(-366)));
+                    // Load documents from the year before the first 8 weeks.
+                    docList.AddRange(await GetDocumentsFromType(
+                        documentType,
+                        new DateTime(1900, 1, 1),
+                        DateTime.Now.AddDays(-366)));
+                }
             });
 
             if (docList.Any())
