@@ -330,6 +330,8 @@ namespace MobileHR {
             OnPropertyChanged(nameof(OlderList));
             OnPropertyChanged(nameof(HasOlder));
 
+            Device.BeginInvokeOnMainThread(SetDocumentTypes);
+
             // Remove the first line for all stacklayouts
             Device.BeginInvokeOnMainThread(RemoveFirstLineInStack);
             
@@ -463,20 +465,19 @@ namespace MobileHR {
                         DateTime.Now.AddDays(-56),
                         DateTime.Now.AddDays(7)));
             
-                    // Load documents from the year before the first 8 weeks.
-                    docList.AddRange(await GetDocumentsFromType(
-                        documentType,
-                        new DateTime(1900, 1, 1),
-                        DateTime.Now.AddDays(-366)));
+                    // Load the documents older than the first 8 weeks. The demo files ignore the
+                    // dates, so there the first call has already returned them all.
+                    if (!App.DataManager.IsDemoEnvironment)
+                        docList.AddRange(await GetDocumentsFromType(
+                            documentType,
+                            new DateTime(1900, 1, 1),
+                            DateTime.Now.AddDays(-57)));
                 }
             });
 
             if (docList.Any())
             {
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    documentListNew = docList;
-                });
+                documentListNew = docList;
             }
         }
         

@@ -103,6 +103,12 @@ namespace MobileHR
         public MedicareBenefitsGroupScreen()
         {
             InitializeComponent();
+
+            BindableLayout.SetItemTemplate(practitionersView, _headerTemplate);
+            foreach (StackLayout list in new[] { futureView, todayView, yesterdayView, thisWeekView, lastWeekView, twoWeeksAgoView, threeWeeksAgoView, lastMonthView, thisYearView })
+            {
+                BindableLayout.SetItemTemplate(list, CreateGroupItemTemplate());
+            }
         }
 
         public override async Task LoadContent()

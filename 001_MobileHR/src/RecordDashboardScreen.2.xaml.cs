@@ -104,7 +104,7 @@ namespace MobileHR
                 item.SetValue(MyHRListItemView.IconProperty, icon);
                 item.SetBinding(MyHRListItemView.IsBusyProperty, busyPath);
                 item.SetBinding(MyHRListItemView.HasUnseenContentProperty, unseenPath);
-                item.SetBinding(VisualElement.IsEnabledProperty, "PageOpenLock");
+                item.SetBinding(VisualElement.IsEnabledProperty, new Binding("PageOpenLock", converter: (IValueConverter)FindResource("InvertBoolean")));
                 var tap = new TapGestureRecognizer();
                 tap.Tapped += tapped;
                 item.GestureRecognizers.Add(tap);
@@ -277,6 +277,9 @@ namespace MobileHR
             copiedValue.IsVisible = false;
             ihiRow.Children.Add(copiedValue);
             detailsList.Children.Add(ihiRow);
+
+            detailsList.Children.Add(CreateDivider());
+            detailsList.Children.Add(CreateCategoryItem("Personal Details", null, "PersonalDetailsIsBusy", "PDHasUnseenContent", OpenPatientDetailsPage));
 
             detailsFrame.Content = detailsList;
             detailsStack.Children.Add(detailsFrame);

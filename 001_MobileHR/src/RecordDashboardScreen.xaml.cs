@@ -66,7 +66,7 @@ namespace MobileHR
             LoadPages();
             IsBusy = false;
         }
-        bool PageOpenLock = false;
+        public bool PageOpenLock { get; set; } = false;
         bool DialogueLock = false;
         public void LoadPages()
         {
@@ -83,6 +83,7 @@ namespace MobileHR
                     CreatePageInstance(typeof(MedicareBenefitsGroupScreen));
                     CreatePageInstance(typeof(ImmunisationsScreen));
                     CreatePageInstance(typeof(OrganDonorScreen));
+                    CreatePageInstance(typeof(SummaryScreen));
                     PageOpenLock = false;
 
                 }
@@ -160,6 +161,7 @@ namespace MobileHR
             OnPropertyChanged("AllergiesHasUnseenContent");
             OnPropertyChanged("BenefitsHasUnseenContent");
             OnPropertyChanged("OrgansHasUnseenContent");
+            OnPropertyChanged("ImmsHasUnseenContent");
         }
 
         public override void ClearContent()
@@ -170,6 +172,7 @@ namespace MobileHR
             AllergiesHasUnseenContent = false;
             BenefitsHasUnseenContent = false;
             OrgansHasUnseenContent = false;
+            ImmsHasUnseenContent = false;
             
             OnPropertyChanged("PDHasUnseenContent");
             OnPropertyChanged("MedsHasUnseenContent");
@@ -177,15 +180,17 @@ namespace MobileHR
             OnPropertyChanged("AllergiesHasUnseenContent");
             OnPropertyChanged("BenefitsHasUnseenContent");
             OnPropertyChanged("OrgansHasUnseenContent");
+            OnPropertyChanged("ImmsHasUnseenContent");
             // Every detail screen is cleared at once. Going through AddOrGetScreenFromCache
-            // guarantees that each of the six types is in pageCache afterwards.
+            // guarantees that each of the seven types is in pageCache afterwards.
             Parallel.Invoke(
                 () => { AddOrGetScreenFromCache(typeof(DocumentGroupScreen)).ClearContent(); },
                 () => { AddOrGetScreenFromCache(typeof(MedicationScreen)).ClearContent(); },
                 () => { AddOrGetScreenFromCache(typeof(AllergiesScreen)).ClearContent(); },
                 () => { AddOrGetScreenFromCache(typeof(ImmunisationsScreen)).ClearContent(); },
                 () => { AddOrGetScreenFromCache(typeof(MedicareBenefitsGroupScreen)).ClearContent(); },
-                () => { AddOrGetScreenFromCache(typeof(OrganDonorScreen)).ClearContent(); }
+                () => { AddOrGetScreenFromCache(typeof(OrganDonorScreen)).ClearContent(); },
+                () => { AddOrGetScreenFromCache(typeof(SummaryScreen)).ClearContent(); }
             );
         }
 
@@ -193,7 +198,7 @@ namespace MobileHR
         {
             await CatchExceptions(async () =>
             {
-                // All seven loads run concurrently, and CatchExceptions wraps the whole group.
+                // All eight loads run concurrently, and CatchExceptions wraps the whole group.
                 // IsBusy is cleared afterwards whether or not a load failed inside the wrapper.
                 await Task.WhenAll(
                     LoadPatientDetails(),
@@ -202,7 +207,8 @@ namespace MobileHR
                     LoadAllergiesScreen(),
                     LoadImmunisationsScreen(),
                     LoadMedicareScreen(),
-                    LoadOrganDonorScreen());
+                    LoadOrganDonorScreen(),
+                    LoadPersonalDetailsScreen());
             });
             
             IsBusy = false;
@@ -322,6 +328,16 @@ namespace MobileHR
             OrganDonorIsBusy = false;
             OnPropertyChanged("OrganDonorIsBusy");
             OnPropertyChanged("OrgansHasUnseenContent");
+        }
+
+        async Task LoadPersonalDetailsScreen()
+        {
+            PersonalDetailsIsBusy = true;
+            OnPropertyChanged("PersonalDetailsIsBusy");
+            await pageCache[typeof(SummaryScreen)].LoadContent();
+            PersonalDetailsIsBusy = false;
+            OnPropertyChanged("PersonalDetailsIsBusy");
+            OnPropertyChanged("PDHasUnseenContent");
         }
 
         

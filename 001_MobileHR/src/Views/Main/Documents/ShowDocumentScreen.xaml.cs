@@ -315,7 +315,7 @@ namespace MobileHR.Views.Main.Documents
         {
             if (Files.Any())
             {
-                Files.FirstOrDefault().Path = App.ShouldSetDarkMode() ? CdaOverviewPath : CdaOverviewPathDark;
+                Files.FirstOrDefault().Path = $"file://{(App.ShouldSetDarkMode() ? CdaOverviewPathDark : CdaOverviewPath)}";
 
                 Device.BeginInvokeOnMainThread(() => {
                     this.OnPropertyChanged(nameof(SelectedFile));
@@ -442,7 +442,8 @@ namespace MobileHR.Views.Main.Documents
                     if (printService != null)
                     {
                         IsBusy = true;
-                        var filePath = Device.RuntimePlatform == "iOS" ? SelectedFile?.Path : SelectedFile?.Path?.Replace("file://", "file:///");
+                        // The Android print service takes a plain path; a PDF's path follows the viewer's "?file=".
+                        var filePath = Device.RuntimePlatform == "iOS" ? SelectedFile?.Path : SelectedFile?.Path?.Split(new[] { "?file=" }, StringSplitOptions.None).Last().Replace("file://", "");
                         try
                         {
                             var res = await printService.PrintDocument(filePath);
