@@ -1,16 +1,15 @@
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.Res;
-using Android.Graphics;
 using Android.Hardware;
 using Android.OS;
-using Android.Provider;
 using Android.Widget;
 using Java.IO;
 using Java.Util;
 using MobileHR.Data;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(MobileHR.Droid.Feedback.FeedbackService))]
 namespace MobileHR.Droid.Feedback
 {
     /// <summary>

@@ -8,7 +8,7 @@ using AView = Android.Views.View;
 
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(KeyboardScreen), typeof(MobileHR.Droid.Renderers.KeyboardScreenRenderer))]
+[assembly: ExportRenderer(typeof(MobileHR.KeyboardScreen), typeof(MobileHR.Droid.Renderers.KeyboardScreenRenderer))]
 namespace MobileHR.Droid.Renderers
 {
     /// <summary>
