@@ -43,6 +43,29 @@ namespace PhoneConsole
             Directory.CreateDirectory(data);
             // The app's data folder is the phone's user data folder (LocalApplicationData and isolated storage).
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+
+            // The phone's clock: the app reads the system clock, so the phone runs it under Debian's
+            // libfaketime, whose offset (kept in the data folder) `wait` moves on. Without the
+            // library the clock is the machine's.
+            var faketime = Directory.GetDirectories("/usr/lib").Select(d => Path.Combine(d, "faketime", "libfaketime.so.1")).FirstOrDefault(File.Exists);
+            if (faketime != null && Environment.GetEnvironmentVariable("FAKETIME_TIMESTAMP_FILE") == null)
+            {
+                var clock = Path.Combine(data, "clock");
+                if (!File.Exists(clock))
+                    File.WriteAllText(clock, "+0s");
+                var phone = new System.Diagnostics.ProcessStartInfo(Environment.ProcessPath);
+                foreach (var arg in Environment.GetCommandLineArgs().Skip(Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? 0 : 1))
+                    phone.ArgumentList.Add(arg);
+                phone.Environment["LD_PRELOAD"] = faketime;
+                phone.Environment["FAKETIME_TIMESTAMP_FILE"] = clock;
+                phone.Environment["FAKETIME_NO_CACHE"] = "1";
+                phone.Environment["FAKETIME_DONT_FAKE_MONOTONIC"] = "0";
+                using (var process = System.Diagnostics.Process.Start(phone))
+                {
+                    process.WaitForExit();
+                    return process.ExitCode;
+                }
+            }
             Console.WriteLine("phone: app data in " + data);
 
             Run(() => Phone.Launch(typeof(MobileHR.Droid.MainActivity).Assembly));

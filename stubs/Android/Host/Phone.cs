@@ -6,6 +6,8 @@
 // each it lets the app settle. A finished activity is launched again by Resume, as tapping the
 // app's icon does.
 using System;
+using System.Globalization;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -238,6 +240,13 @@ namespace AndroidHost
         /// <summary>Lets time pass: the phone's clock moves on (Forms timers fire), and the app's own delays run for up to RealWaitLimit of real time.</summary>
         public static void Wait(TimeSpan span)
         {
+            // Under libfaketime (the Device starts the app so), the app's own clock moves too.
+            var clock = Environment.GetEnvironmentVariable("FAKETIME_TIMESTAMP_FILE");
+            if (clock != null)
+            {
+                var offset = double.Parse(File.ReadAllText(clock).Trim().Trim('+', 's'), CultureInfo.InvariantCulture) + span.TotalSeconds;
+                File.WriteAllText(clock, "+" + offset.ToString(CultureInfo.InvariantCulture) + "s");
+            }
             UiThread.AdvanceTime(span);
             UiThread.Pump(span < RealWaitLimit ? span : RealWaitLimit);
             UiThread.Settle();

@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using MobileHR.Server;
+
+namespace MobileHR.Tests
+{
+    /// <summary>
+    /// The README's start command for one test: the server stand-in (started in this process) and
+    /// the phone stand-in running MainActivity on a fresh data folder. Run sends typed touches and
+    /// returns the screen the phone printed last.
+    /// </summary>
+    class PhoneTest : IDisposable
+    {
+        public readonly string Data = Directory.CreateTempSubdirectory("phone").FullName;
+        public readonly RecordServer Server;
+        public string Output = "";
+        readonly int port;
+
+        public PhoneTest(string serverData = null)
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            Server = new RecordServer(serverData);
+            Server.Start(port);
+        }
+
+        /// <summary>Starts the phone, types the commands, quits; returns the last screen.</summary>
+        public string Run(params string[] commands)
+        {
+            var phone = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            phone.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Device.dll"));
+            phone.ArgumentList.Add("--data");
+            phone.ArgumentList.Add(Data);
+            phone.Environment["MOBILEHR_SERVER"] = $"http://127.0.0.1:{port}";
+            using (var process = Process.Start(phone))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(string.Join("\n", commands.Append("quit")) + "\n");
+                process.StandardInput.Close();
+                Output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Output += error.Result;
+            }
+            var last = Output.LastIndexOf("\n== ", StringComparison.Ordinal);
+            return last < 0 ? Output : Output.Substring(last + 1);
+        }
+
+        /// <summary>The keys that enter a PIN on the keypad.</summary>
+        public static string[] Keys(string pin) => pin.Select(digit => "key " + digit).ToArray();
+
+        public void Dispose()
+        {
+            Server.Stop();
+            Directory.Delete(Data, true);
+        }
+    }
+}
