@@ -54,6 +54,15 @@ namespace MobileHR.Tests
         /// <summary>The keys that enter a PIN on the keypad.</summary>
         public static string[] Keys(string pin) => pin.Select(digit => "key " + digit).ToArray();
 
+        /// <summary>
+        /// First-run onboarding in the production environment, up to the records list: a PIN (no
+        /// fingerprint), the permission steps and the myGov sign-in.
+        /// </summary>
+        public static string[] Onboarding(string pin = "135792") =>
+            new[] { "tap Get Started", "tap Make a PIN" }.Concat(Keys(pin)).Append("key Enter").Concat(Keys(pin))
+                .Concat(new[] { "tap Not now", "tap Sign in", "tap Continue", "tap Continue", "tap Continue", "tap Yes, I Accept", "tap I Agree", "answer OK", "tap Done", "tap OK" })
+                .ToArray();
+
         public void Dispose()
         {
             Server.Stop();
