@@ -79,17 +79,6 @@ namespace MobileHR
             }
         }
 
-        protected override async void OnDisappearing()
-        {
-            base.OnDisappearing();
-            // On Android during onboarding, the page under this one is expected to be the login
-            // info screen; the cast yields null if it is not, and the await then throws.
-            if (Device.RuntimePlatform == Device.Android && App.IsDoingOnBoarding)
-            {
-                await (Application.Current.MainPage.Navigation.NavigationStack.Last() as Views.OnBoarding.MyHRLogin.MyHrLoginInfoScreen).OnAppearingAuthCheck();
-            }
-        }
-
         async void CompleteButton_Clicked(object sender, EventArgs e)
         {
             App.InSettingsModal = false;

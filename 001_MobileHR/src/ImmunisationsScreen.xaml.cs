@@ -280,10 +280,11 @@ namespace MobileHR
                 {
                     foreach (var i in Immunisations)
                     {
-                        if (i.Date != null)
+                        if (i.Date != null && i.Date.Value.Year < DateTime.Now.Year)
                         {
-                            // Only dated entries are grouped by year. Undated ones still count
-                            // towards ConfirmedCount, CancelledCount and the period buckets.
+                            // Only dated entries of earlier years are grouped by year (the period
+                            // buckets cover this year). Undated ones still count towards
+                            // ConfirmedCount, CancelledCount and the period buckets.
                             if (!Years.Any(y => y.Key == i.Date.Value.Year.ToString()))
                                 Years.Add(new KeyValuePair<string, List<GeneralListEntryModel>>(i.Date.Value.Year.ToString(), new List<GeneralListEntryModel>()));
                             Years.FirstOrDefault(y => y.Key == i.Date.Value.Year.ToString()).Value.Add(i);
@@ -296,6 +297,8 @@ namespace MobileHR
                         y.Value.Sort((x, y) => y.Date.GetValueOrDefault().CompareTo(x.Date));
                     }
                 });
+                // Each year's row was built while its list was still empty: a new collection rebuilds the rows with their items.
+                Years = new ObservableCollection<KeyValuePair<string, List<GeneralListEntryModel>>>(Years);
                 OnPropertyChanged(nameof(Years));
             }
 

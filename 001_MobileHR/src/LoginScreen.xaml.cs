@@ -618,7 +618,7 @@ namespace MobileHR
 
             // Keyboard names such as "Num5" are reduced to the bare digit before being passed on
             // as a keypad press.
-            text = text.Replace("Num", "").Replace("Numpad", "");
+            text = text.Replace("Numpad", "").Replace("Num", "");
 
             if (text == "\b" || text == "Del")
             {

@@ -86,10 +86,9 @@ namespace MobileHR
 				{
 					(sender as MyHRListItemView).Tapped = true;
 					var year = (sender as MyHRListItemView)?.Text;
-					// Items without a date fall back to default(DateTime), whose year is 1, so
-					// they only match a group labelled "1".
+					// Items without a date are the "Unavailable Date" group, as GroupBenefits keys them.
 					await Navigation.PushAsync(
-						new ItemListScreen(BenefitsList.Where(i => i.Date.GetValueOrDefault().Year.ToString() == year).ToList(), year, ItemListEnum.Year));
+						new ItemListScreen(BenefitsList.Where(i => (i.Date.HasValue ? i.Date.Value.Year.ToString() : "Unavailable Date") == year).ToList(), year, ItemListEnum.Year));
 
 					(sender as MyHRListItemView).Tapped = false;
 				});

@@ -307,6 +307,8 @@ namespace MobileHR
 			}
 
 			OnPropertyChanged(nameof(Years));
+			OnPropertyChanged(nameof(FutureList));
+			OnPropertyChanged(nameof(HasFuture));
 			OnPropertyChanged(nameof(TodayList));
 			OnPropertyChanged(nameof(HasToday));
 			OnPropertyChanged(nameof(YesterdayList));

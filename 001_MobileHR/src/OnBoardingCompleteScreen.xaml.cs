@@ -50,6 +50,7 @@ namespace MobileHR
 		private async void CompleteButton_Clicked(object sender, EventArgs e)
 		{
 			App.InSettingsModal = false;
+			App.IsDoingOnBoarding = false;
 			await DependencyService.Get<MobileHR.Data.IFeedbackService>().PerformLight();
 			// Replacing MainPage discards the onboarding navigation stack, so there is nothing to
 			// go back to from the records area.

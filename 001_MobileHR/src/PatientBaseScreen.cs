@@ -13,7 +13,7 @@ namespace MobileHR
 {
     public class PatientBaseScreen : BaseScreen
     {
-        protected RecordListEntryModel SelectedProfile => App.SelectedProfile;
+        public RecordListEntryModel SelectedProfile => App.SelectedProfile;
 
         public bool LightThemeEnabled => !App.ShouldSetDarkMode();
 

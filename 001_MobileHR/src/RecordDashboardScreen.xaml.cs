@@ -484,19 +484,27 @@ namespace MobileHR
 
         public bool OrganDonorIsBusy { get; set; }
 
-        public bool PDHasUnseenContent { get; set; }
+        // The category screens set these flags from their new-content checks, so each change is raised.
+        bool pdHasUnseenContent;
+        public bool PDHasUnseenContent { get => pdHasUnseenContent; set { pdHasUnseenContent = value; OnPropertyChanged(); } }
 
-        public bool DocsHasUnseenContent { get; set; }
+        bool docsHasUnseenContent;
+        public bool DocsHasUnseenContent { get => docsHasUnseenContent; set { docsHasUnseenContent = value; OnPropertyChanged(); } }
 
-        public bool MedsHasUnseenContent { get; set; }
+        bool medsHasUnseenContent;
+        public bool MedsHasUnseenContent { get => medsHasUnseenContent; set { medsHasUnseenContent = value; OnPropertyChanged(); } }
 
-        public bool AllergiesHasUnseenContent { get; set; }
+        bool allergiesHasUnseenContent;
+        public bool AllergiesHasUnseenContent { get => allergiesHasUnseenContent; set { allergiesHasUnseenContent = value; OnPropertyChanged(); } }
 
-        public bool ImmsHasUnseenContent { get; set; }
+        bool immsHasUnseenContent;
+        public bool ImmsHasUnseenContent { get => immsHasUnseenContent; set { immsHasUnseenContent = value; OnPropertyChanged(); } }
 
-        public bool BenefitsHasUnseenContent { get; set; }
+        bool benefitsHasUnseenContent;
+        public bool BenefitsHasUnseenContent { get => benefitsHasUnseenContent; set { benefitsHasUnseenContent = value; OnPropertyChanged(); } }
 
-        public bool OrgansHasUnseenContent { get; set; }
+        bool organsHasUnseenContent;
+        public bool OrgansHasUnseenContent { get => organsHasUnseenContent; set { organsHasUnseenContent = value; OnPropertyChanged(); } }
 
         async void CopyIHIToClipboard(object sender, EventArgs args)
         {

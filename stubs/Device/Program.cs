@@ -21,6 +21,7 @@ namespace PhoneConsole
             "back                the back button\n" +
             "sleep / resume      the app goes to the background / comes back\n" +
             "network off|on      the phone's connection\n" +
+            "theme light|dark    the phone's system theme\n" +
             "pull                pull the page down to refresh\n" +
             "wait S              let S seconds pass\n" +
             "screen              print the screen again\n" +
@@ -149,6 +150,15 @@ namespace PhoneConsole
                     }
                     Phone.NetworkOn = rest == "on";
                     Xamarin.Essentials.Connectivity.NetworkAccess = Phone.NetworkOn ? Xamarin.Essentials.NetworkAccess.Internet : Xamarin.Essentials.NetworkAccess.None;
+                    Run(Phone.Settle);
+                    break;
+                case "theme":
+                    if (rest != "light" && rest != "dark")
+                    {
+                        Console.WriteLine("! theme light|dark");
+                        return true;
+                    }
+                    Xamarin.Essentials.AppInfo.RequestedTheme = rest == "dark" ? Xamarin.Essentials.AppTheme.Dark : Xamarin.Essentials.AppTheme.Light;
                     Run(Phone.Settle);
                     break;
                 case "pull":

@@ -75,7 +75,11 @@ namespace MobileHR.Server
             }
             if (path.Length == 1 && path[0] == "RelatedPerson")
             {
-                return Reply.Json(200, Bundle(Entries(Load(null, "RecordList.json")).ToList()), contentType);
+                // A record list that holds an OperationOutcome is the record system refusing the request.
+                var records = Load(null, "RecordList.json");
+                return Text(records["resourceType"]) == "OperationOutcome"
+                    ? Reply.Json(403, records, contentType)
+                    : Reply.Json(200, Bundle(Entries(records).ToList()), contentType);
             }
             if (path.Length == 2 && path[0] == "Patient")
             {

@@ -65,7 +65,7 @@ namespace Xamarin.Essentials
         public static Task SetTextAsync(string value)
         {
             text = value;
-            Console.WriteLine("log: clipboard set");
+            Console.WriteLine("log: clipboard set: " + value);
             return Task.CompletedTask;
         }
     }

@@ -12,7 +12,8 @@ namespace MobileHR.Controls
             propertyName: "ID",
             returnType: typeof(string),
             declaringType: typeof(ArticleView),
-            defaultValue: default(string));
+            defaultValue: default(string),
+            propertyChanged: (bindable, oldValue, newValue) => ((ArticleView)bindable).Tapped = new Data.Repositories.ArticleRepository(App.manager).HasID((string)newValue));
 
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(
             propertyName: "Title",
@@ -59,9 +60,14 @@ namespace MobileHR.Controls
             declaringType: typeof(ArticleView),
             defaultValue: false,
             propertyChanged: (bindable, oldValue, newValue) =>
-                ((ArticleView)bindable).BackgroundColor = (bool)newValue ? (Color)Application.Current.Resources["SelectionColor"] : (Color)Application.Current.Resources["FrameButtonColor"]);
+            {
+                var view = (ArticleView)bindable;
+                view.BackgroundColor = (bool)newValue ? (Color)Application.Current.Resources["SelectionColor"] : (Color)Application.Current.Resources["FrameButtonColor"];
+                view.unseenLabel.IsVisible = !(bool)newValue;
+            });
 
         private readonly Image image;
+        private readonly Label unseenLabel;
         private readonly Label titleLabel;
         private readonly Label publishedDateLabel;
         private readonly Label descriptionLabel;
@@ -122,7 +128,12 @@ namespace MobileHR.Controls
             descriptionLabel = new Label { Margin = new Thickness(16, 0), MaxLines = 3, LineBreakMode = LineBreakMode.TailTruncation };
             descriptionLabel.SetDynamicResource(Label.TextColorProperty, "PrimaryTextColor");
 
+            // Shown until the article has been opened (ArticleRepository keeps the read IDs).
+            unseenLabel = new Label { Text = "New", FontAttributes = FontAttributes.Bold, Margin = new Thickness(16, 0) };
+            unseenLabel.SetDynamicResource(Label.TextColorProperty, "PrimaryAccentColor");
+
             Children.Add(image);
+            Children.Add(unseenLabel);
             Children.Add(titleLabel);
             Children.Add(publishedDateLabel);
             Children.Add(descriptionLabel);

@@ -51,7 +51,7 @@ namespace MobileHR.Controls
         }
 
         public static readonly BindableProperty DateProperty =
-            BindableProperty.Create("Date", typeof(string), typeof(ListItem), null, BindingMode.TwoWay, null,
+            BindableProperty.Create("Date", typeof(string), typeof(ListItem), null, BindingMode.OneWay, null,
             (bindable, oldValue, newValue) => (bindable as ListItem).dateLabel.Text = (string)newValue);
 
         public string Icon

@@ -138,6 +138,7 @@ namespace AndroidHost
                 }
                 var chosen = dialog.Buttons.FirstOrDefault(b => b == button) ?? dialog.Buttons.FirstOrDefault(b => string.Equals(b, button, StringComparison.OrdinalIgnoreCase))
                     ?? throw new PhoneException("The dialog has no button '" + button + "'.");
+                UiThread.NoteUserAnswer();
                 dialog.Answer(chosen, text);
             });
             UiThread.Settle();
@@ -245,7 +246,7 @@ namespace AndroidHost
             if (clock != null)
             {
                 var offset = double.Parse(File.ReadAllText(clock).Trim().Trim('+', 's'), CultureInfo.InvariantCulture) + span.TotalSeconds;
-                File.WriteAllText(clock, "+" + offset.ToString(CultureInfo.InvariantCulture) + "s");
+                File.WriteAllText(clock, (offset < 0 ? "" : "+") + offset.ToString(CultureInfo.InvariantCulture) + "s");
             }
             UiThread.AdvanceTime(span);
             UiThread.Pump(span < RealWaitLimit ? span : RealWaitLimit);

@@ -1,9 +1,9 @@
 // Part of the phone stand-in: the phone's screen as text, and what on it a finger can touch.
 // The page in front (the top modal, or the navigation page's current page) is printed with its
-// title, then each visible element in tree order, one a line: a label's text, [Button text],
+// title, then each visible element (its title view's first) in tree order, one a line: a label's text, [Button text],
 // [image.png] for an image button or tappable image, <placeholder: text> for an entry, (on)/(off)
 // for a switch, "- row" for list rows, "web: ADDRESS" for a web view, (busy) for a running
-// activity indicator. Open dialogs and the fingerprint prompt come last.
+// activity indicator, • for a badge dot (a small round box). Open dialogs and the fingerprint prompt come last.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -69,6 +69,9 @@ namespace AndroidHost
                     Enabled = toolbarItem.IsEnabled
                 });
             }
+            var titleView = NavigationPage.GetTitleView(page);
+            if (titleView != null)
+                walker.Walk(titleView, null, true, false);
             walker.Walk(page, null, true, false);
             return walker.Items;
         }
@@ -196,6 +199,9 @@ namespace AndroidHost
                     case ActivityIndicator indicator:
                         if (indicator.IsRunning)
                             Add(new Item { Line = "(busy)", Keys = { name } });
+                        return;
+                    case BoxView dot when dot.WidthRequest > 0 && dot.WidthRequest <= 16 && dot.CornerRadius.TopLeft * 2 >= dot.WidthRequest:
+                        Add(new Item { Line = "•", Keys = { name } });
                         return;
                     case WebView web:
                         Add(new Item { Line = "web: " + WebLine(web), Keys = { name }, Tap = tap, Enabled = enabled });

@@ -190,6 +190,14 @@ namespace AndroidHost
             Interlocked.Exchange(ref userWaitMark, RealTime.ElapsedTicks);
         }
 
+        /// <summary>The user answered: handlers that waited for it run again, and count as work that ends soon.</summary>
+        internal static void NoteUserAnswer()
+        {
+            lock (Gate)
+                for (var i = 0; i < Operations.Count; i++)
+                    Operations[i] = (Operations[i].Context, RealTime.ElapsedTicks);
+        }
+
         /// <summary>Forgets timers, queued work and crashes: a new app process.</summary>
         internal static void Reset()
         {
