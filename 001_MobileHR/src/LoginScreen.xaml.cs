@@ -572,6 +572,7 @@ namespace MobileHR
             });
             App.SetTheme();
 
+            App.IsDoingOnBoarding = true;
             Application.Current.MainPage = CustomNavigationPage.NewNavigationPage(new WelcomeScreen());
         }
 
