@@ -15,17 +15,11 @@ namespace MobileHR.Tests
         /// sign-in), then the first record's dashboard once the demo files have loaded (each
         /// `wait` runs at most 5 s of real time, and the demo API pauses 0.8 s per file).
         /// </summary>
-        internal static string[] DemoRecord()
-        {
-            var password = (string)typeof(MobileHR.Views.MyGovSignInDemoScreen).GetField("TestPassword", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
-            return new[] { "tap Get Started", "tap Make a PIN" }.Concat(PhoneTest.Keys("84848484")).Append("key Enter").Concat(PhoneTest.Keys("84848484"))
-                .Concat(new[] { "answer Yes", "tap Not now", "tap Sign in", "tap Continue", "tap Continue", "tap Continue", "tap Yes, I Accept", "tap I Agree", "answer OK",
-                    "type usernameEntry AB123456", "type passwordEntry " + password, "tap Sign in", "tap Done", "tap OK", "tap Ms Samantha Jane Taylor", "wait 5", "wait 5" })
-                .ToArray();
-        }
+        internal static string[] DemoRecord() =>
+            PhoneTest.DemoOnboarding().Concat(new[] { "tap Ms Samantha Jane Taylor", "wait 5", "wait 5" }).ToArray();
 
         /// <summary>Production onboarding, then the first record's dashboard.</summary>
-        internal static string[] Record(bool demo) => demo ? DemoRecord() : PhoneTest.Onboarding().Append("tap Ms Samantha Jane Taylor").ToArray();
+        internal static string[] Record(bool demo) => demo ? DemoRecord() : PhoneTest.Onboarding().Concat(new[] { "tap Ms Samantha Jane Taylor", "wait 2" }).ToArray();
 
         /// <summary>
         /// Puts the phone's calendar on 15 December 2026, the day the server's data is dated

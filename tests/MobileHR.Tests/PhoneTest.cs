@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using MobileHR.Server;
 
 namespace MobileHR.Tests
@@ -62,6 +63,19 @@ namespace MobileHR.Tests
             new[] { "tap Get Started", "tap Make a PIN" }.Concat(Keys(pin)).Append("key Enter").Concat(Keys(pin))
                 .Concat(new[] { "tap Not now", "tap Sign in", "tap Continue", "tap Continue", "tap Continue", "tap Yes, I Accept", "tap I Agree", "answer OK", "tap Done", "tap OK" })
                 .ToArray();
+
+        /// <summary>
+        /// First-run onboarding in the demo environment, up to the records list: PIN 84848484
+        /// answered "Yes", then the demo sign-in with its test user.
+        /// </summary>
+        public static string[] DemoOnboarding()
+        {
+            var password = (string)typeof(MobileHR.Views.MyGovSignInDemoScreen).GetField("TestPassword", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
+            return new[] { "tap Get Started", "tap Make a PIN" }.Concat(Keys("84848484")).Append("key Enter").Concat(Keys("84848484"))
+                .Concat(new[] { "answer Yes", "wait 2", "tap Not now", "tap Sign in", "tap Continue", "tap Continue", "tap Continue", "tap Yes, I Accept", "tap I Agree", "answer OK",
+                    "type usernameEntry AB123456", "type passwordEntry " + password, "tap Sign in", "tap Done", "tap OK" })
+                .ToArray();
+        }
 
         public void Dispose()
         {

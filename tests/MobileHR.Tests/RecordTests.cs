@@ -18,14 +18,8 @@ namespace MobileHR.Tests
 
         static readonly string[] Periods = { "Future", "Today", "Yesterday", "This Week", "Last Week", "2 Weeks Ago", "3 Weeks Ago", "Last Month", "This Year" };
 
-        static readonly string DemoPassword = (string)typeof(MobileHR.Views.MyGovSignInDemoScreen).GetField("TestPassword", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
-
         /// <summary>First run up to the records list: production (PIN 135792) or demo (PIN 84848484, "Yes", the demo sign-in).</summary>
-        static IEnumerable<string> Onboarding(bool demo) => !demo
-            ? PhoneTest.Onboarding().Append("wait 2")
-            : new[] { "tap Get Started", "tap Make a PIN" }.Concat(PhoneTest.Keys("84848484")).Append("key Enter").Concat(PhoneTest.Keys("84848484"))
-                .Concat(new[] { "answer Yes", "wait 2", "tap Not now", "tap Sign in", "tap Continue", "tap Continue", "tap Continue", "tap Yes, I Accept", "tap I Agree", "answer OK",
-                    "type usernameEntry AB123456", "type passwordEntry " + DemoPassword, "tap Sign in", "tap Done", "tap OK", "wait 2" });
+        static IEnumerable<string> Onboarding(bool demo) => (demo ? PhoneTest.DemoOnboarding() : PhoneTest.Onboarding()).Append("wait 2");
 
         /// <summary>Lets a record's content load (the demo files come slower).</summary>
         static string Loaded(bool demo) => demo ? "wait 5" : "wait 2";
@@ -198,7 +192,7 @@ namespace MobileHR.Tests
         {
             using (var phone = new PhoneTest())
             {
-                var document = phone.Run(Commands(demo, "tap " + Self, Loaded(demo), "tap Immunisations", "tap Cancelled Immunisations", "back", "tap Australian Immunisation Register", "wait 2"));
+                var document = phone.Run(Commands(demo, "tap " + Self, Loaded(demo), Loaded(demo), "tap Immunisations", "tap Cancelled Immunisations", "back", "tap Australian Immunisation Register", "wait 2"));
 
                 var immunisations = After(phone.Output, "tap Immunisations");
                 Assert.Contains("Source Document\nThis document was used to retrieve your immunisations.\nAustralian Immunisation Register\n01/12/2026\n", immunisations);

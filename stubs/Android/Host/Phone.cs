@@ -90,19 +90,31 @@ namespace AndroidHost
         /// <summary>Taps what matches text: a button, image button, toolbar item, tappable element, list row or switch.</summary>
         public static void Tap(string text)
         {
-            UiThread.Invoke(() =>
+            // As a person does, it gives what is still loading up to RealWaitLimit to appear or come on.
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (true)
             {
-                var items = ScreenItems();
-                var item = Screen.Find(items, text, i => i.Tap != null);
-                if (item == null)
+                string problem = null;
+                UiThread.Invoke(() =>
                 {
-                    var seen = Screen.Find(items, text, i => true);
-                    throw new PhoneException(seen == null ? "Nothing on the screen matches '" + text + "'." : "'" + seen.Describe + "' cannot be tapped.");
-                }
-                if (!item.Enabled)
-                    throw new PhoneException("'" + item.Describe + "' is disabled.");
-                Touch(item.Tap);
-            });
+                    var items = ScreenItems();
+                    var item = Screen.Find(items, text, i => i.Tap != null);
+                    if (item == null)
+                    {
+                        var seen = Screen.Find(items, text, i => true);
+                        problem = seen == null ? "Nothing on the screen matches '" + text + "'." : "'" + seen.Describe + "' cannot be tapped.";
+                    }
+                    else if (!item.Enabled)
+                        problem = "'" + item.Describe + "' is disabled.";
+                    else
+                        Touch(item.Tap);
+                });
+                if (problem == null)
+                    break;
+                if (waited.Elapsed > RealWaitLimit)
+                    throw new PhoneException(problem);
+                UiThread.Pump(TimeSpan.FromMilliseconds(200));
+            }
             UiThread.Settle();
         }
 
