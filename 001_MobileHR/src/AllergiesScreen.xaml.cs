@@ -207,7 +207,8 @@ namespace MobileHR
             });
 
             if (tempList.Any())
-                allergyList.AddRange(tempList);
+                lock (allergyList)
+                    allergyList.AddRange(tempList);
         }
 
         async Task LoadShsAllergies()
@@ -232,7 +233,9 @@ namespace MobileHR
                     tempList = dataResponse.Data.EntriesOfType<AllergyIntolerance>().Select(i => new AllergyModel(i)).Select(j => new GeneralListEntryModel(j, shsCategoryString)).ToList();
             });
 
-            allergyList.AddRange(tempList);
+            // The two summaries may complete at once on different threads.
+            lock (allergyList)
+                allergyList.AddRange(tempList);
         }
         #endregion
 
