@@ -490,6 +490,8 @@ namespace MobileHR
                 Settings.LockedTime = null;
                 Settings.FailedLoginAttempts = 0;
                 Settings.FailedFingerprintLoginAttempts = 0;
+                if (Settings.RateAppProgress < 5)
+                    Settings.RateAppProgress++;
                 Settings.WelcomePageShown = true;
             });
             // The main page is swapped on the UI thread because the work above ran in the

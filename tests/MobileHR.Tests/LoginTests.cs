@@ -54,6 +54,7 @@ namespace MobileHR.Tests
                 Assert.Contains("Ms Samantha Jane Taylor", records);
                 Assert.Contains("Riley James Taylor", records);
                 Assert.Equal("0", Setting(phone, "failed_login_attempts"));
+                Assert.Contains("[MoreIcon]", records);
             }
         }
 
@@ -158,6 +159,28 @@ namespace MobileHR.Tests
                 {
                     Directory.Delete(signedIn, true);
                 }
+            }
+        }
+
+        [Fact]
+        public void FiveLoginsAndACategoryVisitAskForARatingUntilItIsAccepted()
+        {
+            using (var phone = new PhoneTest())
+            {
+                phone.Run(PhoneTest.Onboarding(PIN));
+                var logout = new[] { "tap MoreIcon", "tap Log out", "answer Yes", "tap Log in" };
+                var visit = new[] { "tap Ms Samantha Jane Taylor", "tap Allergies", "back" };
+
+                var asked = phone.Run(Login.Concat(Enumerable.Repeat(logout.Concat(Login), 4).SelectMany(l => l)).Concat(visit).ToArray());
+                Assert.Contains("ALERT Rate Evtezo: Love being able to view your My Health Record on the go?", asked);
+                var declined = phone.Run(Login.Concat(visit).Append("answer Not now").Concat(new[] { "tap Allergies", "back" }).ToArray());
+                Assert.Equal("0", Setting(phone, "rate_app_progress"));
+                Assert.StartsWith("== RecordDashboardScreen", declined);
+                Assert.DoesNotContain("ALERT", declined);
+
+                phone.Run(Login.Concat(Enumerable.Repeat(logout.Concat(Login), 4).SelectMany(l => l)).Concat(visit).Append("answer Sure!").Concat(new[] { "tap Allergies", "back" }).ToArray());
+                Assert.Contains("log: browser opened https://play.google.com/store/apps/details", phone.Output);
+                Assert.DoesNotContain("ALERT", phone.Output.Substring(phone.Output.IndexOf("log: browser opened https://play.google.com", StringComparison.Ordinal)));
             }
         }
     }

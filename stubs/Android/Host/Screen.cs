@@ -115,6 +115,7 @@ namespace AndroidHost
         {
             private readonly Dictionary<object, string> names = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
             private readonly HashSet<object> scanned = new HashSet<object>(ReferenceEqualityComparer.Instance);
+            private readonly HashSet<Action> gestureTaps = new HashSet<Action>();
 
             public Walker(Page page)
             {
@@ -161,7 +162,10 @@ namespace AndroidHost
                 {
                     var gesture = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                     if (gesture != null)
+                    {
                         tap = () => gesture.SendTapped(view);
+                        gestureTaps.Add(tap);
+                    }
                 }
                 var name = NameOf(element);
 
@@ -208,8 +212,8 @@ namespace AndroidHost
                         return;
                     case Image image:
                         var file = ImageName(image.Source);
-                        var ownTap = tap != null && tap != inheritedTap;
-                        Add(new Item { Line = ownTap ? "[" + file + "]" : null, Keys = { file, StripExtension(file), name }, Tap = tap, Enabled = enabled });
+                        // Printed when a tap gesture, its own or an enclosing element's, reaches it.
+                        Add(new Item { Line = tap != null && gestureTaps.Contains(tap) ? "[" + file + "]" : null, Keys = { file, StripExtension(file), name }, Tap = tap, Enabled = enabled });
                         return;
                     case ListView list:
                         ListRows(list, tap, enabled, transparent);
