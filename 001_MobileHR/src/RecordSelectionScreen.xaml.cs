@@ -215,7 +215,7 @@ namespace MobileHR
             }
         }
 
-        public async Task<VersionBlacklistEntry> GetOutdatedVersionNumbers()
+        public static async Task<VersionBlacklistEntry> GetOutdatedVersionNumbers()
         {
             var requestData = await App.DataManager.GetVersionBlacklist();
 

@@ -2,7 +2,8 @@
 // assembly) and launches its main activity as Android does, then prints the screen as text after
 // each command and takes typed touches from standard input (a file of commands can be piped in).
 // --data DIR is the app-data folder (settings, secure storage, cache); a fresh folder is a
-// freshly installed app.
+// freshly installed app. --tablet makes it a tablet: its idiom and screen size, and a master-detail
+// page's two panes on the screen.
 using System;
 using System.IO;
 using System.Linq;
@@ -34,9 +35,11 @@ namespace PhoneConsole
             {
                 if (args[i] == "--data" && i + 1 < args.Length)
                     data = args[++i];
+                else if (args[i] == "--tablet")
+                    Phone.Tablet = true;
                 else
                 {
-                    Console.Error.WriteLine("usage: Device [--data DIR]   (then type commands; 'help' lists them)");
+                    Console.Error.WriteLine("usage: Device [--data DIR] [--tablet]   (then type commands; 'help' lists them)");
                     return 2;
                 }
             }

@@ -22,13 +22,13 @@ namespace MobileHR.Tests
                 var benefits = After(phone, "tap Medicare Benefits");
                 Assert.Contains("Practitioners\nDr Helen Brooks\n1\nDr Omar Haddad\n3\nDr Priya Natarajan\n4\nDr Wei Chen\n2\n", benefits);
                 if (!demo)
-                    Assert.Contains("3 Weeks Ago\nProfessional attendance by a general practitioner, Level B\n20/11/2026\nMedicare/DVA Funded Service\nBy Dr Priya Natarajan\n" +
-                        "Last Month\nQuantitation of serum lipids and glucose\n28/10/2026\nMedicare/DVA Funded Service\nBy Dr Wei Chen\n" +
-                        "This Year\nProfessional attendance by a general practitioner, Level B\n03/06/2026\nMedicare/DVA Funded Service\nBy Dr Priya Natarajan\n" +
+                    Assert.Contains("3 Weeks Ago\n[AllBenefitsIcon]\nProfessional attendance by a general practitioner, Level B\n20/11/2026\nMedicare/DVA Funded Service\nBy Dr Priya Natarajan\n" +
+                        "Last Month\n[AllBenefitsIcon]\nQuantitation of serum lipids and glucose\n28/10/2026\nMedicare/DVA Funded Service\nBy Dr Wei Chen\n" +
+                        "This Year\n[AllBenefitsIcon]\nProfessional attendance by a general practitioner, Level B\n03/06/2026\nMedicare/DVA Funded Service\nBy Dr Priya Natarajan\n" +
                         "Unavailable Date\n1\n2025\n1\n2024\n3\n2023\n1\n2022\n1", benefits);
 
                 // The one benefit with a service period instead of a date.
-                Assert.Contains("Unknown Year\nPre-anaesthesia consultation\nMedicare/DVA Funded Service\nBy Dr Helen Brooks", After(phone, "tap Unavailable Date"));
+                Assert.Contains("Unknown Year\n[AllBenefitsIcon]\nPre-anaesthesia consultation\nMedicare/DVA Funded Service\nBy Dr Helen Brooks", After(phone, "tap Unavailable Date"));
                 Assert.Contains("== ItemDetailsScreen: Medicare Benefit ==", After(phone, "tap Pre-anaesthesia consultation"));
                 Assert.Contains("Date\nUnavailable\nPractitioner\nDr Helen Brooks\nDescription\nPre-anaesthesia consultation", After(phone, "tap Pre-anaesthesia consultation"));
             }
@@ -44,7 +44,7 @@ namespace MobileHR.Tests
                 phone.Run(Record(demo).Concat(new[] { "tap Organ Donor Register", "screen", "tap Australian Organ Donor Register", "wait 2", "back", "back", "back",
                     "tap Riley James Taylor", "wait 5", "wait 5", "tap Organ Donor Register" }).ToArray());
 
-                Assert.Contains("Source Document\nThis document was used to retrieve your organ donation register details.\nAustralian Organ Donor Register\n14/02/2024\n" +
+                Assert.Contains("Source Document\nThis document was used to retrieve your organ donation register details.\n[AllDocsIcon]\nAustralian Organ Donor Register\n14/02/2024\n" +
                     "Australian Organ Donor Register\nBy Australian Organ Donor Register\nRegister Status\nYou have registered the decision to donate select organs and/or tissue.\n" +
                     "Donation Details\nBone Tissue\nYes\nEye Tissue\nYes\nHeart\nYes\nHeart Valves\nYes\nKidneys\nYes\nLiver\nYes\nLungs\nNo\nPancreas\nYes\nSkin Tissue\nYes",
                     After(phone, "screen"));

@@ -51,8 +51,8 @@ namespace MobileHR.Tests
                     Assert.Contains("News and Events\nCurrent notice\n" + now.AddDays(3).ToString("dd MMMM yyyy") + "\nStill here.", home);
                     Assert.DoesNotContain("Past notice", home);
                     // The newest two articles, each with the feed's date and its summary without the link.
-                    Assert.Contains("Latest Articles\nShow More\nNew\nFive things to check in your record before the holidays\n01 December 2026\n" +
-                        "Travelling this summer? Make sure your allergies and medicines are up to date.\nNew\nPathology results now appear sooner\n14 October 2026", home);
+                    Assert.Contains("Latest Articles\nShow More\n[https://blog.content.example/images/holiday.png]\nNew\nFive things to check in your record before the holidays\n01 December 2026\n" +
+                        "Travelling this summer? Make sure your allergies and medicines are up to date.\n[https://blog.content.example/images/pathology.png]\nNew\nPathology results now appear sooner\n14 October 2026", home);
                     Assert.DoesNotContain("Flu vaccines", home);
                     Assert.Contains("log: browser opened https://blog.content.example/pathology-sooner/", After(phone, "tap Pathology results"));
 
@@ -79,7 +79,7 @@ namespace MobileHR.Tests
                 var records = phone.Run(PhoneTest.Onboarding().SkipLast(1)
                     .Concat(new[] { "network off", "tap OK", "tap Try again", "network on", "tap Try again" }).ToArray());
 
-                Assert.Contains("== NoInternetConnectionPage ==\nOh no!\nWe couldn't retrieve your records from the network.", After(phone, "tap OK"));
+                Assert.Contains("== NoInternetConnectionPage ==\n[MoreIcon]\nOh no!\nWe couldn't retrieve your records from the network.", After(phone, "tap OK"));
                 Assert.Contains("== NoInternetConnectionPage ==", After(phone, "network on"));
                 Assert.StartsWith("== RecordSelectionScreen: Home ==", records);
                 Assert.Contains("Ms Samantha Jane Taylor\nYour Record", records);
@@ -97,13 +97,13 @@ namespace MobileHR.Tests
                 {
                     File.WriteAllText(recordList, Outcome.Replace("TEXT", "The access token provided is invalid or expired"));
                     var permissions = phone.Run(PhoneTest.Onboarding().Append("tap Reconnect to myGov").ToArray());
-                    Assert.Contains("== MyHRReconnectPage ==\nSorry!\nThe My Health Record system has requested that you reconnect Evtezo to your myGov account.", After(phone, "tap OK"));
+                    Assert.Contains("== MyHRReconnectPage ==\n[MoreIcon]\nSorry!\nThe My Health Record system has requested that you reconnect Evtezo to your myGov account.", After(phone, "tap OK"));
                     Assert.StartsWith("== MyGovPermissionsScreen: Connect ==\nEvtezo wants to access your My Health Record", permissions);
 
                     File.WriteAllText(recordList, Outcome.Replace("TEXT", "System authorisation denied"));
                     var again = phone.Run(PhoneTest.Keys("135792").Concat(new[] { "tap Update your myGov login", "tap Continue", "tap Continue", "tap Continue",
                         "tap Yes, I Accept", "tap I Agree", "answer OK", "tap Done" }).ToArray());
-                    Assert.Contains("== MyHRUpdatedPage ==\nSorry!\nThe My Health Record system has been updated.", After(phone, "key 2"));
+                    Assert.Contains("== MyHRUpdatedPage ==\n[MoreIcon]\nSorry!\nThe My Health Record system has been updated.", After(phone, "key 2"));
                     Assert.Contains("== MyGovPermissionsScreen: Connect ==", After(phone, "tap Update your myGov login"));
                     Assert.Contains("== AuthorizationCompleteScreen: Connect to myGov ==", After(phone, "answer OK"));
                     // Signed in again, the records load again, and the record system still refuses them.
@@ -127,7 +127,7 @@ namespace MobileHR.Tests
                 {
                     var page = phone.Run(PhoneTest.Onboarding().Concat(new[] { "tap Visit My Health Record", "tap Try again" }).ToArray());
 
-                    Assert.StartsWith("== ConnectedButNoRecordsPage ==\nWe have not found any records.\nWe've connected to your account but there are no health records linked to this account.", page);
+                    Assert.StartsWith("== ConnectedButNoRecordsPage ==\n[MoreIcon]\nWe have not found any records.\nWe've connected to your account but there are no health records linked to this account.", page);
                     Assert.Contains("log: browser opened ", After(phone, "tap Visit My Health Record"));
                     Assert.Contains("log: analytics ConnectedButNoRecordsPage", After(phone, "tap Try again"));
                 }

@@ -11,8 +11,8 @@ namespace MobileHR.Tests
 {
     /// <summary>
     /// The README's start command for one test: the server stand-in (started in this process) and
-    /// the phone stand-in running MainActivity on a fresh data folder. Run sends typed touches and
-    /// returns the screen the phone printed last.
+    /// the phone stand-in (a tablet, when asked) running MainActivity on a fresh data folder. Run
+    /// sends typed touches and returns the screen the phone printed last.
     /// </summary>
     class PhoneTest : IDisposable
     {
@@ -20,9 +20,11 @@ namespace MobileHR.Tests
         public readonly RecordServer Server;
         public string Output = "";
         readonly int port;
+        readonly bool tablet;
 
-        public PhoneTest(string serverData = null)
+        public PhoneTest(string serverData = null, bool tablet = false)
         {
+            this.tablet = tablet;
             var socket = new TcpListener(IPAddress.Loopback, 0);
             socket.Start();
             port = ((IPEndPoint)socket.LocalEndpoint).Port;
@@ -38,6 +40,8 @@ namespace MobileHR.Tests
             phone.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Device.dll"));
             phone.ArgumentList.Add("--data");
             phone.ArgumentList.Add(Data);
+            if (tablet)
+                phone.ArgumentList.Add("--tablet");
             phone.Environment["MOBILEHR_SERVER"] = $"http://127.0.0.1:{port}";
             using (var process = Process.Start(phone))
             {
@@ -49,6 +53,9 @@ namespace MobileHR.Tests
                 Output += error.Result;
             }
             var last = Output.LastIndexOf("\n== ", StringComparison.Ordinal);
+            // A tablet's screen has two panes, each under its own header: the first after the last command.
+            if (last >= 0)
+                last = Output.IndexOf("\n== ", Output.LastIndexOf("\n> ", last, StringComparison.Ordinal) + 1, StringComparison.Ordinal);
             return last < 0 ? Output : Output.Substring(last + 1);
         }
 

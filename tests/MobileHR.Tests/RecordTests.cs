@@ -84,14 +84,14 @@ namespace MobileHR.Tests
 
                 // Each record with the immunisations of the enabled conditions (not Boostrix, nor
                 // Riley's measles vaccine Priorix, whose condition is disabled), from its AIR document.
-                Assert.Contains("ST\n" + Self + "\nYour Record\nImmunisations:\nInfluenza (Fluad Quad): 15/04/2026\nInfluenza (Vaxigrip Tetra): 22/04/2025\n" +
+                Assert.Contains("ST\n" + Self + "\nYour Record\n[ArrowDown]\nImmunisations:\nInfluenza (Fluad Quad): 15/04/2026\nInfluenza (Vaxigrip Tetra): 22/04/2025\n" +
                     "Influenza (Afluria Quad): 02/05/2024\nCOVID-19 (Comirnaty): 08/11/2023\nCOVID-19 (Comirnaty): 10/03/2023\n" +
-                    "RT\nRiley James Taylor\nParental Responsibility\nImmunisations:\nInfluenza (Vaxigrip Tetra): 01/05/2026\nNews and Events", home);
+                    "RT\nRiley James Taylor\nParental Responsibility\n[ArrowDown]\nImmunisations:\nInfluenza (Vaxigrip Tetra): 01/05/2026\nNews and Events", home);
                 Assert.DoesNotContain("Boostrix", home);
                 Assert.DoesNotContain("Priorix", home);
                 // Only the messages running now, newest first; the first two articles of the feed.
                 Assert.Matches("News and Events\n:sunny:\nNewer message\n.*\nText 3\nLearn More\n:sunny:\nOlder message\n.*\nText 2\nLearn More\nLatest Articles\nShow More\n" +
-                    "(New\n)?Five things to check in your record before the holidays\n.*\n.*\n(New\n)?Pathology results now appear sooner\n", home);
+                    "\\[https://blog.content.example/images/holiday.png\\]\n(New\n)?Five things to check in your record before the holidays\n.*\n.*\n\\[https://blog.content.example/images/pathology.png\\]\n(New\n)?Pathology results now appear sooner\n", home);
                 Assert.DoesNotContain("Ended message", home);
                 Assert.DoesNotContain("Coming message", home);
                 Assert.DoesNotContain("Flu vaccines for the whole family", home);
@@ -113,11 +113,11 @@ namespace MobileHR.Tests
 
                 var dashboard = After(phone.Output, Loaded(demo), demo ? 1 : 2);
                 Assert.Contains("Gender\nFemale\nBorn\n12 March 1984\nAge\n", dashboard);
-                Assert.Contains("IHI\n8003 6088 3335 7361\nPersonal Details\nHealth Categories\nAllergies\nDocuments\n", dashboard);
-                Assert.Contains("\nImmunisations\nMedicare Benefits\nMedications\nOrgan Donor Register", dashboard);
+                Assert.Contains("IHI\n8003 6088 3335 7361\nPersonal Details\nHealth Categories\n[AllAllergiesIcon.png]\nAllergies\n[AllDocsIcon.png]\nDocuments\n", dashboard);
+                Assert.Contains("\n[AllImmIcon.png]\nImmunisations\n[AllBenefitsIcon.png]\nMedicare Benefits\n[AllMedsIcon.png]\nMedications\n[OrganDonorIcon.png]\nOrgan Donor Register", dashboard);
                 Assert.Contains("Born\n12/03/1984\nAge\n", After(phone.Output, "tap Born"));
                 Assert.Contains("log: clipboard set: 8003 6088 3335 7361\n", After(phone.Output, "tap IHI"));
-                Assert.Contains("\nImmunisations\nMedicare Benefits\nMedications\nOrgan Donor Register", After(phone.Output, "pull"));
+                Assert.Contains("\n[AllImmIcon.png]\nImmunisations\n[AllBenefitsIcon.png]\nMedicare Benefits\n[AllMedsIcon.png]\nMedications\n[OrganDonorIcon.png]\nOrgan Donor Register", After(phone.Output, "pull"));
 
                 Assert.StartsWith("== SummaryScreen: Personal Details ==", summary);
                 Assert.Contains(Self + "\nDate of Birth\n12 March 1984 (", summary);
@@ -135,8 +135,8 @@ namespace MobileHR.Tests
                 var shared = phone.Run(Commands(demo, "tap " + Self, Loaded(demo), "tap Allergies", "tap Personal Health Summary Allergies", "back", "tap Shared Health Summary Allergies"));
 
                 Assert.Contains("Categories\nPersonal Health Summary Allergies\n2\nShared Health Summary Allergies\n2\nAll Allergies\n" +
-                    "Cat dander\n02/11/2026\nPHS Allergy\nReactions: Sneezing, Itchy eyes\nLatex\n19/05/2022\nSHS Allergy\nReaction: Contact dermatitis\n" +
-                    "Peanut\n02/03/2024\nPHS Allergy\nReactions: Anaphylaxis, Swelling of the throat\nPenicillin\n11/03/2025\nSHS Allergy\nReaction: Urticaria", After(phone.Output, "tap Allergies"));
+                    "[AllAllergiesIcon]\nCat dander\n02/11/2026\nPHS Allergy\nReactions: Sneezing, Itchy eyes\n[AllAllergiesIcon]\nLatex\n19/05/2022\nSHS Allergy\nReaction: Contact dermatitis\n" +
+                    "[AllAllergiesIcon]\nPeanut\n02/03/2024\nPHS Allergy\nReactions: Anaphylaxis, Swelling of the throat\n[AllAllergiesIcon]\nPenicillin\n11/03/2025\nSHS Allergy\nReaction: Urticaria", After(phone.Output, "tap Allergies"));
 
                 var personal = After(phone.Output, "tap Personal Health Summary Allergies");
                 Assert.Contains("== ItemListScreen: PHS Allergies ==", personal);
@@ -146,7 +146,7 @@ namespace MobileHR.Tests
                 Assert.DoesNotContain("Penicillin", personal);
 
                 Assert.StartsWith("== ItemListScreen: SHS Allergies ==", shared);
-                Assert.Contains("2025\nPenicillin\n11/03/2025\nSHS Allergy\nReaction: Urticaria\n2022\nLatex\n", shared);
+                Assert.Contains("2025\n[AllAllergiesIcon]\nPenicillin\n11/03/2025\nSHS Allergy\nReaction: Urticaria\n2022\n[AllAllergiesIcon]\nLatex\n", shared);
                 Assert.DoesNotContain("Peanut", shared);
             }
         }
@@ -174,7 +174,7 @@ namespace MobileHR.Tests
 
                 var pbs = After(phone.Output, "tap Pharmaceutical Benefit Scheme (PBS) Items");
                 Assert.Equal(6, pbs.Split('\n').Count(l => l == "PBS Item"));
-                Assert.Contains("2024\nVentolin\n15/03/2024\nPBS Item\nPressurised inhalation 100 micrograms/dose, 200 doses\n2023\nVentolin\n03/11/2023\n", pbs);
+                Assert.Contains("2024\n[AllMedsIcon]\nVentolin\n15/03/2024\nPBS Item\nPressurised inhalation 100 micrograms/dose, 200 doses\n2023\n[AllMedsIcon]\nVentolin\n03/11/2023\n", pbs);
 
                 // The prescription with its three dispenses, newest first.
                 Assert.StartsWith("== ItemDetailsScreen: Prescription/Dispenses ==", details);
@@ -194,14 +194,14 @@ namespace MobileHR.Tests
                 var document = phone.Run(Commands(demo, "tap " + Self, Loaded(demo), Loaded(demo), "tap Immunisations", "tap Cancelled Immunisations", "back", "tap Australian Immunisation Register", "wait 2"));
 
                 var immunisations = After(phone.Output, "tap Immunisations");
-                Assert.Contains("Source Document\nThis document was used to retrieve your immunisations.\nAustralian Immunisation Register\n01/12/2026\n", immunisations);
+                Assert.Contains("Source Document\nThis document was used to retrieve your immunisations.\n[AllDocsIcon]\nAustralian Immunisation Register\n01/12/2026\n", immunisations);
                 Assert.Contains("Categories\nConfirmed Immunisations\n5\nCancelled Immunisations\n1\n", immunisations);
-                Assert.Contains("2023\nComirnaty\n08/11/2023\nConfirmed Immunisation\nCOVID-19\nComirnaty\n10/03/2023\nCancelled Immunisation\nCOVID-19\n", immunisations);
-                Assert.Contains("2022\nBoostrix\n01/08/2022\nConfirmed Immunisation\nDiphtheria, tetanus and pertussis", immunisations);
+                Assert.Contains("2023\n[AllImmIcon]\nComirnaty\n08/11/2023\nConfirmed Immunisation\nCOVID-19\n[AllImmIcon]\nComirnaty\n10/03/2023\nCancelled Immunisation\nCOVID-19\n", immunisations);
+                Assert.Contains("2022\n[AllImmIcon]\nBoostrix\n01/08/2022\nConfirmed Immunisation\nDiphtheria, tetanus and pertussis", immunisations);
 
                 var cancelled = After(phone.Output, "tap Cancelled Immunisations");
                 Assert.Contains("== ItemListScreen: Cancelled Immunisations ==", cancelled);
-                Assert.Contains("2023\nComirnaty\n10/03/2023\nCancelled Immunisation\n", cancelled);
+                Assert.Contains("2023\n[AllImmIcon]\nComirnaty\n10/03/2023\nCancelled Immunisation\n", cancelled);
                 Assert.DoesNotContain("Confirmed Immunisation\n", cancelled);
 
                 Assert.StartsWith("== ShowDocumentScreen: Australian Immunisation Register ==", document);
@@ -254,8 +254,8 @@ namespace MobileHR.Tests
                 Assert.Equal("Today", HeadingOf(immunisations, "Fluad Quad"));
                 Assert.Single(immunisations.Split('\n'), "Fluad Quad");
                 Assert.DoesNotContain("\n" + today.Year + "\n", immunisations);
-                Assert.Contains("\n2025\nVaxigrip Tetra\n22/04/2025\n", immunisations);
-                Assert.Contains("\n2023\nComirnaty\n08/11/2023\nConfirmed Immunisation\nCOVID-19\nComirnaty\n10/03/2023\n", immunisations);
+                Assert.Contains("\n2025\n[AllImmIcon]\nVaxigrip Tetra\n22/04/2025\n", immunisations);
+                Assert.Contains("\n2023\n[AllImmIcon]\nComirnaty\n08/11/2023\nConfirmed Immunisation\nCOVID-19\n[AllImmIcon]\nComirnaty\n10/03/2023\n", immunisations);
             }
             Directory.Delete(data, true);
         }
@@ -280,12 +280,12 @@ namespace MobileHR.Tests
 
                 // Only allergies hold content newer than the install.
                 var first = After(phone.Output, "wait 2", 2);
-                Assert.Contains("Health Categories\nAllergies\n•\nDocuments\n", first);
+                Assert.Contains("Health Categories\n[AllAllergiesIcon.png]\nAllergies\n•\n[AllDocsIcon.png]\nDocuments\n", first);
                 Assert.Single(first.Split('\n'), "•");
                 Assert.Contains("Bee venom", After(phone.Output, "tap Allergies"));
                 Assert.DoesNotContain("•", After(phone.Output, "back"));
                 // Still newer than that visit.
-                Assert.Contains("Allergies\n•\nDocuments\n", After(phone.Output, "pull"));
+                Assert.Contains("Allergies\n•\n[AllDocsIcon.png]\nDocuments\n", After(phone.Output, "pull"));
                 // Visited after it.
                 Assert.DoesNotContain("•", After(phone.Output, "back", 2));
                 Assert.DoesNotContain("•", last);

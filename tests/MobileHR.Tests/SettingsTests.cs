@@ -39,7 +39,7 @@ namespace MobileHR.Tests
 
                 Assert.Contains("== MyGovPermissionsScreen: Connect ==\nEvtezo wants to access your My Health Record", After(phone, "tap Update your myGov login"));
                 Assert.Contains("== AuthorizationCompleteScreen: Connect to myGov ==\nYou have allowed Evtezo access to your My Health Record", After(phone, "answer OK"));
-                Assert.StartsWith("== RecordSelectionScreen: Home ==\nYour Records\nST\nMs Samantha Jane Taylor", records);
+                Assert.StartsWith("== RecordSelectionScreen: Home ==\n[MoreIcon]\nYour Records\nST\nMs Samantha Jane Taylor", records);
             }
         }
 

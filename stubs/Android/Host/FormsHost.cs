@@ -19,7 +19,6 @@ namespace AndroidHost
 {
     internal static class FormsHost
     {
-        private static readonly Rectangle ScreenBounds = new Rectangle(0, 0, 411, 731);
         private static readonly ConditionalWeakTable<VisualElement, object> WithoutRenderer = new ConditionalWeakTable<VisualElement, object>();
         private static object subscriber;
         private static Context context;
@@ -40,7 +39,7 @@ namespace AndroidHost
             UiThread.Drained += Sync;
             Device.PlatformServices = new PlatformServices();
             Device.Info = new PhoneDeviceInfo();
-            Device.SetIdiom(TargetIdiom.Phone);
+            Device.SetIdiom(Phone.Tablet ? TargetIdiom.Tablet : TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             Device.SetFlags(Array.Empty<string>());
             Ticker.SetDefault(null);
@@ -81,28 +80,46 @@ namespace AndroidHost
                 modals.Clear();
         }
 
-        /// <summary>The pages shown, from the top modal (or main page) down to the page in front.</summary>
+        /// <summary>The pages shown, from the top modal (or main page) down to the page in front; a master-detail page's master pane before its detail.</summary>
         internal static List<Page> Chain()
         {
             var chain = new List<Page>();
-            if (application == null)
-                return chain;
-            var page = modals.ModalStack.LastOrDefault() ?? application.MainPage;
+            if (application != null)
+                AddChain(chain, modals.ModalStack.LastOrDefault() ?? application.MainPage);
+            return chain;
+        }
+
+        private static void AddChain(List<Page> chain, Page page)
+        {
             while (page != null && !chain.Contains(page))
             {
                 chain.Add(page);
+                if (page is FlyoutPage master)
+                    AddChain(chain, master.Flyout);
                 page = page is IPageContainer<Page> container ? container.CurrentPage : page is FlyoutPage flyout ? flyout.Detail : null;
             }
-            return chain;
         }
 
         internal static Page CurrentPage => Chain().LastOrDefault();
 
-        /// <summary>The back button goes to the top page; false when nothing there took it.</summary>
+        /// <summary>The pages in front: the master pane's and the detail pane's on a master-detail page, else the one page.</summary>
+        internal static List<Page> Panes()
+        {
+            var chain = Chain();
+            var flyout = chain.OfType<FlyoutPage>().FirstOrDefault();
+            if (flyout == null)
+                return chain.Skip(chain.Count - 1).ToList();
+            Page master = flyout.Flyout;
+            while (master is IPageContainer<Page> container && container.CurrentPage != null)
+                master = container.CurrentPage;
+            return new List<Page> { master, chain.Last() };
+        }
+
+        /// <summary>The back button goes to the top page (to a master-detail page's detail pane first); false when nothing there took it.</summary>
         internal static bool SendBackButtonPressed()
         {
             var root = modals.ModalStack.LastOrDefault() ?? application?.MainPage;
-            return root != null && root.SendBackButtonPressed();
+            return root != null && ((root as FlyoutPage)?.Detail.SendBackButtonPressed() == true || root.SendBackButtonPressed());
         }
 
         /// <summary>After UI work: pages that left get Disappearing, new ones get renderers, Appearing and a size.</summary>
@@ -126,7 +143,7 @@ namespace AndroidHost
             foreach (var page in appearing)
             {
                 page.SendAppearing();
-                page.Layout(ScreenBounds);
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
             }
             foreach (var page in chain)
                 foreach (var element in Descendants(page))

@@ -38,6 +38,9 @@ namespace AndroidHost
         /// <summary>The app is on the screen (not in the background).</summary>
         public static bool InForeground => IsRunning && state == State.Resumed;
 
+        /// <summary>The device is a tablet (its idiom and screen size), set before Launch.</summary>
+        public static bool Tablet { get; set; }
+
         /// <summary>The phone's connection, as web views see it.</summary>
         public static bool NetworkOn { get; set; } = true;
 
@@ -293,8 +296,9 @@ namespace AndroidHost
         {
             RequireForeground();
             RequireNoDialog();
-            var page = FormsHost.CurrentPage ?? throw new PhoneException("The screen is blank.");
-            return Screen.Items(page);
+            if (FormsHost.CurrentPage == null)
+                throw new PhoneException("The screen is blank.");
+            return FormsHost.Panes().SelectMany(Screen.Items).ToList();
         }
 
         /// <summary>The visible elements under root.</summary>

@@ -138,12 +138,12 @@ namespace AndroidHost
         }
     }
 
-    /// <summary>A phone screen: 411 x 731 units at 2.625 pixels a unit, upright.</summary>
+    /// <summary>A phone screen: 411 x 731 units at 2.625 pixels a unit, upright; a tablet's: 1280 x 800 units at 2 pixels a unit, on its side.</summary>
     internal sealed class PhoneDeviceInfo : DeviceInfo
     {
-        public override Size PixelScreenSize => new Size(1080, 1920);
-        public override Size ScaledScreenSize => new Size(411, 731);
-        public override double ScalingFactor => 2.625;
+        public override Size PixelScreenSize => Phone.Tablet ? new Size(2560, 1600) : new Size(1080, 1920);
+        public override Size ScaledScreenSize => Phone.Tablet ? new Size(1280, 800) : new Size(411, 731);
+        public override double ScalingFactor => Phone.Tablet ? 2 : 2.625;
     }
 
     /// <summary>The system styles Forms names in Device.Styles, with Android's text sizes.</summary>

@@ -1,9 +1,11 @@
 // Part of the phone stand-in: the phone's screen as text, and what on it a finger can touch.
-// The page in front (the top modal, or the navigation page's current page) is printed with its
-// title, then each visible element (its title view's first) in tree order, one a line: a label's text, [Button text],
-// [image.png] for an image button or tappable image, <placeholder: text> for an entry, (on)/(off)
-// for a switch, "- row" for list rows, "web: ADDRESS" for a web view, (busy) for a running
-// activity indicator, • for a badge dot (a small round box). Open dialogs and the fingerprint prompt come last.
+// The page in front (the top modal, or the navigation page's current page; on a master-detail
+// page the master pane's, then the detail pane's) is printed with its title, then each visible
+// element (its title view's first) in tree order, one a line: a label's text, [Button text],
+// [image.png] for an image button or an image that a tap gesture reaches, <placeholder: text>
+// for an entry, (on)/(off) for a switch, "- row" for list rows, "web: ADDRESS" for a web view,
+// (busy) for a running activity indicator, • for a badge dot (a small round box). Open dialogs
+// and the fingerprint prompt come last.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,14 +42,16 @@ namespace AndroidHost
                 lines.Add("(the app is in the background)");
                 return lines;
             }
-            var page = FormsHost.CurrentPage;
-            if (page == null)
+            if (FormsHost.CurrentPage == null)
             {
                 lines.Add("(blank screen)");
                 return lines;
             }
-            lines.Add("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? string.Empty : ": " + page.Title) + " ==");
-            lines.AddRange(Items(page).Where(i => i.Line != null).Select(i => i.Line));
+            foreach (var page in FormsHost.Panes())
+            {
+                lines.Add("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? string.Empty : ": " + page.Title) + " ==");
+                lines.AddRange(Items(page).Where(i => i.Line != null).Select(i => i.Line));
+            }
             lines.AddRange(Dialogs.Pending.Select(d => d.ToString()));
             if (FingerprintSensor.Display != null)
                 lines.Add(FingerprintSensor.Display);

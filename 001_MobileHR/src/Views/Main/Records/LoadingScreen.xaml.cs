@@ -115,6 +115,7 @@ namespace MobileHR.Views.Main.Records
                 }
                 else
                 {
+                    App.blackListEntry = await RecordSelectionScreen.GetOutdatedVersionNumbers();
                     await OpenMasterDetailPage(records);
                 }
 
