@@ -91,7 +91,8 @@ namespace MobileHR
         #region Loading Methods
         public override void ClearContent()
         {
-            // The clear is posted to the main thread because it raises bound property changes.
+            // The clear runs on the main thread because it raises bound property changes, and it is
+            // waited for, so that it cannot empty the lists of a load that follows it.
             Device.InvokeOnMainThreadAsync(() =>
             {
                 IsBusy = true;
@@ -106,7 +107,7 @@ namespace MobileHR
                 OnPropertyChanged("SHSAllergyList");
                 OnPropertyChanged("SHSAllergyCount");
                 OnPropertyChanged("HasAllergies");
-            });
+            }).Wait();
         }
 
         public override async Task LoadContent()

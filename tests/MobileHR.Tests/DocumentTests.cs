@@ -43,15 +43,15 @@ namespace MobileHR.Tests
                 Assert.Contains("Organisations\nAustralian Immunisation Register\n1\nAustralian Organ Donor Register\n1\nCoastal Pathology\n2\nEastside Heart Clinic\n1\nHarbour Street Medical Centre\n1\nRiverside Public Hospital\n1\n", documents);
                 Assert.Contains("\n2026\n3\n2025\n1\n2024\n2\n2023\n1", documents);
                 if (!demo)
-                    Assert.Contains("Last Week\nAustralian Immunisation Register\n01/12/2026\nAustralian Immunisation Register\nBy Australian Immunisation Register\n" +
-                        "3 Weeks Ago\nShared Health Summary\n20/11/2026\nShared Health Summary\nBy Dr Priya Natarajan [Harbour Street Medical Centre]\n" +
-                        "Last Month\nLipid studies\n28/10/2026\nPathology Report\nBy Dr Wei Chen [Coastal Pathology]\n2026", documents);
+                    Assert.Contains("Last Week\n[AllDocsIcon]\nAustralian Immunisation Register\n01/12/2026\nAustralian Immunisation Register\nBy Australian Immunisation Register\n" +
+                        "3 Weeks Ago\n[AllDocsIcon]\nShared Health Summary\n20/11/2026\nShared Health Summary\nBy Dr Priya Natarajan [Harbour Street Medical Centre]\n" +
+                        "Last Month\n[AllDocsIcon]\nLipid studies\n28/10/2026\nPathology Report\nBy Dr Wei Chen [Coastal Pathology]\n2026", documents);
                 Assert.Contains("== ItemListScreen: 2025 ==", After(phone, "tap 2025"));
 
                 // The package's attachment is shown first; the switcher lists the overview the stylesheet made from the CDA root.
-                Assert.Contains("== ShowDocumentScreen: Discharge Summary ==\n[Print]\nAttachment (1 of 1)\nweb: file://" + phone.Data + "/cache/discharge-instructions.html \"Discharge instructions\"", After(phone, "wait 2"));
+                Assert.Contains("== ShowDocumentScreen: Discharge Summary ==\n[Print]\nAttachment (1 of 1)\n[ArrowDown]\nweb: file://" + phone.Data + "/cache/discharge-instructions.html \"Discharge instructions\"", After(phone, "wait 2"));
                 Assert.Contains("ALERT Switch Document: [Document Overview] [Attachment (1 of 1)] [Cancel]", After(phone, "tap Attachment (1 of 1)"));
-                Assert.Contains("Document Overview\nweb: file://" + phone.Data + "/cache/document.html \"Discharge Summary\"", After(phone, "answer Document Overview"));
+                Assert.Contains("Document Overview\n[ArrowDown]\nweb: file://" + phone.Data + "/cache/document.html \"Discharge Summary\"", After(phone, "answer Document Overview"));
 
                 Assert.Contains("log: printed 'Clinical Documents' (Discharge Summary.html", After(phone, "tap Print"));
                 var printed = File.ReadAllText(Directory.GetFiles(Path.Combine(phone.Data, "Prints")).Single());
@@ -77,7 +77,7 @@ namespace MobileHR.Tests
                     Assert.Contains("== ShowDocumentScreen: Shared Health Summary ==\n[Print]\nweb: file://" + phone.Data + "/cache/documentdark.html \"Shared Health Summary\"", single);
                     Assert.DoesNotContain("Attachment", single);
 
-                    Assert.Contains("== ShowDocumentScreen: Discharge Summary Overview ==\n[Print]\nDocument Overview\nweb: file://" + phone.Data + "/cache/documentdark.html \"Discharge Summary\"", After(phone, "wait 2"));
+                    Assert.Contains("== ShowDocumentScreen: Discharge Summary Overview ==\n[Print]\nDocument Overview\n[ArrowDown]\nweb: file://" + phone.Data + "/cache/documentdark.html \"Discharge Summary\"", After(phone, "wait 2"));
                 }
             }
             finally
