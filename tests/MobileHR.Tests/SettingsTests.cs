@@ -73,20 +73,23 @@ namespace MobileHR.Tests
             }
         }
 
-        [Fact]
-        public void AListedVersionShowsTheOutdatedScreenWithOrWithoutLogin()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AListedVersionShowsTheOutdatedScreenWithOrWithoutLogin(bool tablet)
         {
             var data = CopyServerData();
             var versions = Path.Combine(data, "content", "Versions.json");
             try
             {
-                using (var phone = new PhoneTest(data))
+                using (var phone = new PhoneTest(data, tablet))
                 {
                     // The app's version is the manifest's 4.0.0; an entry is a prefix of it.
                     File.WriteAllText(versions, "[{\"Version\": \"4.0\", \"Message\": \"\", \"AllowLogin\": true}]");
                     var records = phone.Run(Then("tap Close"));
                     Assert.Contains("== VersionOutdatedScreen: Update ==\n[Close]\nNew version available\nYou have an outdated version of Evtezo installed.", After(phone, "tap OK"));
-                    Assert.StartsWith("== RecordSelectionScreen: Home ==", records);
+                    // A tablet reads the entry that LoadingScreen keeps for it.
+                    Assert.StartsWith(tablet ? "== RecordSelectionTabletScreen: Records ==" : "== RecordSelectionScreen: Home ==", records);
 
                     File.WriteAllText(versions, "[{\"Version\": \"4.\", \"Message\": \"\", \"AllowLogin\": false}]");
                     var outdated = phone.Run(PhoneTest.Keys("135792").Append("tap Close").ToArray());

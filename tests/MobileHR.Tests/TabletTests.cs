@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Xunit;
 using static MobileHR.Tests.NewsAndErrorTests;
@@ -100,32 +99,6 @@ namespace MobileHR.Tests
                 Assert.Contains("== RecordSelectionTabletScreen: Records ==", After(phone, "key 2"));
                 Assert.Contains("ALERT Reset all content and settings?: Are you sure? [No] [Yes]", phone.Output);
                 Assert.StartsWith("== WelcomeScreen ==\nWelcome to\nEvtezo", welcome);
-            }
-        }
-
-        [Fact]
-        public void AListedVersionShowsTheOutdatedScreenOnATablet()
-        {
-            var data = CopyServerData();
-            var versions = Path.Combine(data, "content", "Versions.json");
-            try
-            {
-                using (var phone = new PhoneTest(data, tablet: true))
-                {
-                    File.WriteAllText(versions, "[{\"Version\": \"4.0\", \"Message\": \"\", \"AllowLogin\": true}]");
-                    var records = phone.Run(Then("tap Close"));
-                    Assert.Contains("== VersionOutdatedScreen: Update ==\n[Close]\nNew version available", After(phone, "tap OK"));
-                    Assert.StartsWith("== RecordSelectionTabletScreen: Records ==", records);
-
-                    File.WriteAllText(versions, "[{\"Version\": \"4.\", \"Message\": \"\", \"AllowLogin\": false}]");
-                    var outdated = phone.Run(PhoneTest.Keys("135792"));
-                    Assert.StartsWith("== VersionOutdatedScreen: Update ==\nNew Version Available\n", outdated);
-                    Assert.Contains("[Go to the Play Store]", outdated);
-                }
-            }
-            finally
-            {
-                Directory.Delete(data, true);
             }
         }
     }

@@ -102,7 +102,7 @@ namespace AndroidHost
 
         internal static Page CurrentPage => Chain().LastOrDefault();
 
-        /// <summary>The pages in front: the master pane's and the detail pane's on a master-detail page, else the one page.</summary>
+        /// <summary>The pages in front: the master pane's and the detail pane's on a master-detail page, else the one page (none on a blank screen).</summary>
         internal static List<Page> Panes()
         {
             var chain = Chain();

@@ -296,9 +296,10 @@ namespace AndroidHost
         {
             RequireForeground();
             RequireNoDialog();
-            if (FormsHost.CurrentPage == null)
+            var panes = FormsHost.Panes();
+            if (panes.Count == 0)
                 throw new PhoneException("The screen is blank.");
-            return FormsHost.Panes().SelectMany(Screen.Items).ToList();
+            return panes.SelectMany(Screen.Items).ToList();
         }
 
         /// <summary>The visible elements under root.</summary>

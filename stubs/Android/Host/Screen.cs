@@ -42,12 +42,13 @@ namespace AndroidHost
                 lines.Add("(the app is in the background)");
                 return lines;
             }
-            if (FormsHost.CurrentPage == null)
+            var panes = FormsHost.Panes();
+            if (panes.Count == 0)
             {
                 lines.Add("(blank screen)");
                 return lines;
             }
-            foreach (var page in FormsHost.Panes())
+            foreach (var page in panes)
             {
                 lines.Add("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? string.Empty : ": " + page.Title) + " ==");
                 lines.AddRange(Items(page).Where(i => i.Line != null).Select(i => i.Line));
