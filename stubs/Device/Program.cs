@@ -50,8 +50,10 @@ namespace PhoneConsole
 
             // The phone's clock: the app reads the system clock, so the phone runs it under Debian's
             // libfaketime, whose offset (kept in the data folder) `wait` moves on. Without the
-            // library the clock is the machine's.
-            var faketime = Directory.GetDirectories("/usr/lib").Select(d => Path.Combine(d, "faketime", "libfaketime.so.1")).FirstOrDefault(File.Exists);
+            // library the clock is the machine's. Its MT build: the plain one re-reads the offset into shared
+            // buffers on every clock read unlocked, so threads reading while `wait` moves it can see torn
+            // offsets, and a timer due time read so can stall the app's delays for the length of the move.
+            var faketime = Directory.GetDirectories("/usr/lib").Select(d => Path.Combine(d, "faketime", "libfaketimeMT.so.1")).FirstOrDefault(File.Exists);
             if (faketime != null && Environment.GetEnvironmentVariable("FAKETIME_TIMESTAMP_FILE") == null)
             {
                 var clock = Path.Combine(data, "clock");
