@@ -50,9 +50,9 @@ namespace PhoneConsole
 
             // The phone's clock: the app reads the system clock, so the phone runs it under Debian's
             // libfaketime, whose offset (kept in the data folder) `wait` moves on. Without the
-            // library the clock is the machine's. Its MT build: the plain one re-reads the offset into shared
-            // buffers on every clock read unlocked, so threads reading while `wait` moves it can see torn
-            // offsets, and a timer due time read so can stall the app's delays for the length of the move.
+            // library the clock is the machine's. Its MT build, because the plain one re-reads the offset
+            // into shared buffers on every clock read without a lock: a thread reading while `wait` moves
+            // it can get a torn offset, and a timer timed by one stalls the app's delays for the move's length.
             var faketime = Directory.GetDirectories("/usr/lib").Select(d => Path.Combine(d, "faketime", "libfaketimeMT.so.1")).FirstOrDefault(File.Exists);
             if (faketime != null && Environment.GetEnvironmentVariable("FAKETIME_TIMESTAMP_FILE") == null)
             {

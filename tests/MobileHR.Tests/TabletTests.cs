@@ -89,9 +89,9 @@ namespace MobileHR.Tests
         {
             using (var phone = new PhoneTest(tablet: true))
             {
-                var welcome = phone.Run(Then("tap Settings", "tap Update your myGov login", "tap Continue", "tap Continue", "tap Continue", "tap Yes, I Accept", "tap I Agree", "answer OK", "tap Done",
-                    "tap Settings", "tap Log out", "answer Yes", "tap Log in", "key 1", "key 3", "key 5", "key 7", "key 9", "key 2",
-                    "tap Settings", "tap Remove all content and settings", "answer Yes", "answer Yes"));
+                var welcome = phone.Run(Then(new[] { "tap Settings", "tap Update your myGov login", "tap Continue", "tap Continue", "tap Continue", "tap Yes, I Accept", "tap I Agree", "answer OK", "tap Done",
+                    "tap Settings", "tap Log out", "answer Yes", "tap Log in" }.Concat(PhoneTest.Keys("135792"))
+                    .Concat(new[] { "tap Settings", "tap Remove all content and settings", "answer Yes", "answer Yes" }).ToArray()));
 
                 Assert.StartsWith("== MyGovPermissionsScreen: Connect ==", ScreenAfter(phone, "tap Update your myGov login"));
                 Assert.Contains("== RecordSelectionTabletScreen: Records ==\nYour Records\nST\nMs Samantha Jane Taylor", After(phone, "tap Done"));
