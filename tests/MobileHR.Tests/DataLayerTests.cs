@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using MobileHR.Data;
 using MobileHR.Data.Converter;
 using MobileHR.Data.Model;
+using MobileHR.Model;
 using Xunit;
 
 namespace MobileHR.Tests
@@ -78,6 +80,19 @@ namespace MobileHR.Tests
             names.RemoveAt(1);
             Assert.Equal("Jane Smith", names.PrimaryName());
             Assert.Equal("JS", names[0].Initials());
+            names.Clear();
+            Assert.Null(names.PrimaryName());
         }
+
+        [Fact]
+        public void MissingPartsGiveNoValueOrTheFallback()
+        {
+            Assert.Null(new ExplanationOfBenefitItem().ServiceDate());
+            Assert.Null(new PBSItemsModel(new ExplanationOfBenefit { Item = new List<ExplanationOfBenefitItem>() }).ServicedDate);
+            Assert.Equal("Influenza", new Immunisation { Against = "Influenza" }.Detail);
+            Assert.Null(new AllergyIntolerance { Extension = new List<Extension>() }.AllergyIntoleranceDetailedType());
+            Assert.Equal("Unknown", new PatientDetailsModel(new Patient { Identifier = new List<Identifier>() }).IdentifierFormatted);
+        }
+
     }
 }

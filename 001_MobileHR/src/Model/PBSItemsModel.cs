@@ -28,7 +28,7 @@ namespace MobileHR.Model
 
         public string GenericMedicationName => Data.Converter.PBSItemsConverter.MedicationGenericName(Medication) ?? "Unavailable";
 
-        public DateTime? ServicedDate => Medication.Item?.FirstOrDefault().ServicedDate.GetValueOrDefault();
+        public DateTime? ServicedDate => Medication.Item?.FirstOrDefault()?.ServicedDate.GetValueOrDefault();
         /// <summary>
         /// With no serviced date this formats DateTime.MinValue, giving "01/01/0001" rather than
         /// "Unavailable".

@@ -47,9 +47,9 @@ namespace MobileHR.Model
         public string Identifier => SourcePatient.Id;
         /// <summary>
         /// Inserts a space after every four characters, e.g. "8003608166690503" becomes "8003 6081
-        /// 6669 0503 ".
+        /// 6669 0503 ". No identifier, or one without a value, gives "Unknown".
         /// </summary>
-        public string IdentifierFormatted => System.Text.RegularExpressions.Regex.Replace(SourcePatient.Identifier[0]?.Value, ".{4}", "$0 ");
+        public string IdentifierFormatted => SourcePatient.Identifier?.FirstOrDefault()?.Value is string value ? System.Text.RegularExpressions.Regex.Replace(value, ".{4}", "$0 ") : "Unknown";
 
         public string Gender => SourcePatient.Gender?.ToString();
         public string Address => (SourcePatient.Address == null ? null : Data.Converter.AddressConverter.PrimaryAddress(SourcePatient.Address)) ?? "Unknown";

@@ -12,11 +12,10 @@ namespace MobileHR.Data.Converter {
 
     public static class ExplanationOfBenefitConverter {
         /// <summary>
-        /// Uses the service date, then the period end. When both are missing it falls back to the
-        /// current time, so the result is never null.
+        /// Uses the service date, then the period end. When both are missing the result is null.
         /// </summary>
         public static DateTime? ServiceDate(this ExplanationOfBenefitItem value)
-           => value?.ServicedDate ?? value?.ServicedPeriod?.End ?? DateTime.Now;
+           => value?.ServicedDate ?? value?.ServicedPeriod?.End;
 
 
         /// <summary>

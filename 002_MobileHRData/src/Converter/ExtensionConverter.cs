@@ -70,9 +70,9 @@ namespace MobileHR.Data.Converter
 
         public static string AllergyIntoleranceDetailedType(this List<Extension> extensions)
         {
-            // Unlike the other readers, this throws when the list is null or the extension is
-            // absent, because Value is read without a null check.
-            return JsonConvert.DeserializeObject<Coding>(extensions?.Find(e => e.Url == ALLERGY_DETAILED_TYPE_URL).Value.ToString())?.Display;
+            // Like the other readers, a null list or an absent extension gives null.
+            var value = extensions?.Find(e => e.Url == ALLERGY_DETAILED_TYPE_URL)?.Value;
+            return value == null ? null : JsonConvert.DeserializeObject<Coding>(value.ToString())?.Display;
         }
 
         public static string IndigenousStatus(this List<Extension> extensions)

@@ -49,15 +49,14 @@ namespace MobileHR.Data.Converter
         }
 
         /// <summary>
-        /// An empty list makes FirstOrDefault return null, and FullName then throws on it; a null
-        /// list throws at once.
+        /// An empty list gives null; a null list throws at once.
         /// </summary>
         public static string PrimaryName(this List<HumanName> nameList)
         {
             // there may be multiple names, only one is marked as "usual" name.
             var primaryName = nameList.FirstOrDefault(n => n.Use == NameUse.Usual);
             // if nothing marked as usual, just grab the first name in the list
-            return (primaryName == null ? nameList.FirstOrDefault().FullName() : primaryName.FullName());
+            return (primaryName == null ? nameList.FirstOrDefault()?.FullName() : primaryName.FullName());
         }
 
         public static string PrimaryNameGiven(this List<HumanName> nameList)
@@ -65,7 +64,7 @@ namespace MobileHR.Data.Converter
             // there may be multiple names, only one is marked as "usual" name.
             var primaryName = nameList.FirstOrDefault(n => n.Use == NameUse.Usual);
             // if nothing marked as usual, just grab the first name in the list
-            return (primaryName == null ? nameList.FirstOrDefault().GivenNames() : primaryName.GivenNames());
+            return (primaryName == null ? nameList.FirstOrDefault()?.GivenNames() : primaryName.GivenNames());
         }
 
         public static string PrimaryNameSurname(this List<HumanName> nameList)
@@ -73,7 +72,7 @@ namespace MobileHR.Data.Converter
             // there may be multiple names, only one is marked as "usual" name.
             var primaryName = nameList.FirstOrDefault(n => n.Use == NameUse.Usual);
             // if nothing marked as usual, just grab the first name in the list
-            return (primaryName == null ? nameList.FirstOrDefault().Surnames() : primaryName.Surnames());
+            return (primaryName == null ? nameList.FirstOrDefault()?.Surnames() : primaryName.Surnames());
         }
 
         public static string PrimaryNamePrefix(this List<HumanName> nameList)
@@ -81,7 +80,7 @@ namespace MobileHR.Data.Converter
             // there may be multiple names, only one is marked as "usual" name.
             var primaryName = nameList.FirstOrDefault(n => n.Use == NameUse.Usual);
             // if nothing marked as usual, just grab the first name in the list
-            return (primaryName == null ? nameList.FirstOrDefault().PrefixName() : primaryName.PrefixName());
+            return (primaryName == null ? nameList.FirstOrDefault()?.PrefixName() : primaryName.PrefixName());
         }
         
         /// <summary>

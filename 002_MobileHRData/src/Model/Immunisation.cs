@@ -19,10 +19,10 @@ namespace MobileHR.Data.Model
         {
             get
             {
-                // Without a date, the word "Against" is returned, not the Against value.
+                // Without a date, only the Against value is returned.
                 if (!Date.HasValue)
                 {
-                    return "Against";
+                    return Against;
                 }
                 // For example, 5 March 2020 gives "05/03/2020 | <Against>".
                 return $"{Date.Value:dd/MM/yyyy} | {Against}";
