@@ -32,6 +32,23 @@ namespace MobileHR.Tests
             }
         }
 
+        [Fact]
+        public async Task HyphenatedStatusCodesAreRead()
+        {
+            using (var server = new Loopback())
+            {
+                server.Answer("/DemoData/p2/PHSMeds.json", 200,
+                    "{\"resourceType\":\"Bundle\",\"entry\":[{\"resource\":{\"resourceType\":\"MedicationStatement\",\"id\":\"m1\",\"status\":\"entered-in-error\"}}]}");
+                var api = new MyHealthRecordApi();
+                api.UseDemoEnvironment();
+                api.ConfigureClient();
+
+                var response = await api.GetMedicationStatement(null, "p2");
+
+                Assert.Equal(MedicationStatementStatus.EnteredInError, response.Data.EntriesOfType<MedicationStatement>().Single().Status);
+            }
+        }
+
         [Theory]
         [InlineData("{\"error\":\"invalid_grant\",\"error_description\":\"The provided authorization grant (code) is invalid\"}",
                     IssueSeverity.Error, "The system requires you to update your myGov login.")]

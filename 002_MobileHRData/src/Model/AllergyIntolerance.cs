@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Newtonsoft.Json;
+using System.Runtime.Serialization;
 
 namespace MobileHR.Data.Model
 {
@@ -36,10 +36,9 @@ namespace MobileHR.Data.Model
             Resolved,
             Refuted,
             /// <summary>
-            /// The hyphenated wire value is mapped through the attribute, and only works if the
-            /// serializer's enum converter honours it.
+            /// The hyphenated wire value is mapped through the attribute.
             /// </summary>
-            [JsonProperty("entered-in-error")]
+            [EnumMember(Value = "entered-in-error")]
             EnteredInError,
         }
 
@@ -64,7 +63,7 @@ namespace MobileHR.Data.Model
             /// <summary>
             /// Same hyphenated-value mapping as in the status enum.
             /// </summary>
-            [JsonProperty("unable-to-assess")]
+            [EnumMember(Value = "unable-to-assess")]
             UnableToAssess,
         }
     }

@@ -1,4 +1,4 @@
-using Newtonsoft.Json;
+using System.Runtime.Serialization;
 
 namespace MobileHR.Data.Model
 {
@@ -37,7 +37,7 @@ namespace MobileHR.Data.Model
     {
         Active = 0,
         Completed,
-        [JsonProperty("entered-in-error")]
+        [EnumMember(Value = "entered-in-error")]
         EnteredInError,
         Intended
     }
