@@ -195,16 +195,14 @@ namespace MobileHR.Data
                 {
                     foreach (var item in doc.Descendants("item"))
                     {
-                        // An item without post-thumbnail/url throws here, which discards every
-                        // article in the feed.
                         list.Add(new Article()
                         {
                             ID = item.Descendants("guid")?.FirstOrDefault()?.Value.Split('=')?.LastOrDefault() ?? "",
                             Title = item.Descendants("title")?.FirstOrDefault()?.Value,
                             Description = WebUtility.HtmlDecode(item.Descendants("description")?.FirstOrDefault()?.Value)
-                                          .Split(new string[] { "<a" }, StringSplitOptions.None).First(),
+                                          ?.Split(new string[] { "<a" }, StringSplitOptions.None).First(),
                             Link = item.Descendants("link")?.FirstOrDefault()?.Value,
-                            ImageSource = item.Descendants("post-thumbnail")?.FirstOrDefault().Element("url").Value,
+                            ImageSource = item.Descendants("post-thumbnail")?.FirstOrDefault()?.Element("url")?.Value,
                             PublishedDateString = item.Descendants("pubDate")?.FirstOrDefault()?.Value
                         });
                     }

@@ -49,6 +49,23 @@ namespace MobileHR.Tests
             }
         }
 
+        [Fact]
+        public void FeedItemsWithoutThumbnailOrDescriptionAreKept()
+        {
+            using (var server = new Loopback())
+            {
+                server.Answer("/feed/", 200,
+                    "<rss><channel><item><guid>https://blog.example/?p=7</guid><title>No picture</title><description>Read on &lt;a href=\"x\"&gt;</description></item>" +
+                    "<item><guid>https://blog.example/?p=8</guid><title>No summary</title><post-thumbnail><url>https://blog.example/8.png</url></post-thumbnail></item></channel></rss>");
+
+                var articles = new MyHealthRecordApi().GetArticles();
+
+                Assert.Equal(new[] { "No picture", "No summary" }, articles.Select(a => a.Title));
+                Assert.Equal(new[] { "Read on ", null }, articles.Select(a => a.Description));
+                Assert.Equal(new[] { null, "https://blog.example/8.png" }, articles.Select(a => a.ImageSource));
+            }
+        }
+
         [Theory]
         [InlineData("{\"error\":\"invalid_grant\",\"error_description\":\"The provided authorization grant (code) is invalid\"}",
                     IssueSeverity.Error, "The system requires you to update your myGov login.")]
