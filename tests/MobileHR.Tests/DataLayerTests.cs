@@ -128,5 +128,17 @@ namespace MobileHR.Tests
             Assert.Equal("Unknown", new PatientDetailsModel(new Patient { Identifier = new List<Identifier>() }).IdentifierFormatted);
         }
 
+        [Fact]
+        public void ContactListsEachRelationshipWithItsLabel()
+        {
+            var contact = new Contact
+            {
+                Name = new HumanName { Text = "Ann Lee" },
+                Telecom = new List<ContactPoint> { new ContactPoint { Value = "0400 000 000" } },
+                Relationship = new List<CodeableConcept> { new CodeableConcept { Text = "Mother" }, new CodeableConcept { Text = "Emergency contact" } },
+            };
+            Assert.Equal("Ann Lee : 0400 000 000 Relation: Mother Relation: Emergency contact", contact.ContactDetails());
+        }
+
     }
 }

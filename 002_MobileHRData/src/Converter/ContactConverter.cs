@@ -18,11 +18,10 @@ namespace MobileHR.Data.Converter
             if (contact != null)
             {
                 string contents = contact.Name.FullName() + " : " + string.Join(", ", contact.Telecom.Select(t => t.Value));
-                // The joined relationship text is appended once per relationship, so two
-                // relationships add it twice.
+                // Each relationship adds its own "Relation: " label and text.
                 foreach (var relation in contact.Relationship)
                 {
-                    contents += " " + string.Join("Relation: ", contact.Relationship.Select(r => r.Text));
+                    contents += " Relation: " + relation.Text;
                 }
                 return contents;
             }
