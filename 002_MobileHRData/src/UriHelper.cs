@@ -17,7 +17,7 @@ namespace MobileHR.Data
 
             // Only values are escaped; keys are joined as given, and "?" is always added, so a url
             // that already has a query gets a second one.
-            return url + "?" + String.Join("&", nonEmptyParameters.Select(p => $"{p.Key}={Uri.EscapeUriString(p.Value)}"));
+            return url + "?" + String.Join("&", nonEmptyParameters.Select(p => $"{p.Key}={Uri.EscapeDataString(p.Value)}"));
         }
     }
 }

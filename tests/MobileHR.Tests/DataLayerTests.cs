@@ -140,5 +140,9 @@ namespace MobileHR.Tests
             Assert.Equal("Ann Lee : 0400 000 000 Relation: Mother Relation: Emergency contact", contact.ContactDetails());
         }
 
+        [Fact]
+        public void QueryValuesAreEscapedWhole() =>
+            Assert.Equal("DocumentReference?patient=p2&type=a%26b%3Dc%23d", UriHelper.JoinParameters("DocumentReference",
+                new KeyValuePair<string, string>("patient", "p2"), new KeyValuePair<string, string>("type", "a&b=c#d")));
     }
 }
