@@ -257,7 +257,7 @@ namespace MobileHR.Data.Repositories
 
         public int? GetProfileCount()
         {
-            return credentialManager.RetrieveItem<int>(credentialsKey + "/count");
+            return credentialManager.RetrieveItem<int?>(credentialsKey + "/count");
         }
 
         public void SetProfileCount(int noOfProfiles)
