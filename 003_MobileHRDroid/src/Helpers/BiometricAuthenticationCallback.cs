@@ -80,10 +80,9 @@ namespace MobileHR.Droid.Helpers
 
         public override void OnAuthenticationHelp([Android.Runtime.GeneratedEnum] BiometricAcquiredStatus helpCode, Java.Lang.ICharSequence helpString)
         {
+            // A help message is only a hint that the prompt shows; the prompt keeps listening, so
+            // the task waits for the success or error that follows.
             base.OnAuthenticationHelp(helpCode, helpString);
-            // A help message faults the task, and the task can only complete once, so a later
-            // success or error for the same prompt cannot set a result.
-            taskCompletionSource.SetException(new Exception(helpString.ToString()));
         }
 
         public override void OnAuthenticationError([Android.Runtime.GeneratedEnum] BiometricErrorCode errorCode, Java.Lang.ICharSequence errString)

@@ -85,14 +85,14 @@ namespace MobileHR.Droid.Helpers
             byte[] outputBytes = null;
             try
             {
-                using (var cancellationSignal = new CancellationSignal())
                 using (var cryptoObject = new BiometricPrompt.CryptoObject(cipher))
                 using (var callback = new BiometricAuthenticationCallback(mode, inputBytes))
                 {
                     biometricPrompt.Authenticate(cryptoObject, cancellationSignal, context.MainExecutor, callback);
 
-                    // The signal, crypto object and callback are disposed only after the
-                    // callback's task finishes.
+                    // The static signal is the one StopListeningAuthentication cancels. The
+                    // crypto object and callback are disposed only after the callback's task
+                    // finishes.
                     outputBytes = await callback.Task;
                 }
             }
