@@ -29,8 +29,8 @@ namespace MobileHR.Droid.Helpers
         }
 
         /// <summary>
-        /// Completes with true at once on both paths. The user's answer only sets source later, in
-        /// OnRequestPermissionsResult.
+        /// Completes with true at once when the permission is held. Otherwise it completes with the
+        /// user's answer, which OnRequestPermissionsResult sets on source.
         /// </summary>
         public Task<bool> CheckAndRequestPermission()
         {
@@ -45,7 +45,7 @@ namespace MobileHR.Droid.Helpers
 
             ActivityCompat.RequestPermissions(MainActivity.Instance, new string[] { Android.Manifest.Permission.UseBiometric }, requestCode);
 
-            return Task.FromResult(true);
+            return source.Task;
         }
 
         /// <summary>
@@ -64,9 +64,9 @@ namespace MobileHR.Droid.Helpers
 
                 // Unknown request codes are ignored. An empty grantResults counts as denied.
                 if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
-                    request.source.SetResult(true);
+                    request.source.TrySetResult(true);
                 else
-                    request.source.SetResult(false);
+                    request.source.TrySetResult(false);
             }
         }
     }

@@ -65,11 +65,11 @@ namespace MobileHR.Droid.Helpers
                 // denied.
                 if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
-                    request.source.SetResult(true);
+                    request.source.TrySetResult(true);
                 }
                 else
                 {
-                    request.source.SetResult(false);
+                    request.source.TrySetResult(false);
                 }
             }
         }
