@@ -49,14 +49,15 @@ namespace MobileHR.Droid.Helpers
         public override void OnAuthenticationFailed()
         {
             base.OnAuthenticationFailed();
-            // A single failed scan ends the task. A later callback would try to complete it a
-            // second time.
-            taskCompletionSource.SetException(new BiometricItemNotFoundException("Fingerprint not recognized. Try again."));
+            // A single failed scan ends the task. The sensor may keep listening until the caller
+            // cancels it, so a later callback finds the task already complete and leaves it.
+            taskCompletionSource.TrySetException(new BiometricItemNotFoundException("Fingerprint not recognized. Try again."));
         }
 
         public override void OnAuthenticationHelp(int helpMsgId, ICharSequence helpString)
         {
-            taskCompletionSource.SetException(new System.Exception(helpString.ToString()));
+            // A help message is only a hint; the sensor keeps listening for the scan that follows.
+            base.OnAuthenticationHelp(helpMsgId, helpString);
         }
 
         public override void OnAuthenticationSucceeded(FingerprintManagerCompat.AuthenticationResult result)
@@ -74,12 +75,12 @@ namespace MobileHR.Droid.Helpers
                         var combinedEncryptedBytes = new byte[iv.Length + retVal.Length];
                         System.Array.Copy(iv, 0, combinedEncryptedBytes, 0, iv.Length);
                         System.Array.Copy(retVal, 0, combinedEncryptedBytes, iv.Length, retVal.Length);
-                        taskCompletionSource.SetResult(combinedEncryptedBytes);
+                        taskCompletionSource.TrySetResult(combinedEncryptedBytes);
                         break;
                     case CipherMode.DecryptMode:
                         // Skips the IV prefix and decrypts only the ciphertext after it.
                         var decryptedBytes = cipher.DoFinal(inputBytes, iv.Length, inputBytes.Length - iv.Length);
-                        taskCompletionSource.SetResult(decryptedBytes);
+                        taskCompletionSource.TrySetResult(decryptedBytes);
                         break;
                 }
             }
