@@ -162,9 +162,10 @@ namespace MobileHR.Droid
             }
             catch (Exception e)
             {
-                // The message is kept and given out from OnFinish. Cancelling lets the print flow
-                // end without writing a result.
+                // The message is kept and given out from OnFinish. The print framework waits for a
+                // write result, so it is told of the failure.
                 errorMessage = e.Message;
+                callback.OnWriteFailed(e.Message);
                 cancellationSignal.Cancel();
             }
         }
