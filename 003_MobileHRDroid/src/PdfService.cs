@@ -35,8 +35,8 @@ namespace MobileHR.Droid
             if ((int)Android.OS.Build.VERSION.SdkInt > 21)
             {
                 Java.IO.File file = new Java.IO.File(FilePath);
-                // This authority has to match a declared provider, or GetUriForFile throws.
-                path = FileProvider.GetUriForFile(Application.Context, Application.Context.PackageName + ".fileprovider", file);
+                // The authority is the one this class declares; GetUriForFile throws for any other.
+                path = FileProvider.GetUriForFile(Application.Context, "prinorix.mobilehr.fileProvider", file);
             }
             else
             {
