@@ -110,7 +110,7 @@ namespace MobileHR
 
                     // Tapped stays set while the list screen is being pushed and is cleared only
                     // after the push completes.
-                    await Navigation.PushAsync(new ItemListScreen(documentListNew.Where(i => i.Category == category)?.ToList(), category, ItemListEnum.Category));
+                    await Navigation.PushAsync(new ItemListScreen(documentListNew.Where(i => (string.IsNullOrEmpty(i.Category) ? "Unknown type" : i.Category) == category)?.ToList(), category, ItemListEnum.Category));
 
                     (sender as MyHRListItemView).Tapped = false;
                 });
@@ -127,7 +127,7 @@ namespace MobileHR
 
                     var organisation = (sender as MyHRListItemView)?.Text;
 
-                    await Navigation.PushAsync(new ItemListScreen(documentListNew.Where(i => ((i.SourceItem as DocumentReference) != null ? DocumentReferenceConverter.OrganizationName(i.SourceItem as DocumentReference) : null) == organisation).ToList(), organisation, ItemListEnum.Organisation));
+                    await Navigation.PushAsync(new ItemListScreen(documentListNew.Where(i => (((i.SourceItem as DocumentReference) != null ? DocumentReferenceConverter.OrganizationName(i.SourceItem as DocumentReference) : null) ?? "Unknown organisation") == organisation).ToList(), organisation, ItemListEnum.Organisation));
 
                     (sender as MyHRListItemView).Tapped = false;
                 });
@@ -144,7 +144,7 @@ namespace MobileHR
 
                     var year = (sender as MyHRListItemView)?.Text;
 
-                    await Navigation.PushAsync(new ItemListScreen(documentListNew.Where(i => i.Date.GetValueOrDefault().Date.Year.ToString() == year).ToList(), year, ItemListEnum.Year));
+                    await Navigation.PushAsync(new ItemListScreen(documentListNew.Where(i => i.SourceItem != null && (i.Date == null ? "Unavailable Date" : ((DateTime)i.Date).Year.ToString()) == year).ToList(), year, ItemListEnum.Year));
 
                     (sender as MyHRListItemView).Tapped = false;
                 });

@@ -60,6 +60,39 @@ namespace MobileHR.Tests
             }
         }
 
+        /// <summary>
+        /// The demo's list files reach the app unfiltered, so one document can lack its type's name,
+        /// its organisation, its date and its class coding: each group that collects it lists it,
+        /// and Show All opens and filters past it.
+        /// </summary>
+        [Fact]
+        public void ADocumentWithoutTypeNameOrganisationDateOrClassCodingOpensFromItsGroupsAndTheCategoriesList()
+        {
+            var data = CopyServerData();
+            var types = Path.Combine(data, "content", "DocumentTypesSVT.json");
+            File.WriteAllText(types, File.ReadAllText(types).Replace("\"Description\": \"Specialist Letter\"", "\"Description\": \"\""));
+            var list = Path.Combine(data, "DemoData", "7000000001", "DocumentLists", "51852-2^^2.16.840.1.113883.6.1.json");
+            File.WriteAllText(list, File.ReadAllText(list).Replace(", {\"resourceType\": \"Organization\", \"id\": \"organisation\", \"name\": \"Eastside Heart Clinic\"}", "")
+                .Replace("\"class\": {\"coding\": [{\"system\": \"2.16.840.1.113883.6.1\", \"code\": \"51852-2\", \"display\": \"Specialist Letter\"}]}", "\"class\": {\"coding\": []}")
+                .Replace("\"created\": \"2024-09-15T11:00:00\", ", ""));
+            try
+            {
+                using (var phone = new PhoneTest(data))
+                {
+                    phone.Run(DemoRecord().Concat(new[] { "tap Documents", "tap Unknown type", "back", "tap Unknown organisation", "back", "tap Unavailable Date", "back", "tap Show All", "tap Pathology Report" }).ToArray());
+
+                    // The groups that collect what has no name or date list the document they count.
+                    foreach (var group in new[] { "Unknown type", "Unknown organisation", "Unavailable Date" })
+                        Assert.Contains("Cardiology consultation", After(phone, "tap " + group));
+                    Assert.Contains("== ItemListScreen: Pathology Report ==", After(phone, "tap Pathology Report"));
+                }
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
+        }
+
         [Fact]
         public void ShowDocumentOpensOnTheOverviewWithoutAttachmentsOrForAViewTitleAndInTheDarkThemeOnItsDarkPage()
         {

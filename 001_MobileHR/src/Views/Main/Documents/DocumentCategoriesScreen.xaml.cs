@@ -36,7 +36,7 @@ namespace MobileHR.Views.Main.Documents
         {
             // Documents with no class coding are grouped under "Unknown type", which matches no
             // entry in DocumentTypes and so is never listed.
-            var categories = ItemList.GroupBy(item => (item.SourceItem as DocumentReference).Class?.Coding?.FirstOrDefault().Code ?? "Unknown type").ToDictionary(d => d.Key, d => d.ToList());
+            var categories = ItemList.GroupBy(item => (item.SourceItem as DocumentReference).Class?.Coding?.FirstOrDefault()?.Code ?? "Unknown type").ToDictionary(d => d.Key, d => d.ToList());
 
             // Every known document type is listed, sorted by description, with a count of 0 when
             // the patient has none of that type.
@@ -71,7 +71,7 @@ namespace MobileHR.Views.Main.Documents
 
                     // Rows are keyed by description, so the description is mapped back to a code;
                     // two types sharing a description would resolve to the first match.
-                    await Navigation.PushAsync(new ItemListScreen(ItemList.Where(i => (i.SourceItem as DocumentReference).Class.Coding[0].Code == getDocumentCode(category)).ToList(), category, ItemListEnum.Category, null));
+                    await Navigation.PushAsync(new ItemListScreen(ItemList.Where(i => (i.SourceItem as DocumentReference).Class?.Coding?.FirstOrDefault()?.Code == getDocumentCode(category)).ToList(), category, ItemListEnum.Category, null));
                     (sender as MyHRListItemView).Tapped = false;
                 });
             }
