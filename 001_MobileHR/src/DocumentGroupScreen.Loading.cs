@@ -518,16 +518,18 @@ namespace MobileHR {
                 listOfDocs.AddRange(documents);
             }
             // If the user has too many results, the server will throw an error.
-            // If so, divide the search request time in two and run this again.
-            else if (documentsResponse.Issues.Any(i =>
+            // If so, divide the search request time in two and run this again. The bounds are
+            // whole days, both included, so the halves meet without sharing a day, and a single
+            // day is not divided further.
+            else if (startDate.Date < endDate.Date && documentsResponse.Issues.Any(i =>
                          i.Severity == IssueSeverity.Fatal && i.Description.Contains("Please narrow")))
             {
-                DateTime middleDate = new DateTime((startDate.Ticks + endDate.Ticks) / 2);
+                DateTime middleDate = new DateTime((startDate.Date.Ticks + endDate.Date.Ticks) / 2).Date;
                 listOfDocs.AddRange(
                     await GetDocumentsFromType(documentType, startDate, middleDate)
                 );
                 listOfDocs.AddRange(
-                    await GetDocumentsFromType(documentType, middleDate, endDate)
+                    await GetDocumentsFromType(documentType, middleDate.AddDays(1), endDate)
                 );
             }
             
