@@ -373,7 +373,7 @@ namespace MobileHR.Views.Main.Documents
             if (url.StartsWith("http:", StringComparison.CurrentCulture) || url.StartsWith("https:", StringComparison.CurrentCulture) || e.Url.StartsWith("file:", StringComparison.CurrentCulture))
             {
                 // If we're opening a local file, set attachment to view via webview
-                SelectedFile = Files?.FirstOrDefault(i => url.Contains(i?.Path));
+                SelectedFile = Files?.FirstOrDefault(i => url.Contains(i?.Path)) ?? SelectedFile;
                 return;
             }
 
@@ -395,7 +395,7 @@ namespace MobileHR.Views.Main.Documents
                 // If we're opening a local file, set attachment to view via webview
                 if (e.Url.ToLower().EndsWith(".pdf", StringComparison.CurrentCulture) || e.Url.ToLower().EndsWith(".html", StringComparison.CurrentCulture))
                 {
-                    SelectedFile = Files.FirstOrDefault(i => e.Url.Contains(i?.Path));
+                    SelectedFile = Files.FirstOrDefault(i => e.Url.Contains(i?.Path)) ?? SelectedFile;
                 }
                 return;
             }
