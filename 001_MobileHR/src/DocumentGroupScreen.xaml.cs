@@ -181,7 +181,7 @@ namespace MobileHR
                 var documentResource = (sender as ListItem).SourceItem as DocumentReference;
 
                 // Only the first attachment URL of the document is opened.
-                await ShowDocument(DocumentReferenceConverter.GetDescription(documentResource), DocumentReferenceConverter.GetAttachmentUrlList(documentResource).First());
+                await ShowDocument(DocumentReferenceConverter.GetDescription(documentResource), DocumentReferenceConverter.GetAttachmentUrlList(documentResource).FirstOrDefault() ?? "");
 
                 // Keeps the item marked as tapped for another 300 ms after the document is shown.
                 await Task.Delay(300);

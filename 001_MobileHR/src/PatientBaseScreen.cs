@@ -81,7 +81,7 @@ namespace MobileHR
             if (item.TypeOfItem == typeof(DocumentReference))
             {
                 var doc = item.SourceItem as DocumentReference;
-                await ShowDocument(DocumentReferenceConverter.GetDescription(doc), DocumentReferenceConverter.GetAttachmentUrlList(doc).FirstOrDefault());
+                await ShowDocument(DocumentReferenceConverter.GetDescription(doc), DocumentReferenceConverter.GetAttachmentUrlList(doc).FirstOrDefault() ?? "");
             }      
             else
             {
@@ -98,7 +98,7 @@ namespace MobileHR
             if (item.GetType() == typeof(DocumentReference))
             {
                 var doc = item as DocumentReference;
-                await ShowDocument(DocumentReferenceConverter.GetDescription(doc), DocumentReferenceConverter.GetAttachmentUrlList(doc).FirstOrDefault());
+                await ShowDocument(DocumentReferenceConverter.GetDescription(doc), DocumentReferenceConverter.GetAttachmentUrlList(doc).FirstOrDefault() ?? "");
             }
             else
             {
