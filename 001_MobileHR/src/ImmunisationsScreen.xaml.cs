@@ -276,6 +276,9 @@ namespace MobileHR
 
             if (Immunisations.Any())
             {
+                // The years are grouped off the UI thread in a list of their own: the bound Years is
+                // only replaced once they are filled.
+                var years = Years.ToList();
                 await Task.Run(() =>
                 {
                     foreach (var i in Immunisations)
@@ -285,20 +288,19 @@ namespace MobileHR
                             // Only dated entries of earlier years are grouped by year (the period
                             // buckets cover this year). Undated ones still count towards
                             // ConfirmedCount, CancelledCount and the period buckets.
-                            if (!Years.Any(y => y.Key == i.Date.Value.Year.ToString()))
-                                Years.Add(new KeyValuePair<string, List<GeneralListEntryModel>>(i.Date.Value.Year.ToString(), new List<GeneralListEntryModel>()));
-                            Years.FirstOrDefault(y => y.Key == i.Date.Value.Year.ToString()).Value.Add(i);
+                            if (!years.Any(y => y.Key == i.Date.Value.Year.ToString()))
+                                years.Add(new KeyValuePair<string, List<GeneralListEntryModel>>(i.Date.Value.Year.ToString(), new List<GeneralListEntryModel>()));
+                            years.FirstOrDefault(y => y.Key == i.Date.Value.Year.ToString()).Value.Add(i);
                         }
                     }
 
-                    foreach (var y in Years)
+                    foreach (var y in years)
                     {
                         // Each year's list is sorted newest first.
                         y.Value.Sort((x, y) => y.Date.GetValueOrDefault().CompareTo(x.Date));
                     }
                 });
-                // Each year's row was built while its list was still empty: a new collection rebuilds the rows with their items.
-                Years = new ObservableCollection<KeyValuePair<string, List<GeneralListEntryModel>>>(Years);
+                Years = new ObservableCollection<KeyValuePair<string, List<GeneralListEntryModel>>>(years);
                 OnPropertyChanged(nameof(Years));
             }
 
