@@ -126,8 +126,8 @@ namespace MobileHR
         /// </summary>
         private async Task GetOldestPrescription(List<MedicationOrder> listOfPrescriptions, DateTime? startDate, DateTime? endDate)
         {
-            // Any exception while fetching either half is swallowed. Items already added stay in
-            // the list, and no issue is recorded.
+            // Any exception while fetching either half ends the fetch. Items already added stay in
+            // the list, and the failure is recorded as an issue.
             try
             {
                 // go back 2 years from current date
@@ -145,6 +145,7 @@ namespace MobileHR
             }
             catch 
             {
+                PaDIssues.Add(new IssueModel(new Issue(IssueSeverity.Error, "An unknown error has occurred.")));
             }
         }
 
