@@ -62,6 +62,10 @@ namespace MobileHR
                         // them is in neither request.
                         listTemp2.AddRange(await LoadBenefits(midDate.AddDays(1), endDate));
                     }
+                    else
+                    {
+                        DisplayIssues(errorMessageBox, response.Issues);
+                    }
                 }
             }
 
