@@ -58,8 +58,8 @@ namespace MobileHR
                         var listTemp1 = listOfBenefits;
                         listTemp1.AddRange(await LoadBenefits(startDate, midDate));
                         var listTemp2 = listOfBenefits;
-                        // The second half starts one day after the midpoint, so the day between
-                        // them is in neither request.
+                        // The request sends whole days, both bounds included, so the second half
+                        // starts on the day after the midpoint's and every day is asked once.
                         listTemp2.AddRange(await LoadBenefits(midDate.AddDays(1), endDate));
                     }
                     else

@@ -64,9 +64,9 @@ namespace MobileHR
 
             listOfPBS.AddRange(await GetPBSItemsForDates(startDate, halfWay));
 
-            // The second half starts one day after the midpoint, so any item dated within the day
-            // after halfWay falls in neither request. Each half's result is added after the other
-            // in order, older half first.
+            // The request sends whole days, both bounds included, so the second half starts on the
+            // day after halfWay's and every day is asked once. Each half's result is added after the
+            // other in order, older half first.
             listOfPBS.AddRange(await GetPBSItemsForDates(halfWay.AddDays(1), endDate));
         }
 
