@@ -64,9 +64,9 @@ namespace MobileHR
 
             listOfPBS.AddRange(await GetPBSItemsForDates(startDate, halfWay));
 
-            // The second half starts one day after the midpoint, so any item dated within the day
-            // after halfWay falls in neither request. Each half's result is added after the other
-            // in order, older half first.
+            // The request sends whole days, both bounds included, so the second half starts on the
+            // day after halfWay's and every day is asked once. Each half's result is added after the
+            // other in order, older half first.
             listOfPBS.AddRange(await GetPBSItemsForDates(halfWay.AddDays(1), endDate));
         }
 
@@ -126,8 +126,8 @@ namespace MobileHR
         /// </summary>
         private async Task GetOldestPrescription(List<MedicationOrder> listOfPrescriptions, DateTime? startDate, DateTime? endDate)
         {
-            // Any exception while fetching either half is swallowed. Items already added stay in
-            // the list, and no issue is recorded.
+            // Any exception while fetching either half ends the fetch. Items already added stay in
+            // the list, and the failure is recorded as an issue.
             try
             {
                 // go back 2 years from current date
@@ -145,6 +145,7 @@ namespace MobileHR
             }
             catch 
             {
+                PaDIssues.Add(new IssueModel(new Issue(IssueSeverity.Error, "An unknown error has occurred.")));
             }
         }
 
