@@ -42,7 +42,8 @@ namespace MobileHR
                 }
                 else
                 {
-                    if (response.Issues.Any(i => i.Severity == IssueSeverity.Error && i.Description.Contains("Please narrow")))
+                    // A range within one day is not split again: both its halves would be that day.
+                    if (!(startDate?.Date >= endDate?.Date) && response.Issues.Any(i => i.Severity == IssueSeverity.Error && i.Description.Contains("Please narrow")))
                     {
                         // Open-ended bounds cannot be halved, so they are pinned to the last two
                         // years before splitting.

@@ -32,7 +32,8 @@ namespace MobileHR
                 // successful response with no such entries adds nothing.
                 listOfPBS.AddRange(BundleConverter.EntriesOfType<ExplanationOfBenefit>(response.Data).Select(i => new GeneralListEntryModel(new PBSItemsModel(i))).ToList());
             }
-            else if (response.Issues.Any(i => i.Severity == IssueSeverity.Information && i.Description.Contains("Please narrow")))
+            // A range within one day is not split again: both its halves would be that day.
+            else if (!(startDate?.Date >= endDate?.Date) && response.Issues.Any(i => i.Severity == IssueSeverity.Information && i.Description.Contains("Please narrow")))
             {
                 // too many results, request each half of the date range separately
                 await GetOldestPBS(listOfPBS, startDate, endDate);
@@ -109,7 +110,8 @@ namespace MobileHR
             {
                 listOfPrescriptions.AddRange(response.Data.EntriesOfType<MedicationOrder>());
             }
-            else if (response.Issues.Any(i => i.Severity == IssueSeverity.Information && i.Description.Contains("Please narrow")))
+            // A range within one day is not split again: both its halves would be that day.
+            else if (!(startDate?.Date >= endDate?.Date) && response.Issues.Any(i => i.Severity == IssueSeverity.Information && i.Description.Contains("Please narrow")))
             {
                 // too many results, request each half of the date range separately
                 await GetOldestPrescription(listOfPrescriptions, startDate, endDate);
