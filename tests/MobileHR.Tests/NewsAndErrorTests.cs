@@ -108,6 +108,10 @@ namespace MobileHR.Tests
                     Assert.Contains("== AuthorizationCompleteScreen: Connect to myGov ==", After(phone, "answer OK"));
                     // Signed in again, the records load again, and the record system still refuses them.
                     Assert.StartsWith("== MyHRUpdatedPage ==", again);
+
+                    // An error the app does not know leads to the page that tries again.
+                    File.WriteAllText(recordList, Outcome.Replace("TEXT", "The service is temporarily unavailable"));
+                    Assert.StartsWith("== NoInternetConnectionPage ==", phone.Run(PhoneTest.Keys("135792")));
                 }
             }
             finally

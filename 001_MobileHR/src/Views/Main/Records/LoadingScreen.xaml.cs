@@ -151,9 +151,14 @@ namespace MobileHR.Views.Main.Records
                 else if (response.Issues.ElementAt(0).Description.ToLower().Contains("token"))
                 {
                     // Checked last, so a description such as "The access token provided is invalid
-                    // or expired" has already gone to the reconnect page above. Any description
-                    // matching no branch opens no page, and the loading screen stays up.
+                    // or expired" has already gone to the reconnect page above.
                     await OpenPage(new MyHRUpdatedPage());
+                }
+                // Any other description: the records could not be retrieved, and that page offers
+                // to try again.
+                else
+                {
+                    await OpenPage(new NoInternetConnectionPage());
                 }
             }
             else
