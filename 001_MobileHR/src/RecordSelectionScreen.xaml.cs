@@ -70,9 +70,9 @@ namespace MobileHR
         {
             get
             {
-                // Becomes true only from four articles, while two are shown, so with exactly three
-                // articles one stays hidden and "Show More" does not appear.
-                return Articles.Any() && Articles.Count() > 3;
+                // Becomes true from three articles, as only two are shown, so "Show More" leads to
+                // the rest.
+                return Articles.Any() && Articles.Count() > 2;
             }
         }
 

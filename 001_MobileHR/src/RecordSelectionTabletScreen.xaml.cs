@@ -56,10 +56,9 @@ namespace MobileHR
         public List<Article> ArticlesLimited => Articles.Take(2).ToList();
         public bool HasRecentArticles => Articles.Any();
         /// <summary>
-        /// True only from four articles upward. With three articles, two are previewed and this
-        /// stays false.
+        /// True from three articles upward, when more articles exist than the two previewed.
         /// </summary>
-        public bool HasTooManyArticles => Articles.Any() && Articles.Count() > 3;
+        public bool HasTooManyArticles => Articles.Any() && Articles.Count() > 2;
 
         private List<StaticMessageEntry> staticMessages = new List<StaticMessageEntry>();
         public List<StaticMessageEntry> StaticMessages
