@@ -197,10 +197,10 @@ namespace MobileHR
 
 				if (!string.IsNullOrEmpty(App.UserGivenNames) && !string.IsNullOrEmpty(App.CurrentUserProfile?.Name))
 				{
-					// The suffix is an empty string when the given names end in "s" and "s"
-					// otherwise. It is appended after the apostrophe, for example "Chris'" and
-					// "Anna's".
-					var isPlural = App.UserGivenNames?.Substring(App.UserGivenNames.Length - 1, 1).ToLower() == "s" ? "" : "s";
+					// The suffix is an empty string when the selected person's given names end in
+					// "s" and "s" otherwise. It is appended after the apostrophe, for example
+					// "Chris'" and "Anna's".
+					var isPlural = SelectedProfile.GivenNames?.ToLower().EndsWith("s") == true ? "" : "s";
 					var PatientDescription = SelectedProfile.Name == App.CurrentUserProfile?.Name ? "your" : SelectedProfile.GivenNames + "'" + isPlural;
 					Device.BeginInvokeOnMainThread(() =>
 					{
@@ -331,7 +331,7 @@ namespace MobileHR
 					}
 					else
 					{
-						Decision = $"{SelectedProfile.GivenNames} has registered the decision to not donate {(hasExcludedOrgan ? "select" : ownership)} organs and/or tissue.";
+						Decision = $"{SelectedProfile.GivenNames} has registered the decision to not donate {ownership} organs and/or tissue.";
 					}
 
 					Device.BeginInvokeOnMainThread(() =>

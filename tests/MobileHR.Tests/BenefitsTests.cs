@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 using static MobileHR.Tests.DocumentTests;
@@ -50,6 +51,32 @@ namespace MobileHR.Tests
                     After(phone, "screen"));
                 Assert.Contains("web: file://" + phone.Data + "/cache/document.html \"Australian Organ Donor Register Statement\"", After(phone, "wait 2"));
                 Assert.Contains("== OrganDonorScreen: Organ Donor Register ==\n[Settings]\nRT\nRiley James Taylor\nNo Organ Donation Details Found", After(phone, "tap Organ Donor Register"));
+            }
+        }
+
+        [Fact]
+        public void AnotherPersonsDecisionNotToDonateNamesTheirOrgans()
+        {
+            var data = CopyServerData();
+            // Riley's register document: Samantha's, with the decision not to donate (her lungs stay marked false).
+            string Riley(string path) => Path.Combine(data, "DemoData", "7000000002", path);
+            var list = "DocumentLists/100.16671^^1.2.36.1.2001.1006.1.220.4.json";
+            var document = "Documents/DOC-5007/CDA_ROOT.XML";
+            File.WriteAllText(Riley(list), File.ReadAllText(Path.Combine(data, "DemoData", "7000000001", list)).Replace("7000000001", "7000000002"));
+            Directory.CreateDirectory(Path.GetDirectoryName(Riley(document)));
+            File.WriteAllText(Riley(document), File.ReadAllText(Path.Combine(data, "DemoData", "7000000001", document))
+                .Replace("\"Organ Donation Decision\"/>\n                  <value xsi:type=\"BL\" value=\"true\"", "\"Organ Donation Decision\"/>\n                  <value xsi:type=\"BL\" value=\"false\""));
+            try
+            {
+                using (var phone = new PhoneTest(data))
+                {
+                    var organs = phone.Run(PhoneTest.Onboarding().Concat(new[] { "tap Riley James Taylor", "wait 2", "tap Organ Donor Register" }).ToArray());
+                    Assert.Contains("Register Status\nRiley James has registered the decision to not donate his organs and/or tissue.\n", organs);
+                }
+            }
+            finally
+            {
+                Directory.Delete(data, true);
             }
         }
 
