@@ -304,8 +304,8 @@ namespace MobileHR
 
         async Task GetStaticMessagesList()
         {
-            // The assignment to StaticMessages runs on a worker thread, so its change
-            // notifications are raised off the main thread.
+            // The messages are fetched on a worker thread; the assignment to StaticMessages runs on
+            // the main thread, since its change notifications update the bound views.
             await Task.Run(async () =>
             {
                 var responseData = await App.DataManager.GetStaticMessages();
@@ -315,7 +315,7 @@ namespace MobileHR
                 var requestData = responseData.Data.Where(i => i.StartDate <= DateTime.Now && i.EndDate >= DateTime.Now);
 
                 // Newest entries first, assuming higher IDs are newer.
-                StaticMessages = requestData.OrderByDescending(i => i.ID).ToList();
+                Device.BeginInvokeOnMainThread(() => StaticMessages = requestData.OrderByDescending(i => i.ID).ToList());
             });
         }
 
@@ -327,7 +327,7 @@ namespace MobileHR
 
                 entries = App.DataManager.GetArticles();
 
-                Articles = entries;
+                Device.BeginInvokeOnMainThread(() => Articles = entries);
             });
         }
 

@@ -279,15 +279,15 @@ namespace MobileHR
         async Task GetStaticMessagesList()
         {
 
-            // The setter runs on a background thread, so the StaticMessages change notifications
-            // are raised off the UI thread.
+            // The messages are fetched on a background thread; the setter runs on the main thread,
+            // since its change notifications update the bound views.
             await Task.Run(async () =>
             {
                 // Both dates are inclusive. A notice stays shown through the exact instant of its
                 // EndDate.
                 var array = (await App.DataManager.GetStaticMessages()).Data.Where(i => i.StartDate <= DateTime.Now && i.EndDate >= DateTime.Now);
                 // The newest notices come first, assuming higher IDs are newer.
-                StaticMessages = array.OrderByDescending(i => i.ID).ToList();
+                Device.BeginInvokeOnMainThread(() => StaticMessages = array.OrderByDescending(i => i.ID).ToList());
             });
         }
 

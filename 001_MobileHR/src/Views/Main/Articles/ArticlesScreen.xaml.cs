@@ -73,9 +73,9 @@ namespace MobileHR.Views.Main.Articles
             await Task.Run(async () =>
             {
                 // Only messages whose StartDate..EndDate window contains the current time are
-                // kept; both ends are inclusive.
+                // kept; both ends are inclusive. The bound list is set on the main thread.
                 var staticMessages = (await App.DataManager.GetStaticMessages()).Data.Where(i => i.StartDate <= DateTime.Now && i.EndDate >= DateTime.Now);
-                StaticMessages = staticMessages.OrderByDescending(i => i.ID).ToList();
+                await Device.InvokeOnMainThreadAsync(() => StaticMessages = staticMessages.OrderByDescending(i => i.ID).ToList());
             });
             
             var index = 0;
@@ -100,9 +100,9 @@ namespace MobileHR.Views.Main.Articles
         async Task GetArticles()
         {
             // The field `articles` is read after this returns; it was replaced inside the lambda
-            // through the Articles setter, so the loop sees the fetched list, not the constructor
-            // argument.
-            await Task.Run(() => { var articles = new List<Data.Model.Article>(); articles = App.DataManager.GetArticles(); Articles = articles; });
+            // through the Articles setter, run on the main thread for the bound list, so the loop
+            // sees the fetched list, not the constructor argument.
+            await Task.Run(async () => { var articles = new List<Data.Model.Article>(); articles = App.DataManager.GetArticles(); await Device.InvokeOnMainThreadAsync(() => Articles = articles); });
             var artIndex = 0;
 
             // Phones rely on the bound articlesStack template; tablets build the grid by hand, so
