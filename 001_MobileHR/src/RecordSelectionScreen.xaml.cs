@@ -221,12 +221,13 @@ namespace MobileHR
 
             if (requestData.WasSuccess)
             {
-                // Returns the first entry whose version is a prefix of the installed version, or
-                // null when none matches; e.g. an entry "2.1" matches "2.1.4".
+                // Returns the first entry whose version is a prefix of the installed version, whole
+                // numbers only, or null when none matches; e.g. an entry "2.1" or "2.1." matches
+                // "2.1.4" but not "2.10.0".
                 return requestData.Data.Find(
                     delegate (VersionBlacklistEntry entry)
                     {
-                        return Settings.Current.VersionNumber.StartsWith(entry.Version, StringComparison.CurrentCulture);
+                        return (Settings.Current.VersionNumber + ".").StartsWith(entry.Version.TrimEnd('.') + ".", StringComparison.CurrentCulture);
                     }
                 );
             }
