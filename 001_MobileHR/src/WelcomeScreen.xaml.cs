@@ -76,11 +76,9 @@ namespace MobileHR
 						endStack.HorizontalOptions = LayoutOptions.FillAndExpand;
 					}
 				}
-			}
-			else
-			{
-				// Non-tablet branch runs on every allocation with no size check; bottom padding is
-				// a quarter of the side margin.
+
+				// The tablet's side margins, set on every allocation; bottom padding is a quarter
+				// of the side margin. Phones keep the layout's own margins.
 				containingView.Padding = new Thickness(App.TabletHorizontalMargin, 0, App.TabletHorizontalMargin, App.TabletHorizontalMargin / 4);
 			}
 		}
