@@ -70,9 +70,9 @@ namespace MobileHR
         {
             get
             {
-                // Becomes true only from four articles, while two are shown, so with exactly three
-                // articles one stays hidden and "Show More" does not appear.
-                return Articles.Any() && Articles.Count() > 3;
+                // Becomes true from three articles, as only two are shown, so "Show More" leads to
+                // the rest.
+                return Articles.Any() && Articles.Count() > 2;
             }
         }
 
@@ -221,12 +221,13 @@ namespace MobileHR
 
             if (requestData.WasSuccess)
             {
-                // Returns the first entry whose version is a prefix of the installed version, or
-                // null when none matches; e.g. an entry "2.1" matches "2.1.4".
+                // Returns the first entry whose version is a prefix of the installed version, whole
+                // numbers only, or null when none matches; e.g. an entry "2.1" or "2.1." matches
+                // "2.1.4" but not "2.10.0".
                 return requestData.Data.Find(
                     delegate (VersionBlacklistEntry entry)
                     {
-                        return Settings.Current.VersionNumber.StartsWith(entry.Version, StringComparison.CurrentCulture);
+                        return (Settings.Current.VersionNumber + ".").StartsWith(entry.Version.TrimEnd('.') + ".", StringComparison.CurrentCulture);
                     }
                 );
             }
@@ -304,8 +305,8 @@ namespace MobileHR
 
         async Task GetStaticMessagesList()
         {
-            // The assignment to StaticMessages runs on a worker thread, so its change
-            // notifications are raised off the main thread.
+            // The messages are fetched on a worker thread; the assignment to StaticMessages runs on
+            // the main thread, since its change notifications update the bound views.
             await Task.Run(async () =>
             {
                 var responseData = await App.DataManager.GetStaticMessages();
@@ -315,7 +316,7 @@ namespace MobileHR
                 var requestData = responseData.Data.Where(i => i.StartDate <= DateTime.Now && i.EndDate >= DateTime.Now);
 
                 // Newest entries first, assuming higher IDs are newer.
-                StaticMessages = requestData.OrderByDescending(i => i.ID).ToList();
+                Device.BeginInvokeOnMainThread(() => StaticMessages = requestData.OrderByDescending(i => i.ID).ToList());
             });
         }
 
@@ -327,7 +328,7 @@ namespace MobileHR
 
                 entries = App.DataManager.GetArticles();
 
-                Articles = entries;
+                Device.BeginInvokeOnMainThread(() => Articles = entries);
             });
         }
 

@@ -56,10 +56,9 @@ namespace MobileHR
         public List<Article> ArticlesLimited => Articles.Take(2).ToList();
         public bool HasRecentArticles => Articles.Any();
         /// <summary>
-        /// True only from four articles upward. With three articles, two are previewed and this
-        /// stays false.
+        /// True from three articles upward, when more articles exist than the two previewed.
         /// </summary>
-        public bool HasTooManyArticles => Articles.Any() && Articles.Count() > 3;
+        public bool HasTooManyArticles => Articles.Any() && Articles.Count() > 2;
 
         private List<StaticMessageEntry> staticMessages = new List<StaticMessageEntry>();
         public List<StaticMessageEntry> StaticMessages
@@ -280,15 +279,15 @@ namespace MobileHR
         async Task GetStaticMessagesList()
         {
 
-            // The setter runs on a background thread, so the StaticMessages change notifications
-            // are raised off the UI thread.
+            // The messages are fetched on a background thread; the setter runs on the main thread,
+            // since its change notifications update the bound views.
             await Task.Run(async () =>
             {
                 // Both dates are inclusive. A notice stays shown through the exact instant of its
                 // EndDate.
                 var array = (await App.DataManager.GetStaticMessages()).Data.Where(i => i.StartDate <= DateTime.Now && i.EndDate >= DateTime.Now);
                 // The newest notices come first, assuming higher IDs are newer.
-                StaticMessages = array.OrderByDescending(i => i.ID).ToList();
+                Device.BeginInvokeOnMainThread(() => StaticMessages = array.OrderByDescending(i => i.ID).ToList());
             });
         }
 
