@@ -90,10 +90,8 @@ namespace MobileHR
                 catch
                 {
                     // The cache is emptied before the next attempt because CreatePageInstance uses
-                    // Dictionary.Add, which throws on a type that is already present, and the lock
-                    // is released so that the attempt runs.
+                    // Dictionary.Add, which throws on a type that is already present.
                     pageCache.Clear();
-                    PageOpenLock = false;
                     LoadPages();
                 }
             }
