@@ -20,10 +20,11 @@ namespace MobileHR.Tests
         {
             using (var phone = new PhoneTest())
             {
-                var records = phone.Run(CreatePin("135792").Concat(new[] { "tap OK", "finger ok" }).Concat(Permissions)
+                // The system prompt gives up after five misses: enrolment opens it again.
+                var records = phone.Run(CreatePin("135792").Append("tap OK").Concat(Enumerable.Repeat("finger fail", 5)).Append("finger ok").Concat(Permissions)
                     .Concat(new[] { "tap Done", "tap OK" }).ToArray());
 
-                Assert.Contains("FINGERPRINT Log in", phone.Output);
+                Assert.Contains("FINGERPRINT Log in", NewsAndErrorTests.After(phone, "finger fail"));
                 Assert.Contains("== AuthorizationCompleteScreen", phone.Output);
                 Assert.Contains("== OnBoardingCompleteScreen", phone.Output);
                 // The FHIR API answers only with the token that the sign-in's code was exchanged for.

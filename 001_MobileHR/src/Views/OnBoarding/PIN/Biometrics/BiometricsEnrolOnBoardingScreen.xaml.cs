@@ -135,9 +135,7 @@ namespace MobileHR.Views.OnBoarding.PIN.Biometrics
                     Settings.FailedFingerprintLoginAttempts++;
                     fingerprintTextLabel.TextColor = Color.Red;
 
-                    // Equality rather than >= is used, so once the counter has passed the limit,
-                    // later failures fall to the retry branch instead of this alert.
-                    if (Settings.FailedFingerprintLoginAttempts == MAX_FAILED_ATTEMPTS_FINGERPRINT)
+                    if (Settings.FailedFingerprintLoginAttempts >= MAX_FAILED_ATTEMPTS_FINGERPRINT)
                     {
                         //DEVICE IS LOCKED FROM FAILED ATTEMPTS
                         await DisplayAlert(BiometricAuthType + " login was not enabled", "Your fingerprint was entered incorrectly too many times.", "OK");
@@ -152,10 +150,10 @@ namespace MobileHR.Views.OnBoarding.PIN.Biometrics
                         {
                             //Display errors slowly for a better user experience
                             await Task.Delay(200);
-                            // Retries with the stored PIN field, not the pin parameter; both hold
-                            // the same value because only the constructor's pin is ever passed in.
-                            await TryLogin(PIN);
                         }
+                        // Retries with the stored PIN field, not the pin parameter; both hold
+                        // the same value because only the constructor's pin is ever passed in.
+                        await TryLogin(PIN);
                     }
                 }
                 else
