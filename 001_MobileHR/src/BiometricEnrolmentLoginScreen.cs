@@ -146,8 +146,14 @@ namespace MobileHR
                 // The subscription exists only while enrolment runs, so a "BiometricCancelled"
                 // message sent outside that window does nothing here.
                 MessagingCenter.Subscribe<App>(Application.Current.MainPage, "BiometricCancelled", cancelScanAction);
-                await App.manager.EnrolBiometrics(pin, Settings.Salt);
-                MessagingCenter.Unsubscribe<App>(Application.Current.MainPage, "BiometricCancelled");
+                try
+                {
+                    await App.manager.EnrolBiometrics(pin, Settings.Salt);
+                }
+                finally
+                {
+                    MessagingCenter.Unsubscribe<App>(Application.Current.MainPage, "BiometricCancelled");
+                }
                 // after the callback, set biometrics is enrolled
                 Settings.BiometricsIsEnrolled = true;
             }
@@ -175,11 +181,10 @@ namespace MobileHR
                     // Incorrect PIN Handling
                     // ---------------------------------
                     Settings.FailedLoginAttempts++;
-                    // Logout runs only on the try that makes the stored count equal
-                    // MAX_FAILED_ATTEMPTS. Every other count shakes the lock, clears the entry and
-                    // re-enables the keypad. The count lives in Settings, so it carries over
-                    // between visits to this screen.
-                    if (Settings.FailedLoginAttempts != MAX_FAILED_ATTEMPTS)
+                    // Logout runs once the stored count reaches MAX_FAILED_ATTEMPTS. A count below it
+                    // shakes the lock, clears the entry and re-enables the keypad. The count lives
+                    // in Settings, so it carries over between visits to this screen.
+                    if (Settings.FailedLoginAttempts < MAX_FAILED_ATTEMPTS)
                     {
                         await DependencyService.Get<IFeedbackService>().PerformWarning();
                         // Shows the lock symbol and shakes it
