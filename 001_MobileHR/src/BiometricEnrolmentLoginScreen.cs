@@ -298,12 +298,12 @@ namespace MobileHR
                         // small timeout, so android has time to throw the error in here
                         if (!DependencyService.Get<IEnvironment>().ShouldUseBiometricAuthentication())
                         {
-                            // The retry happens only when the in-page prompt is in use. Otherwise
-                            // the attempt is counted and the method returns without retrying.
+                            // The pause is taken only when the in-page prompt is in use; the
+                            // platform prompt is opened again at once.
                             await Task.Delay(200);
-                            // try one more time
-                            await TryLogin(this.pin);
                         }
+                        // try one more time
+                        await TryLogin(this.pin);
                     }
                     else
                     {

@@ -195,8 +195,9 @@ namespace MobileHR
                     }
                     else
                     {
-                        // Each failed fingerprint is counted. The prompt retries itself after 200
-                        // ms until the limit is reached, then falls back to the PIN view.
+                        // Each failed fingerprint is counted. The prompt retries itself (the in-app
+                        // one after 200 ms) until the limit is reached, then falls back to the PIN
+                        // view.
                         Settings.FailedFingerprintLoginAttempts++;
 
                         fingerprintTextLabel.TextColor = Color.Red;
@@ -206,8 +207,8 @@ namespace MobileHR
                             if (!DependencyService.Get<IEnvironment>().ShouldUseBiometricAuthentication())
                             {
                                 await Task.Delay(200);
-                                await TryBiometricLogin();
                             }
+                            await TryBiometricLogin();
                         }
                         else
                         {
