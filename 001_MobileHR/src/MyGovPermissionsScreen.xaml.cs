@@ -22,7 +22,7 @@ namespace MobileHR
         public MyGovPermissionsScreen(int page = 0)
         {
             InternalPageName = $"MyGovPermissionsScreen[{page}]";
-            Page = page;
+            NewPage = page;
             InitializeComponent();
         }
 

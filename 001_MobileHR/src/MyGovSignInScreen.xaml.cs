@@ -69,6 +69,7 @@ namespace MobileHR
         private async Task LoadMyGovLogin()
         {
             troubleshootingView.IsVisible = false;
+            webView.IsVisible = true;
             await Task.Delay(100);
             var authScreenService = DependencyService.Get<IMyGovAuthScreen>();
             try

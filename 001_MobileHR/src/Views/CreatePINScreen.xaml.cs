@@ -34,7 +34,10 @@ namespace MobileHR.Views
                 currentState = State.CONFIRMPIN;
 
             if (enteredPin != "")
+            {
                 EnteredPin = enteredPin;
+                digitsInPin = EnteredPin.Length;
+            }
             InitializeComponent();
             setPinTextLabel(0, digitsInPin);
         }
