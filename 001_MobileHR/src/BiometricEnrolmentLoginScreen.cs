@@ -408,7 +408,7 @@ namespace MobileHR
 
         public override void OnPortraitAllDevices()
         {
-            base.OnLandscapeAllDevices();
+            base.OnPortraitAllDevices();
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
             if (Device.Idiom == TargetIdiom.Phone)
             {

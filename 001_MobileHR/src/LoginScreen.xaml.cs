@@ -592,7 +592,7 @@ namespace MobileHR
 
         public override void OnPortraitAllDevices()
         {
-            base.OnLandscapeAllDevices();
+            base.OnPortraitAllDevices();
             On<iOS>().SetUseSafeArea(true);
 
             if (Device.Idiom == TargetIdiom.Phone)

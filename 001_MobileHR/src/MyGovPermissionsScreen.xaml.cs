@@ -404,7 +404,7 @@ namespace MobileHR
 
         public override void OnPortraitAllDevices()
         {
-            base.OnLandscapeAllDevices();
+            base.OnPortraitAllDevices();
 
             On<iOS>().SetUseSafeArea(true);
 

@@ -262,7 +262,7 @@ namespace MobileHR
 
         public override void OnPortraitAllDevices()
         {
-            base.OnLandscapeAllDevices();
+            base.OnPortraitAllDevices();
             On<iOS>().SetUseSafeArea(true);
             troubleshootingView.Orientation = StackOrientation.Vertical;
             buttonStack.VerticalOptions = LayoutOptions.End;
