@@ -146,8 +146,14 @@ namespace MobileHR
                 // The subscription exists only while enrolment runs, so a "BiometricCancelled"
                 // message sent outside that window does nothing here.
                 MessagingCenter.Subscribe<App>(Application.Current.MainPage, "BiometricCancelled", cancelScanAction);
-                await App.manager.EnrolBiometrics(pin, Settings.Salt);
-                MessagingCenter.Unsubscribe<App>(Application.Current.MainPage, "BiometricCancelled");
+                try
+                {
+                    await App.manager.EnrolBiometrics(pin, Settings.Salt);
+                }
+                finally
+                {
+                    MessagingCenter.Unsubscribe<App>(Application.Current.MainPage, "BiometricCancelled");
+                }
                 // after the callback, set biometrics is enrolled
                 Settings.BiometricsIsEnrolled = true;
             }
@@ -175,11 +181,10 @@ namespace MobileHR
                     // Incorrect PIN Handling
                     // ---------------------------------
                     Settings.FailedLoginAttempts++;
-                    // Logout runs only on the try that makes the stored count equal
-                    // MAX_FAILED_ATTEMPTS. Every other count shakes the lock, clears the entry and
-                    // re-enables the keypad. The count lives in Settings, so it carries over
-                    // between visits to this screen.
-                    if (Settings.FailedLoginAttempts != MAX_FAILED_ATTEMPTS)
+                    // Logout runs once the stored count reaches MAX_FAILED_ATTEMPTS. A count below it
+                    // shakes the lock, clears the entry and re-enables the keypad. The count lives
+                    // in Settings, so it carries over between visits to this screen.
+                    if (Settings.FailedLoginAttempts < MAX_FAILED_ATTEMPTS)
                     {
                         await DependencyService.Get<IFeedbackService>().PerformWarning();
                         // Shows the lock symbol and shakes it
@@ -293,12 +298,12 @@ namespace MobileHR
                         // small timeout, so android has time to throw the error in here
                         if (!DependencyService.Get<IEnvironment>().ShouldUseBiometricAuthentication())
                         {
-                            // The retry happens only when the in-page prompt is in use. Otherwise
-                            // the attempt is counted and the method returns without retrying.
+                            // The pause is taken only when the in-page prompt is in use; the
+                            // platform prompt is opened again at once.
                             await Task.Delay(200);
-                            // try one more time
-                            await TryLogin(this.pin);
                         }
+                        // try one more time
+                        await TryLogin(this.pin);
                     }
                     else
                     {
@@ -403,7 +408,7 @@ namespace MobileHR
 
         public override void OnPortraitAllDevices()
         {
-            base.OnLandscapeAllDevices();
+            base.OnPortraitAllDevices();
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
             if (Device.Idiom == TargetIdiom.Phone)
             {

@@ -22,7 +22,7 @@ namespace MobileHR
         public MyGovPermissionsScreen(int page = 0)
         {
             InternalPageName = $"MyGovPermissionsScreen[{page}]";
-            Page = page;
+            NewPage = page;
             InitializeComponent();
         }
 
@@ -404,7 +404,7 @@ namespace MobileHR
 
         public override void OnPortraitAllDevices()
         {
-            base.OnLandscapeAllDevices();
+            base.OnPortraitAllDevices();
 
             On<iOS>().SetUseSafeArea(true);
 

@@ -69,6 +69,7 @@ namespace MobileHR
         private async Task LoadMyGovLogin()
         {
             troubleshootingView.IsVisible = false;
+            webView.IsVisible = true;
             await Task.Delay(100);
             var authScreenService = DependencyService.Get<IMyGovAuthScreen>();
             try
@@ -261,7 +262,7 @@ namespace MobileHR
 
         public override void OnPortraitAllDevices()
         {
-            base.OnLandscapeAllDevices();
+            base.OnPortraitAllDevices();
             On<iOS>().SetUseSafeArea(true);
             troubleshootingView.Orientation = StackOrientation.Vertical;
             buttonStack.VerticalOptions = LayoutOptions.End;
