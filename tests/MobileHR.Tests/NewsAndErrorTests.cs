@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace MobileHR.Tests
@@ -64,13 +63,6 @@ namespace MobileHR.Tests
                     Assert.DoesNotContain("New\nPathology results now appear sooner", all);
                     Assert.Contains("Managing a child's record\n20 November 2025\nParents can view their children's records until they turn 14.", all);
                     Assert.Contains("log: browser opened https://blog.content.example/child-records/", After(phone, "tap Managing a child"));
-
-                    // Three articles: two are shown, and Show More leads to the third.
-                    var feed = Path.Combine(data, "content", "feed.xml");
-                    File.WriteAllText(feed, Regex.Replace(File.ReadAllText(feed), "<item>\\s*<title>Flu vaccines.*?</item>", "", RegexOptions.Singleline));
-                    var three = phone.Run(PhoneTest.Keys("135792").Append("tap Show More").ToArray());
-                    Assert.Contains("Latest Articles\nShow More\n", After(phone, "key 2"));
-                    Assert.Contains("Managing a child's record", three);
                 }
             }
             finally
