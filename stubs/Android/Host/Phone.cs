@@ -256,15 +256,21 @@ namespace AndroidHost
         /// <summary>Lets time pass: the phone's clock moves on (Forms timers fire), and the app's own delays run for up to RealWaitLimit of real time.</summary>
         public static void Wait(TimeSpan span)
         {
-            // Under libfaketime (the Device starts the app so), the app's own clock moves too.
-            var clock = Environment.GetEnvironmentVariable("FAKETIME_TIMESTAMP_FILE");
-            if (clock != null)
+            // Under libfaketime (the Device starts the app so), the app's own clock moves too. The
+            // runtime's timer thread sleeps in real time until the next delay it knew of, and no
+            // new delay wakes it once the move has made that one overdue: a short timer, started
+            // before the move and kept while the app runs, wakes it, so the delays come due now.
+            using (new System.Threading.Timer(_ => { }, null, 0, 50))
             {
-                var offset = double.Parse(File.ReadAllText(clock).Trim().Trim('+', 's'), CultureInfo.InvariantCulture) + span.TotalSeconds;
-                File.WriteAllText(clock, (offset < 0 ? "" : "+") + offset.ToString(CultureInfo.InvariantCulture) + "s");
+                var clock = Environment.GetEnvironmentVariable("FAKETIME_TIMESTAMP_FILE");
+                if (clock != null)
+                {
+                    var offset = double.Parse(File.ReadAllText(clock).Trim().Trim('+', 's'), CultureInfo.InvariantCulture) + span.TotalSeconds;
+                    File.WriteAllText(clock, (offset < 0 ? "" : "+") + offset.ToString(CultureInfo.InvariantCulture) + "s");
+                }
+                UiThread.AdvanceTime(span);
+                UiThread.Pump(span < RealWaitLimit ? span : RealWaitLimit);
             }
-            UiThread.AdvanceTime(span);
-            UiThread.Pump(span < RealWaitLimit ? span : RealWaitLimit);
             UiThread.Settle();
         }
 
