@@ -144,7 +144,7 @@ namespace MobileHR
 
                     var year = (sender as MyHRListItemView)?.Text;
 
-                    await Navigation.PushAsync(new ItemListScreen(documentListNew.Where(i => i.SourceItem != null && (i.Date == null ? "Unavailable Date" : ((DateTime)i.Date).Year.ToString()) == year).ToList(), year, ItemListEnum.Year));
+                    await Navigation.PushAsync(new ItemListScreen(((KeyValuePair<string, List<GeneralListEntryModel>>)(sender as MyHRListItemView).BindingContext).Value.ToList(), year, ItemListEnum.Year));
 
                     (sender as MyHRListItemView).Tapped = false;
                 });
