@@ -1,4 +1,4 @@
-// Plain stand-in for the phone and its screen: a console program that installs the app (003's
+// Plain stand-in for the phone and its screen: a console program that installs the app (MobileHRDroid's
 // assembly) and launches its main activity as Android does, then prints the screen as text after
 // each command and takes typed touches from standard input (a file of commands can be piped in).
 // --data DIR is the app-data folder (settings, secure storage, cache); a fresh folder is a

@@ -1,5 +1,5 @@
 // Stands in for Android.App (Mono.Android): Activity with its lifecycle, the Application context,
-// the keyguard (the phone has a secure screen lock) and the manifest attributes 003 carries.
+// the keyguard (the phone has a secure screen lock) and the manifest attributes MobileHRDroid carries.
 // The phone (AndroidHost.Phone) drives the lifecycle as Android does.
 using System;
 using Android.Content;

@@ -1,5 +1,5 @@
 // Stands in for Android.Content and Android.Content.PM (Mono.Android): Context with the system
-// services, package manager, assets, main executor, app folders and activity start that 003 uses;
+// services, package manager, assets, main executor, app folders and activity start that MobileHRDroid uses;
 // intents; dialog listeners; the content-provider attribute; permissions. The phone has a
 // fingerprint sensor, and the app's permissions are granted.
 using System;

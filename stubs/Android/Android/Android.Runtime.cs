@@ -1,5 +1,5 @@
 // Stands in for Android.Runtime (Mono.Android): the JNI handle ownership flag and the
-// [GeneratedEnum] marker that 003's overrides carry.
+// [GeneratedEnum] marker that MobileHRDroid's overrides carry.
 using System;
 
 namespace Android.Runtime

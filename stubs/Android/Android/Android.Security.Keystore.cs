@@ -1,5 +1,5 @@
 // Stands in for Android.Security.Keystore (Mono.Android) and the phone's AndroidKeyStore: the
-// key-generation spec 003 builds, and the phone's key table, kept in a file in the app-data
+// key-generation spec MobileHRDroid builds, and the phone's key table, kept in a file in the app-data
 // folder so that a fingerprint enrolment survives a restart (and a fresh data folder, like a
 // fresh install, has no keys).
 using System;

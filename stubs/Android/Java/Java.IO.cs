@@ -1,5 +1,5 @@
 // Stands in for Mono.Android's Java.IO binding: File, FileDescriptor and the file streams that
-// 003's print adapter copies with. They work on the phone's real files.
+// MobileHRDroid's print adapter copies with. They work on the phone's real files.
 using System.IO;
 
 namespace Java.IO

@@ -1,5 +1,5 @@
 // Stands in for Mono.Android's Java.Lang binding: the Java base object, char sequences and
-// Class.FromType, the members that 003 uses.
+// Class.FromType, the members that MobileHRDroid uses.
 using System;
 
 namespace Java.Lang

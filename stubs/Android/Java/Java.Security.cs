@@ -1,4 +1,4 @@
-// Stands in for Mono.Android's Java.Security binding. KeyStore does the real work 003 relies on:
+// Stands in for Mono.Android's Java.Security binding. KeyStore does the real work MobileHRDroid relies on:
 // the default ("BKS") store keeps its entries in the stream it is stored to, encrypted and
 // authenticated with keys derived from the store password, so Load with a wrong password throws
 // (that refusal is how a wrong PIN is turned away). "AndroidKeyStore" is a view of the phone's
