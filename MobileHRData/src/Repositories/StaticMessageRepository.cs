@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace MoblieHR.Data.Repositories
+namespace MobileHR.Data.Repositories
 {
     /// <summary>
     /// Keeps the ids of dismissed notices in the credential store: a list under "messages" plus one
