@@ -156,7 +156,7 @@ namespace MobileHR
 		{
 			var repo = new UnseenContentRepository(App.manager);
 
-			if (documentListNew.Any(i => repo.Exists(Settings.LastUsedRecordIndex, i.Date)))
+			if (documentListNew.Any(i => repo.IsUnseenDocument(Settings.LastUsedRecordIndex, i.Date)))
 			{
 				// The flag is set only when a RecordDashboardScreen is on the main navigation
 				// stack; otherwise the unseen state is not reported.

@@ -219,7 +219,7 @@ namespace MobileHR
 		private void CheckForNewContent()
 		{
 			var repo = new UnseenContentRepository(App.manager);
-			if (ItemList.Any(i => repo.ShouldShowUnseenStarForID(Settings.LastUsedRecordIndex, i.Date)))
+			if (ItemList.Any(i => repo.IsUnseenMedication(Settings.LastUsedRecordIndex, i.Date)))
 			{
 				// The dashboard flag is only set when a RecordDashboardScreen is on the main
 				// navigation stack; otherwise unseen items are not signalled.

@@ -11,8 +11,8 @@ namespace MobileHR.Data.Interfaces
         DateTime GetImmunisationsLastTimeVisited(int profileId);
         DateTime GetAllergiesLastTimeVisited(int profileId);
         DateTime GetOrgansLastTimeVisited(int profileId);
-        bool Exists(int profileId, DateTime? date);
-        bool ShouldShowUnseenStarForID(int profileId, DateTime? date);
+        bool IsUnseenDocument(int profileId, DateTime? date);
+        bool IsUnseenMedication(int profileId, DateTime? date);
         void SetPersonalDetailsLastTimeVisited(int profileId, DateTime? timeOfVisit);
         void SetDocumentsLastTimeVisited(int profileId, DateTime? timeOfVisit);
         void SetMedicationsLastTimeVisited(int profileId, DateTime? timeOfVisit);

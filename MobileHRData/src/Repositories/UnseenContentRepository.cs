@@ -98,7 +98,7 @@ namespace MobileHR.Data.Repositories
         /// Whether a document dated <paramref name="date"/> came after the record's last visit to
         /// the documents page. An undated document never counts as unseen.
         /// </summary>
-        public bool Exists(int profileId, DateTime? date)
+        public bool IsUnseenDocument(int profileId, DateTime? date)
         {
             return date > GetDocumentsLastTimeVisited(profileId);
         }
@@ -107,7 +107,7 @@ namespace MobileHR.Data.Repositories
         /// Whether a medication entry dated <paramref name="date"/> came after the record's last
         /// visit to the medications page. An undated entry never counts as unseen.
         /// </summary>
-        public bool ShouldShowUnseenStarForID(int profileId, DateTime? date)
+        public bool IsUnseenMedication(int profileId, DateTime? date)
         {
             return date > GetMedicationsLastTimeVisited(profileId);
         }
