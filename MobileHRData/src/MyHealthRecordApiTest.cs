@@ -70,9 +70,7 @@ namespace MobileHR.Data
             using (StreamReader reader = await fileManager.GetAssetFileStream(filename))
             {
                 string unparsedJson = await reader.ReadToEndAsync();
-                var testadata = JsonConvert.DeserializeObject<T>(unparsedJson);
-
-                return testadata;
+                return JsonConvert.DeserializeObject<T>(unparsedJson);
             }
         }
     }

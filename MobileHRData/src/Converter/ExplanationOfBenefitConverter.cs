@@ -56,8 +56,7 @@ namespace MobileHR.Data.Converter {
         /// Looks up the contained practitioner that the provider reference points to.
         /// </summary>
         public static string PractitionerName(this ExplanationOfBenefit value) {
-            Reference practiotionerReference = value.ProviderReference;
-            Practitioner practitioner = value.GetContainedResource<Practitioner>(practiotionerReference);
+            Practitioner practitioner = value.GetContainedResource<Practitioner>(value.ProviderReference);
             return practitioner?.Name?.PrimaryName() ?? "Not supplied";
         }
 
