@@ -18,7 +18,7 @@ namespace MobileHR.Data.Converter
         /// uses that same base.
         /// </summary>
         private static readonly string RELATIONSHIP_TYPE_URL = $"{API_RESPONSE_BASE}/{RESOURCE_PREFIX}/StructureDefinition/relationship-type";
-        private static readonly string MEDICATION_TYPE_URL = $"{API_RESPONSE_BASE}/{RESOURCE_PREFIX}/StructureDefinition/medication-brand";
+        private static readonly string MEDICATION_BRAND_URL = $"{API_RESPONSE_BASE}/{RESOURCE_PREFIX}/StructureDefinition/medication-brand";
         private static readonly string PRODUCT_TYPE_URL = $"{API_RESPONSE_BASE}/{RESOURCE_PREFIX}/StructureDefinition/medication-form-and-strength";
         private static readonly string MEDICATION_GENERIC_TYPE_URL = $"{API_RESPONSE_BASE}/{RESOURCE_PREFIX}/StructureDefinition/medication-generic-name";
         private static readonly string PRODUCT_STRENGTH_URL = $"{API_RESPONSE_BASE}/{RESOURCE_PREFIX}/StructureDefinition/medication-therapeutic-good-strength";
@@ -40,7 +40,7 @@ namespace MobileHR.Data.Converter
         public static string MedicationBrandName(this List<Extension> extensions)
         {
             // A Value that is not a string gives null rather than its text.
-            return extensions?.Find(e => e.Url == MEDICATION_TYPE_URL)?.Value as string;
+            return extensions?.Find(e => e.Url == MEDICATION_BRAND_URL)?.Value as string;
         }
 
         public static string MedicationGenericName(this List<Extension> extensions)
