@@ -24,7 +24,7 @@ namespace MobileHR.Data.Repositories
         {
             if (!GetReadArticleList().Contains(articleId))
             {
-                SaveProfileList(GetReadArticleList().Concat(new string[] { articleId }));
+                SaveArticleList(GetReadArticleList().Concat(new string[] { articleId }));
             }
 
             credentialManager.StoreItem(ARTICLES_KEY + "/" + articleId, articleId);
@@ -44,10 +44,10 @@ namespace MobileHR.Data.Repositories
         {
             credentialManager.Delete(ARTICLES_KEY + "/" + articleId);
 
-            var articleList = GetReadArticleList()?.Where(profile => profile != articleId);
+            var articleList = GetReadArticleList()?.Where(id => id != articleId);
             if (articleList != null)
             {
-                SaveProfileList(articleList);
+                SaveArticleList(articleList);
             }
             else
             {
@@ -57,15 +57,15 @@ namespace MobileHR.Data.Repositories
 
         public void Clear()
         {
-            foreach (var profile in GetReadArticleList())
+            foreach (var articleId in GetReadArticleList())
             {
-                Delete(profile);
+                Delete(articleId);
             }
         }
 
-        void SaveProfileList(IEnumerable<string> identiferList)
+        void SaveArticleList(IEnumerable<string> identifierList)
         {
-            credentialManager.StoreItem(ARTICLES_KEY, identiferList);
+            credentialManager.StoreItem(ARTICLES_KEY, identifierList);
         }
     }
 }

@@ -34,7 +34,7 @@ namespace MobileHR.Data.Repositories
             // written every time.
             if (!GetDismissedMessageList().Contains(messageId))
             {
-                SaveProfileList(GetDismissedMessageList().Concat(new[]
+                SaveMessageList(GetDismissedMessageList().Concat(new[]
                 {
                     messageId,
                 }));
@@ -61,10 +61,10 @@ namespace MobileHR.Data.Repositories
             credentialManager.Delete($"messages/{messageId}");
             // Deleting the per-id entry first, then rewriting the list without the id, leaves both
             // records in step.
-            var newUserList = GetDismissedMessageList()?.Where(profile => profile != messageId);
-            if (newUserList != null)
+            var messageList = GetDismissedMessageList()?.Where(id => id != messageId);
+            if (messageList != null)
             {
-                SaveProfileList(newUserList);
+                SaveMessageList(messageList);
             }
             else
             {
@@ -82,9 +82,9 @@ namespace MobileHR.Data.Repositories
             }
         }
 
-        private void SaveProfileList(IEnumerable<string> identiferList)
+        private void SaveMessageList(IEnumerable<string> identifierList)
         {
-            credentialManager.StoreItem(MESSAGE_KEY, identiferList);
+            credentialManager.StoreItem(MESSAGE_KEY, identifierList);
         }
     }
 }
