@@ -27,7 +27,7 @@ namespace MobileHR.Droid
 
         public bool ShouldUseBiometricAuthentication()
         {
-            return (int)Build.VERSION.SdkInt >= 29;
+            return Build.VERSION.SdkInt >= BuildVersionCodes.Q;
         }
 
         public bool CanOpenUrl(string url)
@@ -42,7 +42,7 @@ namespace MobileHR.Droid
 
         public bool HasOperatingSystemTheme()
         {
-            return (int)Build.VERSION.SdkInt >= 29;
+            return Build.VERSION.SdkInt >= BuildVersionCodes.Q;
         }
 
         public Theme GetOperatingSystemTheme()

@@ -32,7 +32,7 @@ namespace MobileHR.Droid
 
             // Above API level 21, a content URI from FileProvider is passed to the viewer instead
             // of a raw file URI.
-            if ((int)Android.OS.Build.VERSION.SdkInt > 21)
+            if (Android.OS.Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
             {
                 Java.IO.File file = new Java.IO.File(FilePath);
                 // The authority is the one this class declares; GetUriForFile throws for any other.

@@ -197,7 +197,7 @@ namespace MobileHR.Droid
             // API level 29 and up uses the biometric APIs. Lower levels use the fingerprint APIs.
             // Enrolment and unlocking must pick the same branch, or the stored bytes cannot be
             // decrypted.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
             {
                 permissionGranted = await new BiometricPermissionRequest().CheckAndRequestPermission();
             }
@@ -217,7 +217,7 @@ namespace MobileHR.Droid
             }
 
             byte[] pinBytes;
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
             {
                 pinBytes = await BiometricCryptoHelper.Decrypt(pinEncryptedBytes);
             }
@@ -239,7 +239,7 @@ namespace MobileHR.Droid
         {
             var context = MainActivity.Instance.ApplicationContext;
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
             {
                 var biometricManager = (Android.Hardware.Biometrics.BiometricManager)context.GetSystemService(Java.Lang.Class.FromType(typeof(Android.Hardware.Biometrics.BiometricManager)));
                 var capability = biometricManager.CanAuthenticate();
@@ -284,7 +284,7 @@ namespace MobileHR.Droid
             }
 
             var permissionGranted = false;
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
             {
                 permissionGranted = await new BiometricPermissionRequest().CheckAndRequestPermission();
             }
@@ -298,7 +298,7 @@ namespace MobileHR.Droid
             var pinBytes = Encoding.UTF8.GetBytes(password);
 
             byte[] pinEncryptedBytes;
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
             {
                 pinEncryptedBytes = await BiometricCryptoHelper.Encrypt(pinBytes);
             }
@@ -320,7 +320,7 @@ namespace MobileHR.Droid
         /// </summary>
         public void CancelDecryption()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
             {
                 BiometricCryptoHelper.StopListeningAuthentication();
             }
