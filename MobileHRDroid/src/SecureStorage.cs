@@ -169,9 +169,8 @@ namespace MobileHR.Droid
         {
             var pbkdf2 = new Rfc2898DeriveBytes(pin, Encoding.UTF8.GetBytes(salt));
             var derivedBytes = pbkdf2.GetBytes(128);
-            var derivedBase64Bytes = Convert.ToBase64String(derivedBytes);
-            var password = derivedBase64Bytes.ToCharArray();
-            return password;
+            var derivedBase64 = Convert.ToBase64String(derivedBytes);
+            return derivedBase64.ToCharArray();
         }
 
         private void Save()
@@ -208,26 +207,26 @@ namespace MobileHR.Droid
             if (!permissionGranted)
                 throw new Exception("You have denied Evtezo permission to use the fingerprint scanner.");
 
-            byte[] pinEncryptedBytes;
+            byte[] encryptedPasswordBytes;
             using (var stream = new IsolatedStorageFileStream(BiometricStorageFile, FileMode.Open, System.IO.FileAccess.Read, File))
             {
                 var length = (int)stream.Length;
-                pinEncryptedBytes = new byte[length];
-                stream.Read(pinEncryptedBytes, 0, length);
+                encryptedPasswordBytes = new byte[length];
+                stream.Read(encryptedPasswordBytes, 0, length);
             }
 
-            byte[] pinBytes;
+            byte[] passwordBytes;
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
             {
-                pinBytes = await BiometricCryptoHelper.Decrypt(pinEncryptedBytes);
+                passwordBytes = await BiometricCryptoHelper.Decrypt(encryptedPasswordBytes);
             }
             else
             {
-                pinBytes = await FingerprintCryptoHelper.Decrypt(pinEncryptedBytes);
+                passwordBytes = await FingerprintCryptoHelper.Decrypt(encryptedPasswordBytes);
             }
             // The decrypted bytes are the UTF-8 form of the derived password written by
             // EnrolBiometrics, not the raw PIN.
-            var password = Encoding.UTF8.GetChars(pinBytes);
+            var password = Encoding.UTF8.GetChars(passwordBytes);
             InitialiseSecureStorage(password);
         }
 
@@ -278,9 +277,9 @@ namespace MobileHR.Droid
         {
             var password = DerivePassword(pin, salt);
 
-            if (!CanEnrolBiometrics(out var notUsed))
+            if (!CanEnrolBiometrics(out var reason))
             {
-                throw new Exception(notUsed);
+                throw new Exception(reason);
             }
 
             var permissionGranted = false;
@@ -295,22 +294,22 @@ namespace MobileHR.Droid
             if (!permissionGranted)
                 throw new Exception("You have denied Evtezo permission to use the fingerprint scanner.");
 
-            var pinBytes = Encoding.UTF8.GetBytes(password);
+            var passwordBytes = Encoding.UTF8.GetBytes(password);
 
-            byte[] pinEncryptedBytes;
+            byte[] encryptedPasswordBytes;
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
             {
-                pinEncryptedBytes = await BiometricCryptoHelper.Encrypt(pinBytes);
+                encryptedPasswordBytes = await BiometricCryptoHelper.Encrypt(passwordBytes);
             }
             else
             {
-                pinEncryptedBytes = await FingerprintCryptoHelper.Encrypt(pinBytes);
+                encryptedPasswordBytes = await FingerprintCryptoHelper.Encrypt(passwordBytes);
             }
 
             // Overwrites any earlier enrolment, so only the latest encrypted password is kept.
             using (var stream = new IsolatedStorageFileStream(BiometricStorageFile, FileMode.Create, System.IO.FileAccess.Write, File))
             {
-                stream.Write(pinEncryptedBytes, 0, pinEncryptedBytes.Length);
+                stream.Write(encryptedPasswordBytes, 0, encryptedPasswordBytes.Length);
             }
         }
 
