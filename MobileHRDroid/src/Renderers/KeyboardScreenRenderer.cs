@@ -53,11 +53,11 @@ namespace MobileHR.Droid.Renderers
                 handled = true;
             }
             // For example, "Name : OnKeyUp : Num5".
-            string wasKey = $"{_page?.Name ?? string.Empty} : {nameof(OnKeyUp)} : {keyCode}";
+            string description = $"{_page?.Name ?? string.Empty} : {nameof(OnKeyUp)} : {keyCode}";
             if (handled)
             {
                 // Key names arrive as Keycode strings such as "Num5", "Numpad5", "Del" or "Enter".
-                _page?.OnKeyUp(keyCode.ToString(), wasKey);
+                _page?.OnKeyUp(keyCode.ToString(), description);
             }
             
             // Handled keys return true so the base handler does not also act on them.
