@@ -16,12 +16,12 @@ namespace MobileHR.Droid
             {
                 View child = self.GetChildAt(i);
 
-                var type = child as T;
-                if (type != null) yield return type;
+                var match = child as T;
+                if (match != null) yield return match;
 
-                if (child is ViewGroup)
+                if (child is ViewGroup group)
                 {
-                    foreach (var item in GetChildrenOfType<T>(child as ViewGroup))
+                    foreach (var item in GetChildrenOfType<T>(group))
                         yield return item;
                 }
             }
