@@ -69,12 +69,12 @@ namespace MobileHR.Droid.Helpers
                 switch (mode)
                 {
                     case CipherMode.EncryptMode:
-                        var retVal = cipher.DoFinal(inputBytes);
+                        var encryptedBytes = cipher.DoFinal(inputBytes);
                         // The IV goes first so that decryption can read it back from the first
                         // bytes.
-                        var combinedEncryptedBytes = new byte[iv.Length + retVal.Length];
+                        var combinedEncryptedBytes = new byte[iv.Length + encryptedBytes.Length];
                         System.Array.Copy(iv, 0, combinedEncryptedBytes, 0, iv.Length);
-                        System.Array.Copy(retVal, 0, combinedEncryptedBytes, iv.Length, retVal.Length);
+                        System.Array.Copy(encryptedBytes, 0, combinedEncryptedBytes, iv.Length, encryptedBytes.Length);
                         taskCompletionSource.TrySetResult(combinedEncryptedBytes);
                         break;
                     case CipherMode.DecryptMode:
