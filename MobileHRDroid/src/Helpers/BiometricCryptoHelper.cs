@@ -217,7 +217,7 @@ namespace MobileHR.Droid.Helpers
         /// </summary>
         public static void StopListeningAuthentication()
         {
-            Task.Run(async () =>
+            Task.Run(() =>
             {
                 if (cancellationSignal != null)
                 {
