@@ -28,7 +28,7 @@ namespace MobileHR.Droid
     {
         public Task<bool> DisplayPdf(string FilePath)
         {
-            Uri path;
+            Uri uri;
 
             // Above API level 21, a content URI from FileProvider is passed to the viewer instead
             // of a raw file URI.
@@ -36,18 +36,18 @@ namespace MobileHR.Droid
             {
                 Java.IO.File file = new Java.IO.File(FilePath);
                 // The authority is the one this class declares; GetUriForFile throws for any other.
-                path = FileProvider.GetUriForFile(Application.Context, "prinorix.mobilehr.fileProvider", file);
+                uri = FileProvider.GetUriForFile(Application.Context, "prinorix.mobilehr.fileProvider", file);
             }
             else
             {
-                path = Uri.Parse("file:///" + FilePath);
+                uri = Uri.Parse("file:///" + FilePath);
             }
 
-            string extension = MimeTypeMap.GetFileExtensionFromUrl(path.ToString());
+            string extension = MimeTypeMap.GetFileExtensionFromUrl(uri.ToString());
             string type = MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension);
 
             var intent = new Intent(Intent.ActionView);
-            intent.SetDataAndType(path, type);
+            intent.SetDataAndType(uri, type);
             // NewTask is needed because the activity is started from the application context. The
             // read grant lets the viewer open the content URI.
             intent.SetFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.NewTask | ActivityFlags.ClearWhenTaskReset);
