@@ -13,7 +13,7 @@ namespace MobileHR
 {
     public partial class ImmunisationsScreen
     {
-        private async Task<ServiceResponse<Binary>> get_document(string token, string documentUrl)
+        private async Task<ServiceResponse<Binary>> GetDocument(string token, string documentUrl)
         {
             // The document ID is the last path segment of the URL, URL-encoded; a URL with no "/"
             // yields the whole string, since LastIndexOf returns -1 and Substring starts at 0.

@@ -72,7 +72,7 @@ namespace MobileHR
 
                     var documentResponse = await App.Authenticator.AuthenticatedTask(async (string token) =>
                     {
-                        return await get_document(token, documentUrl);
+                        return await GetDocument(token, documentUrl);
                     });
 
                     if (documentResponse.WasSuccess && documentResponse.Data != null)
