@@ -68,8 +68,7 @@ namespace MobileHR {
         /// </summary>
         public List<GeneralListEntryModel> FutureList {
             get {
-                var list = ((List<GeneralListEntryModel>)this.documentListNew)?.Where((global::MobileHR.Model.GeneralListEntryModel i) => ((i).Date.GetValueOrDefault().Date > (DateTime.Now).Date))?.ToList();
-                return list;
+                return this.documentListNew?.Where((global::MobileHR.Model.GeneralListEntryModel i) => ((i).Date.GetValueOrDefault().Date > (DateTime.Now).Date))?.ToList();
             }
         }
         
@@ -78,8 +77,7 @@ namespace MobileHR {
         /// </summary>
         public List<GeneralListEntryModel> TodayList {
             get {
-                var list = ((List<GeneralListEntryModel>)this.documentListNew)?.Where((global::MobileHR.Model.GeneralListEntryModel i) => ((i).Date.GetValueOrDefault().Date == (DateTime.Now).Date))?.ToList();
-                return list;
+                return this.documentListNew?.Where((global::MobileHR.Model.GeneralListEntryModel i) => ((i).Date.GetValueOrDefault().Date == (DateTime.Now).Date))?.ToList();
             }
         }
         
@@ -88,8 +86,7 @@ namespace MobileHR {
         /// </summary>
         public List<GeneralListEntryModel> YesterdayList {
             get {
-                var list = ((List<GeneralListEntryModel>)this.documentListNew)?.Where((global::MobileHR.Model.GeneralListEntryModel i) => ((i).Date.GetValueOrDefault().Date == (DateTime.Now).AddDays((-1)).Date))?.ToList();
-                return list;
+                return this.documentListNew?.Where((global::MobileHR.Model.GeneralListEntryModel i) => ((i).Date.GetValueOrDefault().Date == (DateTime.Now).AddDays((-1)).Date))?.ToList();
             }
         }
         
@@ -161,7 +158,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasFuture {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)FutureList).Any();
+                return FutureList.Any();
             }
         }
         
@@ -170,7 +167,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasToday {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)TodayList).Any();
+                return TodayList.Any();
             }
         }
         
@@ -179,7 +176,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasYesterday {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)YesterdayList).Any();
+                return YesterdayList.Any();
             }
         }
         
@@ -188,7 +185,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasThisWeek {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)ThisWeekList).Any();
+                return ThisWeekList.Any();
             }
         }
         
@@ -197,7 +194,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasLastWeek {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)LastWeekList).Any();
+                return LastWeekList.Any();
             }
         }
         
@@ -206,7 +203,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasTwoWeeksAgo {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)TwoWeeksAgoList).Any();
+                return TwoWeeksAgoList.Any();
             }
         }
         
@@ -215,7 +212,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasThreeWeeksAgo {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)ThreeWeeksAgoList).Any();
+                return ThreeWeeksAgoList.Any();
             }
         }
         
@@ -224,7 +221,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasLastMonth {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)LastMonthList).Any();
+                return LastMonthList.Any();
             }
         }
         
@@ -233,7 +230,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasThisYear {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)ThisYearList).Any();
+                return ThisYearList.Any();
             }
         }
         
@@ -242,7 +239,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasOlder {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)OlderList).Any();
+                return OlderList.Any();
             }
         }
         
@@ -251,7 +248,7 @@ namespace MobileHR {
         /// </summary>
         public bool HasDocuments {
             get {
-                return ((System.Collections.Generic.IEnumerable<GeneralListEntryModel>)documentListNew).Any();
+                return documentListNew.Any();
             }
         }
         
