@@ -56,12 +56,10 @@ namespace MobileHR
                         var midDate = new DateTime((((DateTime)startDate).Ticks + ((DateTime)endDate).Ticks) / 2);
                         // Both halves append to the same list as this call, so results stay in one
                         // list in order from earliest to latest range.
-                        var listTemp1 = listOfBenefits;
-                        listTemp1.AddRange(await LoadBenefits(startDate, midDate));
-                        var listTemp2 = listOfBenefits;
+                        listOfBenefits.AddRange(await LoadBenefits(startDate, midDate));
                         // The request sends whole days, both bounds included, so the second half
                         // starts on the day after the midpoint's and every day is asked once.
-                        listTemp2.AddRange(await LoadBenefits(midDate.AddDays(1), endDate));
+                        listOfBenefits.AddRange(await LoadBenefits(midDate.AddDays(1), endDate));
                     }
                     else
                     {

@@ -34,8 +34,7 @@ namespace MobileHR
 			{
 				{
 					// Get the records for the requested date range
-					var results = await GetPrescriptionsByDate(DateTime.Now.AddYears(-30), DateTime.Now.AddYears(1));
-					loadedPrescriptions = results;
+					loadedPrescriptions = await GetPrescriptionsByDate(DateTime.Now.AddYears(-30), DateTime.Now.AddYears(1));
 					ValueTuple<List<MedicationDispense>, List<MedicationOrder>> result = await GetDispensesByDate(DateTime.Now.AddYears(-30), DateTime.Now.AddYears(1));
 					loadedDispenses = result.Item1;
 					loadedDispensesPres = result.Item2;
