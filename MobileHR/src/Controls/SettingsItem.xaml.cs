@@ -123,7 +123,7 @@ namespace MobileHR.Controls
 			InitializeComponent();
 			// The badge is 30×30, so 15 (half its size) makes it a full circle. iOS gets a rounded
 			// square of radius 8 instead, and every platform other than iOS gets 15.
-			colourBox.CornerRadius = (double) (Device.RuntimePlatform == Device.iOS ? 8 : 15);
+			colourBox.CornerRadius = Device.RuntimePlatform == Device.iOS ? 8 : 15;
         }
 
     }

@@ -22,8 +22,8 @@ namespace MobileHR.Views.Main.Records.ErrorPages
 			var openResult = await Xamarin.Essentials.Browser.OpenAsync(uri, new BrowserLaunchOptions
 			{
 				LaunchMode = BrowserLaunchMode.SystemPreferred,
-				PreferredToolbarColor = (System.Drawing.Color)(Color)Application.Current.Resources["NavBarColor"],
-				PreferredControlColor = (System.Drawing.Color)Color.White,
+				PreferredToolbarColor = (Color)Application.Current.Resources["NavBarColor"],
+				PreferredControlColor = Color.White,
 				TitleMode = BrowserTitleMode.Show
 			});
 			// A false result means the in-app browser did not open, so the link goes to the system
