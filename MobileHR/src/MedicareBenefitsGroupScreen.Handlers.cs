@@ -32,10 +32,10 @@ namespace MobileHR
 					// there.
 					Device.BeginInvokeOnMainThread(() =>
 					{
-						BoxView firstContr =
+						BoxView firstDivider =
 							stack.Children?.OfType<BoxView>().FirstOrDefault();
-						if (firstContr != null)
-							firstContr.IsVisible = false;
+						if (firstDivider != null)
+							firstDivider.IsVisible = false;
 					});
 				}
 			}

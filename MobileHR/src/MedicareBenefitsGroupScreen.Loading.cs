@@ -72,11 +72,11 @@ namespace MobileHR
             return listOfBenefits;
         }
 
-        #region header
+        #region practitioner rows
 
-        DataTemplate headerTemplate;
-        DataTemplate _headerTemplate => headerTemplate ??
-                (headerTemplate = new DataTemplate(() =>
+        DataTemplate practitionerTemplate;
+        DataTemplate PractitionerTemplate => practitionerTemplate ??
+                (practitionerTemplate = new DataTemplate(() =>
                 {
                     var divider = new BoxView { Margin = new Thickness(16, 0, 0, 0) };
                     divider.SetDynamicResource(VisualElement.StyleProperty, "ListEndDivider");
@@ -100,8 +100,8 @@ namespace MobileHR
                         listItem
                     }
                     };
-                // The divider is hidden after layout on the main thread, so headers show without
-                // the divider line.
+                // The divider is hidden after layout on the main thread, so practitioner rows show
+                // without the divider line.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     var boxView = stack.Children?.OfType<BoxView>()?.FirstOrDefault();

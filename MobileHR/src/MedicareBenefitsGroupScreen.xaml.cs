@@ -104,7 +104,7 @@ namespace MobileHR
         {
             InitializeComponent();
 
-            BindableLayout.SetItemTemplate(practitionersView, _headerTemplate);
+            BindableLayout.SetItemTemplate(practitionersView, PractitionerTemplate);
             foreach (StackLayout list in new[] { futureView, todayView, yesterdayView, thisWeekView, lastWeekView, twoWeeksAgoView, threeWeeksAgoView, lastMonthView, thisYearView })
             {
                 BindableLayout.SetItemTemplate(list, CreateGroupItemTemplate());
