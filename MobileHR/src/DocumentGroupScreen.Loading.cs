@@ -432,19 +432,19 @@ namespace MobileHR {
             // layouts, as they'll move out of view anyways due to the header.
             if (Categories.Any())
             {
-                StackLayout methodCategoriesView = (categoriesView?.Children?.FirstOrDefault() as StackLayout);
-                if (methodCategoriesView != null)
+                StackLayout firstCategoryRow = (categoriesView?.Children?.FirstOrDefault() as StackLayout);
+                if (firstCategoryRow != null)
                 {
-                    methodCategoriesView.Children.FirstOrDefault().IsVisible = false;
+                    firstCategoryRow.Children.FirstOrDefault().IsVisible = false;
                 }
             }
 
             if (Organisations.Any())
             {
-                StackLayout methodOrganisationsView = (organisationsView?.Children?.FirstOrDefault() as StackLayout);
-                if (methodOrganisationsView != null)
+                StackLayout firstOrganisationRow = (organisationsView?.Children?.FirstOrDefault() as StackLayout);
+                if (firstOrganisationRow != null)
                 {
-                    methodOrganisationsView.Children.FirstOrDefault().IsVisible = false;
+                    firstOrganisationRow.Children.FirstOrDefault().IsVisible = false;
                 }
             }
         }

@@ -33,11 +33,11 @@ namespace MobileHR
 
                 // Category names are listed alphabetically, each paired with the number of
                 // documents in that group.
-                var categoryResultCount = categoriesNew?.Keys.OrderBy(i => i);
+                var sortedCategories = categoriesNew?.Keys.OrderBy(i => i);
 
                 // Entries are appended to Categories, not replacing it, so earlier contents stay
                 // in front of these.
-                foreach (string category in categoryResultCount)
+                foreach (string category in sortedCategories)
                 {
                     Categories.Add(new KeyValuePair<string, int>(category, categoriesNew[category].Count));
                 }
@@ -59,9 +59,9 @@ namespace MobileHR
 
                 }).ToDictionary(d => d.Key, d => d?.ToList());
 
-                var organisationsResultCount = organisationsNew?.Keys.OrderBy(i => i);
+                var sortedOrganisations = organisationsNew?.Keys.OrderBy(i => i);
 
-                foreach (string organisation in organisationsResultCount)
+                foreach (string organisation in sortedOrganisations)
                 {
                     Organisations.Add(new KeyValuePair<string, int>(organisation, organisationsNew[organisation].Count));
                 }

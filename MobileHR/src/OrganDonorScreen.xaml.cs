@@ -231,7 +231,7 @@ namespace MobileHR
 					// Each observation under an entryRelationship becomes one row: the code's
 					// displayName is the row label, and the value element's "value" attribute
 					// holds the raw "true" or "false" text.
-					var x = doc.Descendants(hl7v3 + "entryRelationship")
+					var observations = doc.Descendants(hl7v3 + "entryRelationship")
 						.SelectMany(b => b.Descendants(hl7v3 + "observation"), (b, a) => new OrganDonorObservation()
 						{
 							Name = a.Descendants(hl7v3 + "code").FirstOrDefault()?.Attributes("displayName").FirstOrDefault()?.Value,
@@ -243,7 +243,7 @@ namespace MobileHR
 					// Observations whose name contains "decision" are the overall register
 					// decision, not an organ, so they stay out of the organ list and are read
 					// separately below.
-					foreach (var observation in x.Where(i => !i.Name.ToLower().Contains("decision")))
+					foreach (var observation in observations.Where(i => !i.Name.ToLower().Contains("decision")))
 					{
 						if (observation.Name.Contains(" Indicator"))
 							observation.Name = observation.Name.Replace(" Indicator", "");
@@ -310,7 +310,7 @@ namespace MobileHR
 
 					// The decision is read from the unfiltered sequence, so its value is still the
 					// raw "true" text rather than "Yes".
-					var tempDecision = x.FirstOrDefault(i => i.Name.ToLower().Contains("decision"));
+					var tempDecision = observations.FirstOrDefault(i => i.Name.ToLower().Contains("decision"));
 					// When the selected profile is the signed-in user, the sentence uses "you".
 					// Otherwise it uses the person's given names and a pronoun taken from the
 					// profile's gender, with "their" for any value other than Male or Female.
