@@ -102,7 +102,7 @@ namespace MobileHR.Views.Main.Articles
             // The field `articles` is read after this returns; it was replaced inside the lambda
             // through the Articles setter, run on the main thread for the bound list, so the loop
             // sees the fetched list, not the constructor argument.
-            await Task.Run(async () => { var articles = new List<Data.Model.Article>(); articles = App.DataManager.GetArticles(); await Device.InvokeOnMainThreadAsync(() => Articles = articles); });
+            await Task.Run(async () => { var articles = App.DataManager.GetArticles(); await Device.InvokeOnMainThreadAsync(() => Articles = articles); });
             var artIndex = 0;
 
             // Phones rely on the bound articlesStack template; tablets build the grid by hand, so
