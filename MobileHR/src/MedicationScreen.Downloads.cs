@@ -36,7 +36,7 @@ namespace MobileHR
             else if (!(startDate?.Date >= endDate?.Date) && response.Issues.Any(i => i.Severity == IssueSeverity.Information && i.Description.Contains("Please narrow")))
             {
                 // too many results, request each half of the date range separately
-                await GetOldestPBS(listOfPBS, startDate, endDate);
+                await GetPBSInHalves(listOfPBS, startDate, endDate);
             }
             else if (response.Issues.Any())
             {
@@ -48,7 +48,7 @@ namespace MobileHR
         /// <summary>
         /// Gets the PBS items of both halves of the given date range.
         /// </summary>
-        private async Task GetOldestPBS(List<GeneralListEntryModel> listOfPBS, DateTime? startDate, DateTime? endDate)
+        private async Task GetPBSInHalves(List<GeneralListEntryModel> listOfPBS, DateTime? startDate, DateTime? endDate)
         {
             // go back 2 years from current date
             if (!startDate.HasValue)
@@ -93,7 +93,7 @@ namespace MobileHR
             catch
             {
                 // Error downloading item list - try again with half the date range
-                await GetOldestPBS(listOfPBS, startDate, endDate);
+                await GetPBSInHalves(listOfPBS, startDate, endDate);
             }
         }
 
@@ -114,7 +114,7 @@ namespace MobileHR
             else if (!(startDate?.Date >= endDate?.Date) && response.Issues.Any(i => i.Severity == IssueSeverity.Information && i.Description.Contains("Please narrow")))
             {
                 // too many results, request each half of the date range separately
-                await GetOldestPrescription(listOfPrescriptions, startDate, endDate);
+                await GetPrescriptionsInHalves(listOfPrescriptions, startDate, endDate);
             }
             else if (response.Issues.Any(i => i.Severity == IssueSeverity.Error))
             {
@@ -126,7 +126,7 @@ namespace MobileHR
         /// <summary>
         /// Gets the prescriptions of both halves of the given date range.
         /// </summary>
-        private async Task GetOldestPrescription(List<MedicationOrder> listOfPrescriptions, DateTime? startDate, DateTime? endDate)
+        private async Task GetPrescriptionsInHalves(List<MedicationOrder> listOfPrescriptions, DateTime? startDate, DateTime? endDate)
         {
             // Any exception while fetching either half ends the fetch. Items already added stay in
             // the list, and the failure is recorded as an issue.
