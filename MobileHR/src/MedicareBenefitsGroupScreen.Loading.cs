@@ -56,12 +56,10 @@ namespace MobileHR
                         var midDate = new DateTime((((DateTime)startDate).Ticks + ((DateTime)endDate).Ticks) / 2);
                         // Both halves append to the same list as this call, so results stay in one
                         // list in order from earliest to latest range.
-                        var listTemp1 = listOfBenefits;
-                        listTemp1.AddRange(await LoadBenefits(startDate, midDate));
-                        var listTemp2 = listOfBenefits;
+                        listOfBenefits.AddRange(await LoadBenefits(startDate, midDate));
                         // The request sends whole days, both bounds included, so the second half
                         // starts on the day after the midpoint's and every day is asked once.
-                        listTemp2.AddRange(await LoadBenefits(midDate.AddDays(1), endDate));
+                        listOfBenefits.AddRange(await LoadBenefits(midDate.AddDays(1), endDate));
                     }
                     else
                     {
@@ -74,11 +72,11 @@ namespace MobileHR
             return listOfBenefits;
         }
 
-        #region header
+        #region practitioner rows
 
-        DataTemplate headerTemplate;
-        DataTemplate _headerTemplate => headerTemplate ??
-                (headerTemplate = new DataTemplate(() =>
+        DataTemplate practitionerTemplate;
+        DataTemplate PractitionerTemplate => practitionerTemplate ??
+                (practitionerTemplate = new DataTemplate(() =>
                 {
                     var divider = new BoxView { Margin = new Thickness(16, 0, 0, 0) };
                     divider.SetDynamicResource(VisualElement.StyleProperty, "ListEndDivider");
@@ -102,8 +100,8 @@ namespace MobileHR
                         listItem
                     }
                     };
-                // The divider is hidden after layout on the main thread, so headers show without
-                // the divider line.
+                // The divider is hidden after layout on the main thread, so practitioner rows show
+                // without the divider line.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     var boxView = stack.Children?.OfType<BoxView>()?.FirstOrDefault();
