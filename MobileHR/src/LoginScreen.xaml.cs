@@ -381,11 +381,11 @@ namespace MobileHR
 
                 // Only these PINs, combined with the matching stored flag, select a non-production
                 // environment. Every other successful PIN uses production.
-                if (pin == "42424242" && Settings.UsesTestEnvironment)
+                if (pin == MyHealthRecordApi.TEST_PIN && Settings.UsesTestEnvironment)
                 {
                     App.DataManager.UseTestEnvironment();
                 }
-                else if (pin == "84848484" && Settings.UsesDemoEnvironment)
+                else if (pin == MyHealthRecordApi.DEMO_PIN && Settings.UsesDemoEnvironment)
                 {
                     App.DataManager.UseDemoEnvironment();
                 }

@@ -312,12 +312,12 @@ namespace MobileHR.Views
                 // Certain PINs ask whether to switch environment, and only a "Yes" switches it.
                 // Any other answer or PIN falls through to production. The production branch
                 // resets only UsesTestEnvironment.
-                if (Pin == "42424242" && await DisplayAlert("Warning", "You have entered a PIN that allows access to the Test API. Would you like to use the Test API? If you are not a developer or demonstrator for the application, please select 'No'.", "Yes", "No"))
+                if (Pin == MyHealthRecordApi.TEST_PIN && await DisplayAlert("Warning", "You have entered a PIN that allows access to the Test API. Would you like to use the Test API? If you are not a developer or demonstrator for the application, please select 'No'.", "Yes", "No"))
                 {
                     App.DataManager.UseTestEnvironment();
                     Settings.UsesTestEnvironment = true;
                 }
-                else if (Pin == "84848484" && await DisplayAlert("Warning", "You have entered a PIN that allows access to the Demo API. Would you like to use the Demo API? If you are not a tester or demonstrator for the application, please select 'No'.", "Yes", "No"))
+                else if (Pin == MyHealthRecordApi.DEMO_PIN && await DisplayAlert("Warning", "You have entered a PIN that allows access to the Demo API. Would you like to use the Demo API? If you are not a tester or demonstrator for the application, please select 'No'.", "Yes", "No"))
                 {
                     App.DataManager.UseDemoEnvironment();
                     Settings.UsesDemoEnvironment = true;
