@@ -109,7 +109,7 @@ namespace MobileHR.Tests
         {
             using (var phone = new PhoneTest())
             {
-                var summary = phone.Run(Commands(demo, "tap " + Self, Loaded(demo), "tap Born", "tap IHI", "pull", "tap Personal Details"));
+                var summary = phone.Run(Commands(demo, "tap " + Self, Loaded(demo), "tap Born", "tap IHI", "pull", Loaded(demo), "tap Personal Details"));
 
                 var dashboard = After(phone.Output, Loaded(demo), demo ? 1 : 2);
                 Assert.Contains("Gender\nFemale\nBorn\n12 March 1984\nAge\n", dashboard);
@@ -117,7 +117,8 @@ namespace MobileHR.Tests
                 Assert.Contains("\n[AllImmIcon.png]\nImmunisations\n[AllBenefitsIcon.png]\nMedicare Benefits\n[AllMedsIcon.png]\nMedications\n[OrganDonorIcon.png]\nOrgan Donor Register", dashboard);
                 Assert.Contains("Born\n12/03/1984\nAge\n", After(phone.Output, "tap Born"));
                 Assert.Contains("log: clipboard set: 8003 6088 3335 7361\n", After(phone.Output, "tap IHI"));
-                Assert.Contains("\n[AllImmIcon.png]\nImmunisations\n[AllBenefitsIcon.png]\nMedicare Benefits\n[AllMedsIcon.png]\nMedications\n[OrganDonorIcon.png]\nOrgan Donor Register", After(phone.Output, "pull"));
+                // A refresh reloads every category, as slowly as the first load.
+                Assert.Contains("\n[AllImmIcon.png]\nImmunisations\n[AllBenefitsIcon.png]\nMedicare Benefits\n[AllMedsIcon.png]\nMedications\n[OrganDonorIcon.png]\nOrgan Donor Register", After(phone.Output, Loaded(demo), demo ? 2 : 3));
 
                 Assert.StartsWith("== SummaryScreen: Personal Details ==", summary);
                 Assert.Contains(Self + "\nDate of Birth\n12 March 1984 (", summary);
